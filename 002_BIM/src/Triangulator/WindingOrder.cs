@@ -1,0 +1,11 @@
+namespace Triangulator
+{
+  /// <summary>
+  /// Zero is Clockwise, so a default instance is clockwise.
+  /// </summary>
+  public enum WindingOrder
+  {
+    Clockwise = 0,
+    CounterClockwise = 1,
+  }
+}
