@@ -13,6 +13,7 @@ using System.Runtime.ExceptionServices;
 using Triangulator;
 using System.Numerics;
 using Matrix4 = System.Numerics.Matrix4x4;
+using Vector = System.Windows.Vector;
 using System.IO.Compression;
 
 namespace BIM.CyteTra
@@ -911,7 +912,7 @@ namespace BIM.CyteTra
 
 				string currentMaterialString = extractData != null ? extractData.MaterialId : "";
 
-				if (PluginStatus.GlobalMATVersion == GlobalMATVersion.V1 || PluginStatus.UseLegacyMaterialId)
+				if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1 || PluginStatus.UseLegacyMaterialId)
 				{
 					currentMaterialString = extractData != null ? extractData.V1GroupName : "";
 				}
@@ -1278,7 +1279,7 @@ namespace BIM.CyteTra
 			// V1 numbers are formatted with ToString and interpolation, so the culture is forced
 			// to invariant for the whole loop and restored at the end.
 			var originalCulture = Thread.CurrentThread.CurrentCulture;
-			if (PluginStatus.GlobalMATVersion == GlobalMATVersion.V1)
+			if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1)
 			{
 				Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 			}
@@ -1287,7 +1288,7 @@ namespace BIM.CyteTra
 				if (matCache.ContainsKey(eId))
 				{
 					MaterialExtractData extractData = matCache[eId];
-					if (PluginStatus.GlobalMATVersion != GlobalMATVersion.V1)
+					if (PluginStatus.GlobalMATVersion != D5MaterialVersion.MAT_V1)
 					{
 						string currentMaterialId2 = extractData.MaterialId;
 						// Colour-filter and decal entries have no Material, so their plain name is
@@ -1443,7 +1444,7 @@ namespace BIM.CyteTra
 					// V1 path. Materials are written as an XML string, and the current culture was
 					// switched to invariant so decimals use '.'.
 					string matString = "";
-					if (PluginStatus.GlobalMATVersion == GlobalMATVersion.V1)
+					if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1)
 					{
 						using (StringWriter StrWtr = new StringWriter())
 						{
@@ -1606,14 +1607,14 @@ namespace BIM.CyteTra
 
 					// V1 materials are registered under their group name (or plain name when no
 					// Material exists), which matches the names used for the triangles.
-					if (PluginStatus.GlobalMATVersion == GlobalMATVersion.V1)
+					if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1)
 					{
 						D5Plugin.AddMaterial(model, extractData.Material is null ? extractData.Name : extractData.V1GroupName, matString);
 					}
 				}
 			}
 
-			if (PluginStatus.GlobalMATVersion == GlobalMATVersion.V1)
+			if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1)
 			{
 				Thread.CurrentThread.CurrentCulture = originalCulture;
 			}
@@ -1981,7 +1982,7 @@ namespace BIM.CyteTra
 					ElementId materialId = elemType.Id;
 					string name = elemType.Name;
 					string matId = materialId.IntegerValue.ToString();
-					if (PluginStatus.GlobalMATVersion == GlobalMATVersion.V1 || PluginStatus.UseLegacyMaterialId)
+					if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1 || PluginStatus.UseLegacyMaterialId)
 					{
 						name = elemType.Name + "_" + Path.GetFileName(texturePath);
 						if (texturePath3 is not null)
@@ -2191,7 +2192,7 @@ namespace BIM.CyteTra
 				ElementId materialId = elemType.Id;
 				string name = elemType.Name;
 				string matId = materialId.IntegerValue.ToString();
-				if (PluginStatus.GlobalMATVersion == GlobalMATVersion.V1 || PluginStatus.UseLegacyMaterialId)
+				if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1 || PluginStatus.UseLegacyMaterialId)
 				{
 					name = elemType.Name + "_" + Path.GetFileName(texturePath);
 					if (texturePath3 is not null)
@@ -2369,7 +2370,7 @@ namespace BIM.CyteTra
 			ElementId materialId = elemType.Id;
 			string name = elemType.Name;
 			string matId = materialId.IntegerValue.ToString();
-			if (PluginStatus.GlobalMATVersion == GlobalMATVersion.V1 || PluginStatus.UseLegacyMaterialId)
+			if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1 || PluginStatus.UseLegacyMaterialId)
 			{
 				name = elemType.Name + "_" + Path.GetFileName(texturePath1);
 				if (texturePath3 is not null)
@@ -2568,7 +2569,7 @@ namespace BIM.CyteTra
 			ElementId materialId = elemType.Id;
 			string name = elemType.Name;
 			string matId = materialId.IntegerValue.ToString();
-			if (PluginStatus.GlobalMATVersion == GlobalMATVersion.V1 || PluginStatus.UseLegacyMaterialId)
+			if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1 || PluginStatus.UseLegacyMaterialId)
 			{
 				name = elemType.Name + "_" + Path.GetFileName(texturePath1);
 				if (texturePath3 is not null)

@@ -7,11 +7,9 @@ using System.Linq;
 using System.Windows;
 using Autodesk.Revit.DB;
 using BIM.CyteTra.Forms;
-using Cloud;
 using System.Windows.Controls;
 using BIM.CyteTra.Common;
 using Newtonsoft.Json;
-using BIM.CyteTra.Licensing;
 using Autodesk.Revit.ApplicationServices;
 using System.Globalization;
 using System.Threading;
@@ -157,14 +155,14 @@ namespace BIM.CyteTra
                 Setting.GroupByAssetRecord = groupByAssetToggle.IsChecked.Value;
                 Setting.CaptureColorFiltersRecord = captureColorFiltersToggle.IsChecked.Value;
                 Setting.ConsistentColorsRecord = consistentColorsToggle.IsChecked.Value;
-                Setting.BasePointTypeRecord = baseTypeToggle.IsChecked.Value?BaseType.Survey:BaseType.Project;
+                Setting.BasePointTypeRecord = baseTypeToggle.IsChecked.Value?BaseType.Survey:BaseType.ProjectBase;
             }
             else
             {
                 Setting.GroupByAsset = groupByAssetToggle.IsChecked.Value;
                 Setting.CaptureColorFilters = captureColorFiltersToggle.IsChecked.Value;
                 Setting.ConsistentColors = consistentColorsToggle.IsChecked.Value;
-                Setting.BasePointType = baseTypeToggle.IsChecked.Value ? BaseType.Survey : BaseType.Project;
+                Setting.BasePointType = baseTypeToggle.IsChecked.Value ? BaseType.Survey : BaseType.ProjectBase;
             }
 
             // Walks catItems rather than the filtered view, so categories hidden by the search box

@@ -178,14 +178,14 @@ namespace BIM.CyteTra
                 Setting.GroupByAssetRecord = groupByAssetToggle.IsChecked.Value;
                 Setting.CaptureColorFiltersRecord = captureColorFiltersToggle.IsChecked.Value;
                 Setting.ConsistentColorsRecord = consistentColorsToggle.IsChecked.Value;
-                Setting.BasePointTypeRecord = baseTypeToggle.IsChecked.Value ? BaseType.Survey : BaseType.Internal;
+                Setting.BasePointTypeRecord = baseTypeToggle.IsChecked.Value ? BaseType.Survey : BaseType.ProjectBase;
             }
             else
             {
                 Setting.GroupByAsset = groupByAssetToggle.IsChecked.Value;
                 Setting.CaptureColorFilters = captureColorFiltersToggle.IsChecked.Value;
                 Setting.ConsistentColors = consistentColorsToggle.IsChecked.Value;
-                Setting.BasePointType = baseTypeToggle.IsChecked.Value ? BaseType.Survey : BaseType.Internal;
+                Setting.BasePointType = baseTypeToggle.IsChecked.Value ? BaseType.Survey : BaseType.ProjectBase;
             }
 
             // Every listed item is written, so each category ends up either added to or removed
@@ -345,14 +345,5 @@ namespace BIM.CyteTra
             // "16" and is rejected. A leading "0" is always rejected.
             e.Handled = !allowedSmoothnessValue.Contains((sender as System.Windows.Controls.TextBox).Text + e.Text);
         }
-    }
-
-    public class CategoryItem
-    {
-        public string Name { get; set; }
-        public bool ShouldExport { get; set; }
-
-        public Action<object, RoutedEventArgs> OnChecked { get; set; }
-        public Action<object, RoutedEventArgs> OnUnchecked { get; set; }
     }
 }

@@ -1,9 +1,7 @@
 using Autodesk.Revit.DB.Visual;
 using Autodesk.Revit.DB;
 using System.IO;
-using System.Text.Json;
 using System.Linq;
-using System.Text.Json.Serialization;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System;
@@ -511,7 +509,7 @@ namespace BIM.CyteTra
             // passes. A luminance of 500 becomes 0.5 for non-ORG_MAT and 5000 for ORG_MAT.
             if (PluginStatus.IsMoreThanVersion("2.4") && EmissiveStrength != 0)
             {
-                if (PluginStatus.GlobalMATVersion != MATVersion.ORG_MAT)
+                if (PluginStatus.GlobalMATVersion != D5MaterialVersion.MAT_V1)
                 {
                     EmissiveStrength /= 1000;
                 }
@@ -609,7 +607,7 @@ namespace BIM.CyteTra
         {
             // ORG_MAT stretches the normalised bump to a 0–10 range. A generic bump of 2 in [-10,
             // 10] gives 0.6, or 6 for ORG_MAT.
-            if (PluginStatus.GlobalMATVersion == MATVersion.ORG_MAT)
+            if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1)
             {
                 if (GetAssetProperty(propName) is AssetPropertyDouble propertyByName)
                 {
@@ -1196,7 +1194,7 @@ namespace BIM.CyteTra
                             propertyByName3)
                     {
                         EmissiveTemperature = (float)propertyByName3.Value;
-                        if (PluginStatus.GlobalMATVersion == MATVersion.ORG_MAT)
+                        if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1)
                         {
                             EmissiveColor = TemperatureToColorByte(EmissiveTemperature);
                         }
@@ -1583,15 +1581,6 @@ namespace BIM.CyteTra
     }
 
     #region 相关类
-
-    // D5材质类型枚举
-    public enum D5MaterialType
-    {
-        MT_CUSTOM = 1,
-        MT_OPACITY = 2,
-        MT_UV = 3,
-        MT_WATER = 5,
-    }
 
     #endregion
 }

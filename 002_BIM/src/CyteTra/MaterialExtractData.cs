@@ -10,7 +10,6 @@ using Line = Autodesk.Revit.DB.Line;
 using Vector = System.Windows.Vector;
 using Path = System.IO.Path;
 using Autodesk.Revit.DB.Architecture;
-using static BIM.CyteTra.ElementExtractUtil;
 using Autodesk.Revit.UI.Selection;
 using System.Diagnostics.Metrics;
 using Autodesk.Revit.DB.Structure;

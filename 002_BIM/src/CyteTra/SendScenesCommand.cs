@@ -6,7 +6,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Visual;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
-using BIM.CyteTra.Properties;
 #endregion
 
 namespace BIM.CyteTra

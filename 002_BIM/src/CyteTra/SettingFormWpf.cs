@@ -177,7 +177,7 @@ namespace BIM.CyteTra
             Setting.CaptureColorFilters = captureColorFiltersToggle.IsChecked.Value;
             Setting.ConsistentColors = consistentColorsToggle.IsChecked.Value;
             // Checked means Survey, unchecked means Project.
-            Setting.BasePointType = baseTypeToggle.IsChecked.Value ? BaseType.Survey : BaseType.Project;
+            Setting.BasePointType = baseTypeToggle.IsChecked.Value ? BaseType.Survey : BaseType.ProjectBase;
             try
             {
                 // If the setter throws, the previous smoothness is kept and saving continues. The
