@@ -1261,6 +1261,53 @@ namespace BIM.CyteTra
             return true;
         }
 
+        // 硬木材质
+        private static bool HardwoodHandler()
+        {
+            if (GetAssetProperty(Hardwood.HardwoodColor) == null)
+            {
+                return false;
+            }
+
+            DiffuseColorImagePropertyHandler(Hardwood.HardwoodColor);
+            // The stain colour stands in for the wood colour; a found wood image still wins in
+            // Extract, which turns the colour white.
+            if (GetAssetInteger(Hardwood.HardwoodTintEnabled) is int tint &&
+                (HardwoodTintEnabledType)tint == HardwoodTintEnabledType.ColorChoice)
+            {
+                AssetPropertyToDiffuse(Hardwood.HardwoodTintColor);
+            }
+
+            Opacity = 1f;
+            if (GetAssetInteger(Hardwood.HardwoodFinish) is int finish)
+            {
+                switch ((HardwoodFinishType)finish)
+                {
+                    case HardwoodFinishType.Gloss:
+                        Roughness = 0.1f;
+                        break;
+                    case HardwoodFinishType.Semigloss:
+                        Roughness = 0.25f;
+                        break;
+                    case HardwoodFinishType.Satin:
+                        Roughness = 0.4f;
+                        break;
+                    case HardwoodFinishType.Unfinished:
+                        Roughness = 0.7f;
+                        break;
+                }
+            }
+
+            if (GetAssetInteger(Hardwood.HardwoodImperfections) is int imperfections &&
+                (HardwoodImperfectionsType)imperfections == HardwoodImperfectionsType.Custom)
+            {
+                AssetPropretyToBumpAmount(Hardwood.HardwoodImperfectionsAmount, 0f, 2f);
+                BumpReferenceImagePropertyHandler(Hardwood.HardwoodImperfectionsShader, false);
+            }
+
+            return true;
+        }
+
         // 施工砖块
         private static bool MasonryCMUHandler()
         {

@@ -11,7 +11,6 @@ using Vector = System.Windows.Vector;
 using Path = System.IO.Path;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI.Selection;
-using System.Diagnostics.Metrics;
 using Autodesk.Revit.DB.Structure;
 using Element = Autodesk.Revit.DB.Element;
 using System.ComponentModel.Design;

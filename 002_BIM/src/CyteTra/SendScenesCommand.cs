@@ -24,7 +24,7 @@ namespace BIM.CyteTra
             return DoSendScenes();
         }
 
-        public static Autodesk.Revit.UI.Result DoSendScenes()
+        public static unsafe Autodesk.Revit.UI.Result DoSendScenes()
         {
             // The first check passes false; if it fails, it is retried after two seconds with
             // true. The command cancels only if both checks fail.

@@ -1,0 +1,274 @@
+// Stand-in for the CAD host's API, namespace Autodesk.Revit.DB (ids, documents, elements, parameters, collectors, units).
+// Written from the add-in's calls for building and testing it; this is not the real product's code.
+// Where the host has no public way to build a document, the stand-in gives one (constructors, Add... methods),
+// marked "host side": that is how a test or the start example plays the host.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace Autodesk.Revit.DB
+{
+    public class ElementId : IEquatable<ElementId>, IComparable<ElementId>
+    {
+        public ElementId(long id) { Value = id; }
+        public ElementId(int id) { Value = id; }
+        public ElementId(BuiltInCategory category) { Value = (long)category; }
+        public long Value { get; }
+        public int IntegerValue => (int)Value;
+        public static ElementId InvalidElementId { get; } = new ElementId(-1);
+        public bool Equals(ElementId other) => !(other is null) && other.Value == Value;
+        public override bool Equals(object obj) => Equals(obj as ElementId);
+        public override int GetHashCode() => Value.GetHashCode();
+        public int CompareTo(ElementId other) => Value.CompareTo(other.Value);
+        public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(ElementId a, ElementId b) => !(a == b);
+        public override string ToString() => Value.ToString();
+    }
+
+    public class ElementSet : IEnumerable
+    {
+        private readonly List<Element> elements = new List<Element>();
+        public void Insert(Element element) { if (!elements.Contains(element)) elements.Add(element); }
+        public IEnumerator GetEnumerator() => elements.GetEnumerator();
+    }
+
+    public class DocumentSet : IEnumerable
+    {
+        private readonly List<Document> documents = new List<Document>();
+        public void Insert(Document document) { if (!documents.Contains(document)) documents.Add(document); }
+        public IEnumerator GetEnumerator() => documents.GetEnumerator();
+    }
+
+    public class Document
+    {
+        private readonly SortedDictionary<ElementId, Element> elements = new SortedDictionary<ElementId, Element>();
+        private readonly Dictionary<BuiltInCategory, Category> categories = new Dictionary<BuiltInCategory, Category>();
+        private long nextId = 1;
+        internal List<ElementId> TransactionAdded { get; set; }
+
+        // Host side: a new document holding only its two base points. pathName is "" for a document never saved.
+        public Document(string title, string pathName = "")
+        {
+            Title = title; PathName = pathName ?? "";
+            AddElement(new BasePoint(false));
+            AddElement(new BasePoint(true));
+        }
+        public string Title { get; }
+        public string PathName { get; }
+        // Host side: settable, as the host's own loading of families and links would set them.
+        public bool IsFamilyDocument { get; set; }
+        public bool IsLinked { get; set; }
+        public Autodesk.Revit.ApplicationServices.Application Application { get; set; }
+        public View ActiveView { get; set; }
+
+        // Host side: puts an element into the document and gives it the next free id.
+        public T AddElement<T>(T element) where T : Element
+        {
+            element.Id = new ElementId(nextId++);
+            element.Document = this;
+            elements.Add(element.Id, element);
+            TransactionAdded?.Add(element.Id);
+            return element;
+        }
+
+        public Element GetElement(ElementId id) => id != null && elements.TryGetValue(id, out Element e) ? e : null;
+        public ICollection<ElementId> Delete(ElementId id)
+        {
+            if (!elements.Remove(id)) return new List<ElementId>();
+            return new List<ElementId> { id };
+        }
+        public void Regenerate() { }
+        internal IEnumerable<Element> Elements => elements.Values;
+
+        // Every document has each built-in category; its name is the enum name in words ("OST_LightingFixtures" is "Lighting Fixtures").
+        internal Category GetCategory(BuiltInCategory bic)
+        {
+            if (!categories.TryGetValue(bic, out Category c))
+            {
+                string name = Regex.Replace(bic.ToString().Substring(4), "(?<=[a-z])(?=[A-Z])", " ");
+                bool datum = bic == BuiltInCategory.OST_Levels || bic == BuiltInCategory.OST_Grids;
+                categories.Add(bic, c = new Category(bic, name, datum ? CategoryType.Annotation : CategoryType.Model, !datum));
+            }
+            return c;
+        }
+    }
+
+    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
+
+    // Start..RollBack takes out the elements added in between; changes to existing elements stay.
+    public class Transaction : IDisposable
+    {
+        private readonly Document document;
+        private TransactionStatus status = TransactionStatus.Uninitialized;
+        public Transaction(Document document, string name) { this.document = document; }
+        public TransactionStatus Start() { document.TransactionAdded = new List<ElementId>(); return status = TransactionStatus.Started; }
+        public TransactionStatus Commit() { document.TransactionAdded = null; return status = TransactionStatus.Committed; }
+        public TransactionStatus RollBack()
+        {
+            foreach (ElementId id in document.TransactionAdded ?? new List<ElementId>()) document.Delete(id);
+            document.TransactionAdded = null;
+            return status = TransactionStatus.RolledBack;
+        }
+        public void Dispose() { if (status == TransactionStatus.Started) RollBack(); }
+    }
+
+    public enum CategoryType { Invalid, Model, Annotation, Internal, AnalyticalModel }
+
+    public enum BuiltInCategory
+    {
+        INVALID = -1,
+        OST_GenericModel = -2000151,
+        OST_Topography = -2000152,
+        OST_Levels = -2000153,
+        OST_Grids = -2000154,
+        OST_Planting = -2000155,
+        OST_LightingFixtures = -2000156,
+        OST_Entourage = -2000157,
+    }
+
+    public class Category
+    {
+        internal Category(BuiltInCategory bic, string name, CategoryType type, bool allowsBoundParameters)
+        {
+            BuiltInCategory = bic; Name = name; CategoryType = type; AllowsBoundParameters = allowsBoundParameters;
+        }
+        public BuiltInCategory BuiltInCategory { get; }
+        public ElementId Id => new ElementId(BuiltInCategory);
+        public string Name { get; }
+        public CategoryType CategoryType { get; }
+        public bool AllowsBoundParameters { get; }
+        // Host side: settable, as the host's object styles would set it.
+        public Material Material { get; set; }
+        public static Category GetCategory(Document document, BuiltInCategory categoryId) => document.GetCategory(categoryId);
+        public static Category GetCategory(Document document, ElementId categoryId) =>
+            Enum.IsDefined(typeof(BuiltInCategory), (BuiltInCategory)categoryId.Value) && categoryId.Value != -1 ? document.GetCategory((BuiltInCategory)categoryId.Value) : null;
+    }
+
+    public enum BuiltInParameter
+    {
+        INVALID = -1,
+        FAMILY_WORK_PLANE_BASED = -1001001,
+        VIEW_PHASE = -1001002,
+        VIEW_PHASE_FILTER = -1001003,
+        BASEPOINT_EASTWEST_PARAM = -1001004,
+        BASEPOINT_NORTHSOUTH_PARAM = -1001005,
+        BASEPOINT_ELEVATION_PARAM = -1001006,
+        BASEPOINT_ANGLETON_PARAM = -1001007,
+        FBX_LIGHT_COLOR_FILTER = -1001008,
+        FBX_LIGHT_INITIAL_COLOR_TEMPERATURE = -1001009,
+        FBX_LIGHT_LIMUNOUS_INTENSITY = -1001010,
+    }
+
+    public enum StorageType { None, Integer, Double, String, ElementId }
+
+    public class Definition
+    {
+        internal Definition(string name) { Name = name; }
+        public string Name { get; }
+    }
+
+    public class Parameter
+    {
+        private object value;
+        // Host side: a parameter and its value (int, double, string or ElementId, which also sets its storage type).
+        public Parameter(string name, object value) { Definition = new Definition(name); Set(value); }
+        public Definition Definition { get; }
+        public StorageType StorageType { get; private set; }
+        public bool Set(object v)
+        {
+            value = v;
+            StorageType = v is int ? StorageType.Integer : v is double ? StorageType.Double : v is string ? StorageType.String : v is ElementId ? StorageType.ElementId : StorageType.None;
+            return true;
+        }
+        public string AsString() => value as string;
+        public double AsDouble() => value is double d ? d : value is int i ? i : 0;
+        public int AsInteger() => value is int i ? i : 0;
+        public ElementId AsElementId() => value as ElementId ?? ElementId.InvalidElementId;
+        public string AsValueString() => value is double d ? d.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) : value?.ToString();
+    }
+
+    public class ParameterMapIterator
+    {
+        private readonly IEnumerator<KeyValuePair<string, Parameter>> e;
+        internal ParameterMapIterator(IEnumerable<KeyValuePair<string, Parameter>> map) { e = map.ToList().GetEnumerator(); }
+        public bool MoveNext() => e.MoveNext();
+        public string Key => e.Current.Key;
+        public object Current => e.Current.Value;
+    }
+
+    public class ParameterMap
+    {
+        private readonly IEnumerable<KeyValuePair<string, Parameter>> map;
+        internal ParameterMap(IEnumerable<KeyValuePair<string, Parameter>> map) { this.map = map; }
+        public ParameterMapIterator ForwardIterator() => new ParameterMapIterator(map);
+    }
+
+    public class Color
+    {
+        internal Color() { IsValid = false; }
+        public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; IsValid = true; }
+        public byte Red { get; }
+        public byte Green { get; }
+        public byte Blue { get; }
+        public bool IsValid { get; }
+        internal static Color Invalid => new Color();
+    }
+
+    public class ForgeTypeId
+    {
+        internal ForgeTypeId(double perFoot) { PerFoot = perFoot; }
+        internal double PerFoot { get; }
+    }
+
+    // Lengths inside the host are in feet.
+    public static class UnitTypeId
+    {
+        public static ForgeTypeId Centimeters { get; } = new ForgeTypeId(30.48);
+        public static ForgeTypeId FeetFractionalInches { get; } = new ForgeTypeId(1.0);
+    }
+
+    public static class UnitUtils
+    {
+        public static double ConvertFromInternalUnits(double value, ForgeTypeId unit) => value * unit.PerFoot;
+        public static double Convert(double value, ForgeTypeId from, ForgeTypeId to) => value / from.PerFoot * to.PerFoot;
+    }
+
+    // Filters run in order over the document's elements (in id order).
+    public class FilteredElementCollector : IEnumerable<Element>
+    {
+        private readonly Document document;
+        private readonly List<Func<Element, bool>> filters = new List<Func<Element, bool>>();
+        public FilteredElementCollector(Document document) { this.document = document; }
+        // Only the elements visible in the view: not types, not views, with a category, owned by no other view, not hidden in it, inside its active section box.
+        public FilteredElementCollector(Document document, ElementId viewId) : this(document)
+        {
+            View view = document.GetElement(viewId) as View ?? throw new ArgumentException("viewId is not a view.");
+            filters.Add(e => view.Shows(e));
+        }
+        private FilteredElementCollector Where(Func<Element, bool> f) { filters.Add(f); return this; }
+        public FilteredElementCollector OfClass(Type type) => Where(e => type.IsInstanceOfType(e));
+        public FilteredElementCollector OfCategory(BuiltInCategory category) => OfCategoryId(new ElementId(category));
+        public FilteredElementCollector OfCategoryId(ElementId categoryId) => Where(e => e.Category != null && e.Category.Id == categoryId);
+        public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
+        public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
+        public FilteredElementCollector WhereElementIsViewIndependent() => Where(e => e.OwnerViewId == ElementId.InvalidElementId);
+        public IList<Element> ToElements() => this.ToList();
+        public ICollection<ElementId> ToElementIds() => this.Select(e => e.Id).ToList();
+        public Element FirstElement() => this.FirstOrDefault();
+        public int GetElementCount() => this.Count();
+        public IEnumerator<Element> GetEnumerator() => document.Elements.ToList().Where(e => filters.All(f => f(e))).GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class ElementFilter
+    {
+        private readonly Func<Element, bool> passes;
+        // Host side: a filter given by its rule.
+        public ElementFilter(Func<Element, bool> passes) { this.passes = passes; }
+        public bool PassesFilter(Element element) => passes(element);
+    }
+
+    public class FilterRule { }
+}

@@ -1,0 +1,129 @@
+using System;
+using System.IO;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using BIM.CyteTra;
+using Xunit;
+using Application = Autodesk.Revit.ApplicationServices.Application;
+
+namespace CyteTra.Tests
+{
+    // The live link on the stand-in host and the native stand-in. A whole sync cannot run here: the exporter's
+    // Start names its WPF progress window. So the link is put in the state StartRecord leaves (LinkOn, fresh
+    // sessions), and the steps of a sync are taken one by one.
+    public class LinkTests : IDisposable
+    {
+        private readonly Document doc = new Document("Link", "/tmp/LinkTests.rvt");
+        private readonly View3D view;
+        private readonly UIApplication app;
+
+        public LinkTests()
+        {
+            view = doc.AddElement(new View3D("Cam A"));
+            doc.AddElement(new View3D("Cam B"));
+            doc.AddElement(new View3D("Plan 3D", false));
+            doc.ActiveView = view;
+            app = new UIApplication(new Application(), doc);
+            PluginStatus.CurrentUIApplication = app;
+            typeof(AppRevit).GetProperty(nameof(AppRevit.LinkOn)).SetValue(null, true);
+            PluginStatus.InitSessions();
+        }
+
+        public void Dispose()
+        {
+            if (AppRevit.LinkOn)
+            {
+                AppRevit.StopRecord();
+            }
+            ExportContextGetCameraInfo.ActiveView = null;
+            PluginStatus.CurrentUIApplication = null;
+        }
+
+        [Fact]
+        public void StopEndsTheLinkAndEmptiesItsCaches()
+        {
+            AppRevit.CameraOn = true;
+            PluginStatus.ElementCacheAdd(new[] { new ElementId(5) });
+            PluginStatus.LiveElementIdsCacheAdd(new[] { new ElementId(5) });
+            PluginStatus.LiveMaterialIdsAdd(new ElementId(7));
+
+            string message = null;
+            Assert.Equal(Result.Succeeded, new StopCommand().Execute(new ExternalCommandData(app), ref message, new ElementSet()));
+
+            Assert.False(AppRevit.LinkOn);
+            Assert.False(AppRevit.CameraOn);
+            Assert.Empty(PluginStatus.AllowedElements);
+            Assert.Empty(PluginStatus.LiveElementIds);
+            Assert.Empty(PluginStatus.LiveMaterialIds);
+        }
+
+        // Sync Cameras: the status check passes on a running link, and every perspective 3D view goes to the
+        // renderer as a scene.
+        [Fact]
+        public unsafe void SyncCamerasSendsThePerspectiveViewsAsScenes()
+        {
+            string message = null;
+            Assert.Equal(Result.Succeeded, new SendScenesCommand().Execute(new ExternalCommandData(app), ref message, new ElementSet()));
+
+            string[] lines = Saved(PluginStatus.GetModelPtr(false));
+            Assert.Contains("scenes\t" + doc.PathName + "\t2", lines);
+            Assert.Equal(new[] { "Cam A", "Cam B" }, lines.Where(l => l.StartsWith("scene\t")).Select(l => l.Split('\t')[2]));
+        }
+
+        // What a sync removes from the renderer: a deleted element's nodes, and for a deleted link every node
+        // sent for the elements inside it; other nodes stay.
+        [Fact]
+        public unsafe void DeletedElementsAndLinksLeaveTheRenderer()
+        {
+            void* model = PluginStatus.GetModelPtr(false);
+            Sent(model, "12", "12_0");
+            Sent(model, "13", "13_1");
+            Sent(model, "30-4", "30-4_2");
+            PluginStatus.AddLink(new ElementId(30), "30-4");
+
+            PluginStatus.ElementCacheDelete(new[] { new ElementId(12), new ElementId(30) });
+            SyncCommand.RemoveDeletedElements(model, false);
+
+            Assert.Equal(new[] { "13_1" }, Saved(model).Where(l => l.StartsWith("node\t")).Select(l => l.Split('\t')[1]));
+            Assert.False(PluginStatus.IsLink(new ElementId(30)));
+        }
+
+        // The full-resend decision: with the snapshots stored, an unchanged view needs no full resend, while a
+        // moved section box does.
+        [Fact]
+        public void OnlyAChangedViewAsksForAFullResend()
+        {
+            view.SetSectionBox(new BoundingBoxXYZ { Min = new XYZ(-10, -10, -10), Max = new XYZ(10, 10, 10) });
+            PluginStatus.DetailLevelStore(view, false);
+            PluginStatus.SettingsHashStore(false);
+            PluginStatus.SectionBoxBoundingBoxStore(view, false);
+
+            Assert.False(PluginStatus.DetailLevelChanged(view, false) || PluginStatus.SettingsHashChanged(false) || PluginStatus.SectionBoxBoundingChanged(view, false));
+
+            view.SetSectionBox(new BoundingBoxXYZ { Min = new XYZ(-10, -10, -10), Max = new XYZ(10, 10, 4) });
+            Assert.True(PluginStatus.SectionBoxBoundingChanged(view, false));
+        }
+
+        private static unsafe void Sent(void* model, string elementId, string meshId)
+        {
+            D5Plugin.D5BeginNodeHint(model, meshId, null, 1, meshId);
+            D5Plugin.D5EndNode(model);
+            PluginStatus.AddToMeshDatabase(elementId, meshId);
+        }
+
+        private static unsafe string[] Saved(void* model)
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                D5Plugin.D5SaveProcessedToFile(model, file);
+                return File.ReadAllLines(file);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
