@@ -19,13 +19,21 @@ namespace BIM.CyteTra
     {
         public Autodesk.Revit.UI.Result Execute(Autodesk.Revit.UI.ExternalCommandData commandData, ref string message, ElementSet elements)
         {
+            return Execute(commandData, ref message, false);
+        }
+
+        /// <summary>
+        /// Sync Model and Sync Links: the model through the main session, or the links through the extra one.
+        /// </summary>
+        internal static Result Execute(ExternalCommandData commandData, ref string message, bool isLink)
+        {
             PluginStatus.CurrentUIApplication = commandData.Application;
             #region catch
             try
             {
                 #endregion //catch
-                PluginStatus.RequestLaterSyncEnd(GA4SyncType.sync);
-                Result result = DoSync(false, 0, false, null);
+                PluginStatus.RequestLaterSyncEnd(isLink ? GA4SyncType.links : GA4SyncType.sync);
+                Result result = DoSync(isLink, 0, false, null);
                 // The sync reports its end itself; a sync that did not run leaves nothing pending.
                 PluginStatus.RequiresSyncEndReport = false;
                 return result;
@@ -64,18 +72,11 @@ namespace BIM.CyteTra
             {
                 return DoGroupSync(doc, view3d, mode, selectedFile);
             }
-            // Only on a running link, whose sessions exist; the reason is shown when not.
-            if (!ConnectionResultHandler.CheckD5Status(true))
-            {
-                return Result.Cancelled;
-            }
-
-            // The connection must be open before ExecuteSync: Finish sends only over it.
             void* model = PluginStatus.GetModelPtr(isLink);
-            D5Plugin.SetModelFilePath(model, doc.PathName);
-            if (ConnectionResultHandler.Handle(D5Plugin.D5ProcessedSyncConnect(model)) != ConnectionHandleResult.Success)
+            Result connected = Connect(doc, model);
+            if (connected != Result.Succeeded)
             {
-                return Result.Failed;
+                return connected;
             }
 
             #region full resend decision
@@ -192,18 +193,28 @@ namespace BIM.CyteTra
                 }
                 return Result.Succeeded;
             }
+            void* model = PluginStatus.GetModelPtr(true);
+            Result connected = Connect(doc, model);
+            if (connected != Result.Succeeded)
+            {
+                return connected;
+            }
+            ExportContextMain.ExecuteSync(model, view3d, groupIds, ActivateProxy: true);
+            return Result.Succeeded;
+        }
+
+        /// <summary>
+        /// Only on a running link, whose sessions exist (the reason is shown when not). The connection
+        /// must be open before ExecuteSync: Finish sends only over it.
+        /// </summary>
+        static unsafe Result Connect(Document doc, void* model)
+        {
             if (!ConnectionResultHandler.CheckD5Status(true))
             {
                 return Result.Cancelled;
             }
-            void* model = PluginStatus.GetModelPtr(true);
             D5Plugin.SetModelFilePath(model, doc.PathName);
-            if (ConnectionResultHandler.Handle(D5Plugin.D5ProcessedSyncConnect(model)) != ConnectionHandleResult.Success)
-            {
-                return Result.Failed;
-            }
-            ExportContextMain.ExecuteSync(model, view3d, groupIds, ActivateProxy: true);
-            return Result.Succeeded;
+            return ConnectionResultHandler.Handle(D5Plugin.D5ProcessedSyncConnect(model)) == ConnectionHandleResult.Success ? Result.Succeeded : Result.Failed;
         }
 
         /// <summary>
