@@ -30,12 +30,7 @@ namespace BIM.CyteTra
         /// </summary>
         public static Transform GetReverseBasePointTransform(BasePoint basePoint, double extraAngle)
         {
-            Transform shift = Transform.CreateTranslation(-basePoint.Position);
-            if (extraAngle == 0)
-            {
-                return shift;
-            }
-            return Transform.CreateRotation(XYZ.BasisZ, extraAngle).Multiply(shift);
+            return Transform.CreateRotation(XYZ.BasisZ, extraAngle).Multiply(Transform.CreateTranslation(-basePoint.Position));
         }
     }
 }

@@ -45,7 +45,7 @@ namespace BIM.CyteTra
 
             PluginStatus.RequestLaterSyncEnd(GA4SyncType.lights);
             // The same frame as the camera, so the lights sit where the geometry is.
-            Transform baseTransform = BasePointHelper.GetReverseBasePointTransform(BasePointHelper.GetBasePoint(Setting.BasePointType, doc), 0);
+            Transform baseTransform = AppRevit.CurrentDocBaseInvTrans;
             int count = 0;
             string xml;
             using (StringWriter writer = new StringWriter(CultureInfo.InvariantCulture))
