@@ -19,22 +19,41 @@ namespace CyteTra.Tests
     // names its WPF progress window.
     public class ExportTests
     {
-        // A Hardwood asset through the extractor: the stain replaces the wood colour, the finish sets roughness.
+        // A Hardwood asset through the extractor: the stain replaces the wood colour, the finish sets roughness,
+        // and a custom relief amount is read in the host's -10…10 range.
         [Fact]
-        public void HardwoodTakesItsStainAndFinish()
+        public void HardwoodTakesItsStainFinishAndRelief()
         {
             Asset asset = new Asset("HardwoodSchema");
             asset.Add(new AssetPropertyDoubleArray4d(Hardwood.HardwoodColor, 0.6, 0.4, 0.2));
             asset.Add(new AssetPropertyInteger(Hardwood.HardwoodTintEnabled, (int)HardwoodTintEnabledType.ColorChoice));
             asset.Add(new AssetPropertyDoubleArray4d(Hardwood.HardwoodTintColor, 0.2, 0.4, 0.8));
             asset.Add(new AssetPropertyInteger(Hardwood.HardwoodFinish, (int)HardwoodFinishType.Gloss));
+            asset.Add(new AssetPropertyInteger(Hardwood.HardwoodImperfections, (int)HardwoodImperfectionsType.Custom));
+            asset.Add(new AssetPropertyDouble(Hardwood.HardwoodImperfectionsAmount, 2));
+            // The amount is kept only with a relief map whose file is found.
+            string bumpFile = Path.GetTempFileName();
+            Asset bump = new Asset("BumpMapSchema");
+            bump.Add(new AssetPropertyString(BumpMap.BumpmapBitmap, bumpFile));
+            foreach (string name in new[] { BumpMap.TextureRealWorldScaleX, BumpMap.TextureRealWorldScaleY, BumpMap.TextureRealWorldOffsetX, BumpMap.TextureRealWorldOffsetY })
+            {
+                bump.Add(new AssetPropertyDistance(name, 1, UnitTypeId.Centimeters));
+            }
+            AssetPropertyReference shader = new AssetPropertyReference(Hardwood.HardwoodImperfectionsShader);
+            shader.AddConnectedProperty(bump);
+            asset.Add(shader);
 
+            // As a session sets it for a renderer that takes the second material version.
+            PluginStatus.SetGlobalMaterialVersion(D5MaterialVersion.MAT_V2);
             Assert.True(MaterialExtractor.Extract(new Material("Oak", new Color(0, 0, 0)), asset.Name, asset, false));
 
             Assert.Equal(new byte[] { 51, 102, 204, 255 }, MaterialExtractor.DiffuseColor);
             Assert.Equal("51-102-204", MaterialExtractor.UniqueString);
             Assert.Equal(0.1f, MaterialExtractor.Roughness);
             Assert.Equal(1f, MaterialExtractor.Opacity);
+            Assert.Equal(0.6f, MaterialExtractor.BumpAmount, 4);
+            Assert.Equal(bumpFile, MaterialExtractor.BumpTexturePath);
+            File.Delete(bumpFile);
         }
 
         // A decal is clipped to its face and triangulated; a later decal keeps only what earlier ones left

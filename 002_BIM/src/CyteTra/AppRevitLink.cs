@@ -69,6 +69,9 @@ namespace BIM.CyteTra
             PluginStatus.InitSessions();
             linkDocument = doc;
             StartDocGA4Hash = null;
+            // The base point may have changed in a dialog since the last link; the camera, scenes
+            // and lights take the frame the geometry is sent in now.
+            ResetViewBasePoint();
             LinkOn = true;
             SyncCommand.DoSync(false, 0, true, null);
             // The first sync reports its end itself; one that did not run leaves nothing pending.

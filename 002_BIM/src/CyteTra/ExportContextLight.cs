@@ -17,13 +17,13 @@ namespace BIM.CyteTra
         /// <summary>
         /// All fixtures of the active 3D view, or with selectedOnly the ones
         /// PluginStatus.DetectSelection left in D5AfilteredElementIds. A fixture is sent only when
-        /// its family's light source definition gives a type that Setting allows. Nothing is sent
-        /// without a live link.
+        /// its family's light source definition gives a type that Setting allows. Without a running
+        /// link the reason is shown and nothing is sent.
         /// </summary>
         public static unsafe void SendLight(bool selectedOnly)
         {
             Document doc = PluginStatus.CurrentDocument;
-            if (!AppRevit.LinkOn || doc == null)
+            if (doc == null || !ConnectionResultHandler.CheckD5Status(true))
             {
                 return;
             }

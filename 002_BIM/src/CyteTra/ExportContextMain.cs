@@ -1107,6 +1107,15 @@ namespace BIM.CyteTra
 					D5Plugin.D5EndNode(model);
 				}
 			}
+			// Emptied once sent: a link instance's own OnElementEnd comes after its linked
+			// elements' and would send the last one's lists again.
+			DecidedMaterialMega.Clear();
+			nFacetsMega.Clear();
+			trian_posDataListMega.Clear();
+			trian_normalDataListMega.Clear();
+			trian_uvDataListMega.Clear();
+			transform_normalMega.Clear();
+			transform_normalStringMega.Clear();
 			currentElement = null;
 		}
 		public RenderNodeAction OnFaceBegin(FaceNode node)

@@ -1301,7 +1301,7 @@ namespace BIM.CyteTra
             if (GetAssetInteger(Hardwood.HardwoodImperfections) is int imperfections &&
                 (HardwoodImperfectionsType)imperfections == HardwoodImperfectionsType.Custom)
             {
-                AssetPropretyToBumpAmount(Hardwood.HardwoodImperfectionsAmount, 0f, 2f);
+                AssetPropretyToBumpAmount(Hardwood.HardwoodImperfectionsAmount, -10.0f, 10.0f);
                 BumpReferenceImagePropertyHandler(Hardwood.HardwoodImperfectionsShader, false);
             }
 

@@ -85,15 +85,14 @@ namespace BIM.CyteTra
                 // categories added in memory earlier.
                 CategoryFilter[0].Clear();
                 CategoryFilter[1].Clear();
-                // Each child element's name is taken as a category name, which only round-trips
-                // for names that are valid XML element names.
+                // Each child element's name is a category name, encoded by SaveToFile.
                 foreach (XmlNode node in doc.SelectSingleNode("/CyteTra/SyncCategories").ChildNodes)
                 {
-                    CategoryFilter[0].Add(node.Name);
+                    CategoryFilter[0].Add(XmlConvert.DecodeName(node.Name));
                 }
                 foreach (XmlNode node in doc.SelectSingleNode("/CyteTra/ExportCategories").ChildNodes)
                 {
-                    CategoryFilter[1].Add(node.Name);
+                    CategoryFilter[1].Add(XmlConvert.DecodeName(node.Name));
                 }
 
                 // A missing element makes SelectSingleNode return null and throws here; the catch
@@ -150,7 +149,7 @@ namespace BIM.CyteTra
                 // falls into the catch and resets the file.
                 foreach (var cat in CategoryFilter[(int)Config.Sync])
                 {
-                    doc.WriteStartElement(cat);
+                    doc.WriteStartElement(XmlConvert.EncodeLocalName(cat));
                     doc.WriteEndElement();
                 }
                 doc.WriteEndElement();
@@ -158,7 +157,7 @@ namespace BIM.CyteTra
                 doc.WriteStartElement("ExportCategories");
                 foreach (var cat in CategoryFilter[(int)Config.Export])
                 {
-                    doc.WriteStartElement(cat);
+                    doc.WriteStartElement(XmlConvert.EncodeLocalName(cat));
                     doc.WriteEndElement();
                 }
                 doc.WriteEndElement();

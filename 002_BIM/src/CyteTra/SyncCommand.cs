@@ -63,14 +63,15 @@ namespace BIM.CyteTra
                 ShowWarning(StringRes.ActiveViewIsNot3DView);
                 return Result.Cancelled;
             }
+            // The group export works on explicit ids, so the sync's hide/isolate check is not its.
+            if (mode != 0)
+            {
+                return DoGroupSync(doc, view3d, mode, selectedFile);
+            }
             if (view3d.IsTemporaryHideIsolateActive())
             {
                 ShowWarning(StringRes.DisabledDueTemporaryHideIsolate);
                 return Result.Cancelled;
-            }
-            if (mode != 0)
-            {
-                return DoGroupSync(doc, view3d, mode, selectedFile);
             }
             void* model = PluginStatus.GetModelPtr(isLink);
             Result connected = Connect(doc, model);
@@ -163,7 +164,8 @@ namespace BIM.CyteTra
 
             if (!isLink)
             {
-                if (Setting.SyncViewWithModel)
+                // The camera can only follow a perspective view.
+                if (Setting.SyncViewWithModel && view3d.IsPerspective)
                 {
                     ExportContextGetCameraInfo.ActiveView = view3d;
                     ExportContextGetCameraInfo.SyncCameraStatus(true);
@@ -219,7 +221,9 @@ namespace BIM.CyteTra
 
         /// <summary>
         /// 3: the selected instances; 1: the instances in the view of the selected types; 2: the
-        /// elements in the view of the selected categories.
+        /// elements in the view of the selected categories. While D5AcalculateLocalOrigin is set,
+        /// 1 and 2 keep only what DetectSelection lets through for a proxy: family instances with
+        /// a point location that are not in-place.
         /// </summary>
         static List<ElementId> GetGroupElementIds(Document doc, View3D view3d, int mode)
         {
@@ -227,7 +231,11 @@ namespace BIM.CyteTra
             {
                 return PluginStatus.D5AfilteredElementIds.ToList();
             }
-            IList<Element> elementsInView = new FilteredElementCollector(doc, view3d.Id).WhereElementIsNotElementType().ToElements();
+            IEnumerable<Element> elementsInView = new FilteredElementCollector(doc, view3d.Id).WhereElementIsNotElementType().ToElements();
+            if (PluginStatus.D5AcalculateLocalOrigin)
+            {
+                elementsInView = elementsInView.Where(e => e is FamilyInstance f && f.Location is LocationPoint && !f.Symbol.Family.IsInPlace);
+            }
             if (mode == 1)
             {
                 HashSet<ElementId> typeIds = new HashSet<ElementId>(PluginStatus.D5AfilteredElementIds.Select(id => doc.GetElement(id).GetTypeId()));
