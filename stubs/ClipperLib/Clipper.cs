@@ -23,16 +23,12 @@ namespace ClipperLib
   {
     private readonly Clipper64 clipper = new Clipper64();
 
+    // The add-in adds closed paths only.
     public bool AddPath(List<IntPoint> pg, PolyType polyType, bool closed)
     {
-      if (pg.Count < (closed ? 3 : 2)) return false;
+      if (pg.Count < 3) return false;
       var path = new Path64(pg.Select(p => new Point64(p.X, p.Y)));
-      if (!closed)
-      {
-        if (polyType == PolyType.ptClip) throw new ClipperException("AddPath: open paths must be subject.");
-        clipper.AddOpenSubject(path);
-      }
-      else if (polyType == PolyType.ptSubject) clipper.AddSubject(path);
+      if (polyType == PolyType.ptSubject) clipper.AddSubject(path);
       else clipper.AddClip(path);
       return true;
     }
@@ -50,13 +46,9 @@ namespace ClipperLib
     {
       var closed = new Paths64();
       var open = new Paths64();
-      var ct = clipType switch
-      {
-        ClipType.ctIntersection => Clipper2Lib.ClipType.Intersection,
-        ClipType.ctUnion => Clipper2Lib.ClipType.Union,
-        ClipType.ctDifference => Clipper2Lib.ClipType.Difference,
-        _ => Clipper2Lib.ClipType.Xor,
-      };
+      // The add-in intersects, unites and subtracts.
+      var ct = clipType == ClipType.ctIntersection ? Clipper2Lib.ClipType.Intersection
+        : clipType == ClipType.ctUnion ? Clipper2Lib.ClipType.Union : Clipper2Lib.ClipType.Difference;
       bool ok = clipper.Execute(ct, (FillRule)(int)fillType, closed, open);
       solution.Clear();
       foreach (var path in closed)

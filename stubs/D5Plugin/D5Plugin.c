@@ -19,7 +19,7 @@
  * Saved files (UTF-8 text, one record a line, fields separated by tabs; tab, newline, CR and backslash inside
  * a field are written as \t \n \r \\; floats as %g):
  *   D5SaveProcessedToFile:
- *     modelFile <path> / relevantModelFile <path> / textureFolder <path> / genMatInstances <0|1> / sends <n>
+ *     modelFile <path> / genMatInstances <0|1> / sends <n>
  *     node <id> <nodePath> <triangles added> <material ids joined by ;> <16 transform floats, space-separated>
  *     camera <fov> <10 floats>                      (the last SendCameraTransformFov, if any)
  *     scenes <modelFile> <count>                    (the last SendScenes, if any), then for each scene sent:
@@ -46,7 +46,7 @@ typedef struct { char *id, *path; float transform[16]; int triangles; char **mat
 typedef struct { char *id, *name; float camera[10], fov; } Scene;
 typedef struct {
     int materialVersion, genMatInstances, connected, sends, hasCamera, current;
-    char *modelFile, *relevantModelFile, *textureFolder, *scenesFile, *lightsFile, *lightsXml;
+    char *modelFile, *scenesFile, *lightsFile, *lightsXml;
     float camera[10], cameraFov;
     Node *nodes; int nnodes, capnodes;
     Material *materials; int nmaterials, capmaterials;
@@ -120,7 +120,7 @@ void DestroySession(void *model)
     freeScenes(s->scenes, s->nscenes);
     freeScenes(s->sent, s->nsent);
     free(s->nodes); free(s->materials);
-    free(s->modelFile); free(s->relevantModelFile); free(s->textureFolder);
+    free(s->modelFile);
     free(s->scenesFile); free(s->lightsFile); free(s->lightsXml);
     free(s);
 }
@@ -128,8 +128,6 @@ void DestroySession(void *model)
 void D5SetMaterialVersion(void *model, int version) { if (model) ((Session *)model)->materialVersion = version; }
 void SetGenMatInstances(void *model, int gen) { if (model) ((Session *)model)->genMatInstances = gen != 0; }
 void SetModelFilePath(void *model, const u16 *name) { if (model) set(&((Session *)model)->modelFile, name); }
-void SetRelevantModelFilePath(void *model, const u16 *name) { if (model) set(&((Session *)model)->relevantModelFile, name); }
-void SetTextureFolder(void *model, const u16 *folder) { if (model) set(&((Session *)model)->textureFolder, folder); }
 
 /* ---- connection ---- */
 
@@ -389,8 +387,6 @@ void D5SaveProcessedToFile(void *model, const u16 *fileName)
     FILE *f;
     if (!s || !(f = openOut(fileName, &c, &old))) return;
     fputs("modelFile", f); field(f, s->modelFile); fputc('\n', f);
-    fputs("relevantModelFile", f); field(f, s->relevantModelFile); fputc('\n', f);
-    fputs("textureFolder", f); field(f, s->textureFolder); fputc('\n', f);
     fprintf(f, "genMatInstances\t%d\nsends\t%d\n", s->genMatInstances, s->sends);
     for (int i = 0; i < s->nnodes; i++) {
         Node *n = &s->nodes[i];

@@ -2,7 +2,6 @@
 // Written from the add-in's callers; it is not the real product's code.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.DB.Visual;
@@ -19,20 +18,8 @@ namespace Autodesk.Revit.ApplicationServices
     public class Application
     {
         private readonly List<Document> documents = new List<Document>();
-        private readonly List<Asset> assets = new List<Asset>();
 
-        // Host-side way in: the host's language and version.
-        public Application(LanguageType language = LanguageType.English_USA, string versionNumber = "2024",
-            string subVersionNumber = "2024.2")
-        {
-            Language = language;
-            VersionNumber = versionNumber;
-            SubVersionNumber = subVersionNumber;
-        }
-
-        public LanguageType Language { get; }
-        public string VersionNumber { get; }
-        public string SubVersionNumber { get; }
+        public string SubVersionNumber { get; } = "2024.2";
 
         public DocumentSet Documents
         {
@@ -47,9 +34,10 @@ namespace Autodesk.Revit.ApplicationServices
             }
         }
 
-        public IList<Asset> GetAssets(AssetType assetType) => assets.Where(a => a.AssetType == assetType).ToList();
+        // The stand-in's host holds no library assets.
+        public IList<Asset> GetAssets(AssetType assetType) => new List<Asset>();
 
-        // Host-side ways in: an open document, a library asset.
+        // Host-side way in: an open document.
         public void AddDocument(Document document)
         {
             if (!documents.Contains(document))
@@ -57,8 +45,6 @@ namespace Autodesk.Revit.ApplicationServices
                 documents.Add(document);
             }
         }
-
-        public void AddAsset(Asset asset) => assets.Add(asset);
     }
 
     public class ControlledApplication
@@ -71,19 +57,7 @@ namespace Autodesk.Revit.ApplicationServices
 
         public LanguageType Language { get; }
 
-        public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
-        public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
-
-        // Host-side ways in: the host fires its events.
-        public void RaiseDocumentChanged(Document document, IEnumerable<ElementId> added,
-            IEnumerable<ElementId> modified, IEnumerable<ElementId> deleted)
-        {
-            DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(document, added, modified, deleted));
-        }
-
-        public void RaiseDocumentClosing(Document document)
-        {
-            DocumentClosing?.Invoke(this, new DocumentClosingEventArgs(document));
-        }
+        public event EventHandler<DocumentChangedEventArgs> DocumentChanged { add { } remove { } }
+        public event EventHandler<DocumentClosingEventArgs> DocumentClosing { add { } remove { } }
     }
 }

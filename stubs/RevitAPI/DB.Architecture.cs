@@ -6,8 +6,7 @@ namespace Autodesk.Revit.DB.Architecture
 {
     public class TopographySurface : Element
     {
-        // Host side: settable.
-        public ElementId MaterialId { get; set; } = ElementId.InvalidElementId;
+        public ElementId MaterialId { get; } = ElementId.InvalidElementId;
     }
 }
 

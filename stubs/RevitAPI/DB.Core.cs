@@ -27,11 +27,10 @@ namespace Autodesk.Revit.DB
         public override string ToString() => Value.ToString();
     }
 
+    // No test or example hands a command elements.
     public class ElementSet : IEnumerable
     {
-        private readonly List<Element> elements = new List<Element>();
-        public void Insert(Element element) { if (!elements.Contains(element)) elements.Add(element); }
-        public IEnumerator GetEnumerator() => elements.GetEnumerator();
+        public IEnumerator GetEnumerator() => new List<Element>().GetEnumerator();
     }
 
     public class DocumentSet : IEnumerable
@@ -57,9 +56,8 @@ namespace Autodesk.Revit.DB
         }
         public string Title { get; }
         public string PathName { get; }
-        // Host side: settable, as the host's own loading of families and links would set them.
-        public bool IsFamilyDocument { get; set; }
-        public bool IsLinked { get; set; }
+        public bool IsFamilyDocument { get; }
+        public bool IsLinked { get; }
         public Autodesk.Revit.ApplicationServices.Application Application { get; set; }
         public View ActiveView { get; set; }
 
@@ -95,7 +93,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
+    public enum TransactionStatus { Uninitialized, Started, RolledBack }
 
     // Start..RollBack takes out the elements added in between; changes to existing elements stay.
     public class Transaction : IDisposable
@@ -104,7 +102,6 @@ namespace Autodesk.Revit.DB
         private TransactionStatus status = TransactionStatus.Uninitialized;
         public Transaction(Document document, string name) { this.document = document; }
         public TransactionStatus Start() { document.TransactionAdded = new List<ElementId>(); return status = TransactionStatus.Started; }
-        public TransactionStatus Commit() { document.TransactionAdded = null; return status = TransactionStatus.Committed; }
         public TransactionStatus RollBack()
         {
             foreach (ElementId id in document.TransactionAdded ?? new List<ElementId>()) document.Delete(id);
@@ -114,12 +111,10 @@ namespace Autodesk.Revit.DB
         public void Dispose() { if (status == TransactionStatus.Started) RollBack(); }
     }
 
-    public enum CategoryType { Invalid, Model, Annotation, Internal, AnalyticalModel }
+    public enum CategoryType { Model, Annotation }
 
     public enum BuiltInCategory
     {
-        INVALID = -1,
-        OST_GenericModel = -2000151,
         OST_Topography = -2000152,
         OST_Levels = -2000153,
         OST_Grids = -2000154,
@@ -139,8 +134,7 @@ namespace Autodesk.Revit.DB
         public string Name { get; }
         public CategoryType CategoryType { get; }
         public bool AllowsBoundParameters { get; }
-        // Host side: settable, as the host's object styles would set it.
-        public Material Material { get; set; }
+        public Material Material { get; }
         public static Category GetCategory(Document document, BuiltInCategory categoryId) => document.GetCategory(categoryId);
         public static Category GetCategory(Document document, ElementId categoryId) =>
             Enum.IsDefined(typeof(BuiltInCategory), (BuiltInCategory)categoryId.Value) && categoryId.Value != -1 ? document.GetCategory((BuiltInCategory)categoryId.Value) : null;
@@ -148,72 +142,45 @@ namespace Autodesk.Revit.DB
 
     public enum BuiltInParameter
     {
-        INVALID = -1,
         FAMILY_WORK_PLANE_BASED = -1001001,
         VIEW_PHASE = -1001002,
         VIEW_PHASE_FILTER = -1001003,
-        BASEPOINT_EASTWEST_PARAM = -1001004,
-        BASEPOINT_NORTHSOUTH_PARAM = -1001005,
-        BASEPOINT_ELEVATION_PARAM = -1001006,
-        BASEPOINT_ANGLETON_PARAM = -1001007,
         FBX_LIGHT_COLOR_FILTER = -1001008,
         FBX_LIGHT_INITIAL_COLOR_TEMPERATURE = -1001009,
         FBX_LIGHT_LIMUNOUS_INTENSITY = -1001010,
     }
 
-    public enum StorageType { None, Integer, Double, String, ElementId }
-
-    public class Definition
-    {
-        internal Definition(string name) { Name = name; }
-        public string Name { get; }
-    }
-
     public class Parameter
     {
         private object value;
-        // Host side: a parameter and its value (int, double, string or ElementId, which also sets its storage type).
-        public Parameter(string name, object value) { Definition = new Definition(name); Set(value); }
-        public Definition Definition { get; }
-        public StorageType StorageType { get; private set; }
+        // Host side: a parameter and its value (int, double, string or ElementId).
+        public Parameter(object value) { Set(value); }
         public bool Set(object v)
         {
             value = v;
-            StorageType = v is int ? StorageType.Integer : v is double ? StorageType.Double : v is string ? StorageType.String : v is ElementId ? StorageType.ElementId : StorageType.None;
             return true;
         }
         public string AsString() => value as string;
         public double AsDouble() => value is double d ? d : value is int i ? i : 0;
         public int AsInteger() => value is int i ? i : 0;
         public ElementId AsElementId() => value as ElementId ?? ElementId.InvalidElementId;
-        public string AsValueString() => value is double d ? d.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) : value?.ToString();
     }
 
-    public class ParameterMapIterator
+    // Named by the add-in's EnumeratorExtensions; nothing in the stand-in hands one out.
+    public abstract class ParameterMapIterator
     {
-        private readonly IEnumerator<KeyValuePair<string, Parameter>> e;
-        internal ParameterMapIterator(IEnumerable<KeyValuePair<string, Parameter>> map) { e = map.ToList().GetEnumerator(); }
-        public bool MoveNext() => e.MoveNext();
-        public string Key => e.Current.Key;
-        public object Current => e.Current.Value;
-    }
-
-    public class ParameterMap
-    {
-        private readonly IEnumerable<KeyValuePair<string, Parameter>> map;
-        internal ParameterMap(IEnumerable<KeyValuePair<string, Parameter>> map) { this.map = map; }
-        public ParameterMapIterator ForwardIterator() => new ParameterMapIterator(map);
+        public abstract bool MoveNext();
+        public abstract string Key { get; }
+        public abstract object Current { get; }
     }
 
     public class Color
     {
-        internal Color() { IsValid = false; }
-        public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; IsValid = true; }
+        public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
         public byte Red { get; }
         public byte Green { get; }
         public byte Blue { get; }
-        public bool IsValid { get; }
-        internal static Color Invalid => new Color();
+        public bool IsValid => true;
     }
 
     public class ForgeTypeId
@@ -251,23 +218,18 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector OfClass(Type type) => Where(e => type.IsInstanceOfType(e));
         public FilteredElementCollector OfCategory(BuiltInCategory category) => OfCategoryId(new ElementId(category));
         public FilteredElementCollector OfCategoryId(ElementId categoryId) => Where(e => e.Category != null && e.Category.Id == categoryId);
-        public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
         public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
         public FilteredElementCollector WhereElementIsViewIndependent() => Where(e => e.OwnerViewId == ElementId.InvalidElementId);
         public IList<Element> ToElements() => this.ToList();
-        public ICollection<ElementId> ToElementIds() => this.Select(e => e.Id).ToList();
-        public Element FirstElement() => this.FirstOrDefault();
         public int GetElementCount() => this.Count();
         public IEnumerator<Element> GetEnumerator() => document.Elements.ToList().Where(e => filters.All(f => f(e))).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class ElementFilter
+    // No test or example makes a filter.
+    public abstract class ElementFilter
     {
-        private readonly Func<Element, bool> passes;
-        // Host side: a filter given by its rule.
-        public ElementFilter(Func<Element, bool> passes) { this.passes = passes; }
-        public bool PassesFilter(Element element) => passes(element);
+        public abstract bool PassesFilter(Element element);
     }
 
     public class FilterRule { }

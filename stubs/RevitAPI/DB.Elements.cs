@@ -4,25 +4,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Autodesk.Revit.DB.Visual;
 
 namespace Autodesk.Revit.DB
 {
-    // One piece of an element's render geometry: a polymesh with its material, and the face it lies on if any.
-    public class ElementMesh
-    {
-        public ElementMesh(ElementId materialId, PolymeshTopology polymesh, Face face = null) { MaterialId = materialId; Polymesh = polymesh; Face = face; }
-        public ElementId MaterialId { get; }
-        public PolymeshTopology Polymesh { get; }
-        public Face Face { get; }
-        // The appearance asset that overrides the material on this mesh (decals), or null.
-        public Asset AppearanceOverride { get; set; }
-    }
-
     public class Element
     {
         private readonly Dictionary<string, Parameter> parameters = new Dictionary<string, Parameter>();
-        private readonly Dictionary<BuiltInParameter, Parameter> builtInParameters = new Dictionary<BuiltInParameter, Parameter>();
         private ElementId typeId = ElementId.InvalidElementId;
 
         public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
@@ -32,30 +19,26 @@ namespace Autodesk.Revit.DB
         // Host side: settable.
         public Category Category { get; set; }
         public Location Location { get; set; }
-        public ElementId OwnerViewId { get; set; } = ElementId.InvalidElementId;
+        public ElementId OwnerViewId { get; } = ElementId.InvalidElementId;
 
-        // Host side: what the exporter draws for this element, in the element's own frame (for a family instance, before its transform).
-        public IList<ElementMesh> Meshes { get; } = new List<ElementMesh>();
-        public ElementMesh AddMesh(ElementId materialId, PolymeshTopology polymesh, Face face = null) { ElementMesh m = new ElementMesh(materialId, polymesh, face); Meshes.Add(m); return m; }
-        // Host side: what get_Geometry returns (solids, curves, instances); solids and meshes are drawn too.
+        // Host side: what get_Geometry returns (solids, curves, instances); solids and meshes are what the exporter
+        // draws, in the element's own frame (for a family instance, before its transform).
         public IList<GeometryObject> GeometryObjects { get; } = new List<GeometryObject>();
-        // Host side: the box get_BoundingBox returns; when not set it is worked out from the geometry.
-        public BoundingBoxXYZ BoundingBox { get; set; }
 
         public ElementId GetTypeId() => typeId;
         public ElementId ChangeTypeId(ElementId typeId) { this.typeId = typeId; return this.typeId; }
-        public bool IsHidden(View view) => view != null && view.IsElementHidden(Id);
+        // No test or example hides an element.
+        public bool IsHidden(View view) => false;
         public GeometryElement get_Geometry(Options options) => new GeometryElement(GeometryObjects);
 
         // The transform from the element's own frame to the model (identity except for instances).
         internal virtual Transform PlacementTransform => Transform.Identity;
-        internal IEnumerable<(ElementId MaterialId, PolymeshTopology Polymesh, Face Face, Asset Override)> RenderMeshes =>
-            Meshes.Select(m => (m.MaterialId, m.Polymesh, m.Face, m.AppearanceOverride))
-                .Concat(GeometryObjects.Where(g => g.Polymesh != null).Select(g => (g.MaterialId, g.Polymesh, (Face)null, (Asset)null)));
+        internal IEnumerable<(ElementId MaterialId, PolymeshTopology Polymesh)> RenderMeshes =>
+            GeometryObjects.Where(g => g.Polymesh != null).Select(g => (g.MaterialId, g.Polymesh));
 
+        // Worked out from the geometry.
         public BoundingBoxXYZ get_BoundingBox(View view)
         {
-            if (BoundingBox != null) return BoundingBox;
             Transform t = PlacementTransform;
             List<XYZ> pts = RenderMeshes.SelectMany(m => m.Polymesh.GetPoints()).Select(t.OfPoint).ToList();
             if (pts.Count == 0) return null;
@@ -65,23 +48,19 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) =>
             returnPaintMaterials ? new List<ElementId>() : RenderMeshes.Select(m => m.MaterialId).Where(id => id != ElementId.InvalidElementId).Distinct().ToList();
 
-        public Parameter get_Parameter(BuiltInParameter parameterId) => builtInParameters.TryGetValue(parameterId, out Parameter p) ? p : null;
+        // No test or example gives an element a built-in parameter.
+        public Parameter get_Parameter(BuiltInParameter parameterId) => null;
         public Parameter LookupParameter(string name) => parameters.TryGetValue(name, out Parameter p) ? p : null;
-        public ParameterMap ParametersMap => new ParameterMap(parameters);
-        // Host side: gives the element a named parameter, or a built-in one.
-        public Parameter SetParameter(string name, object value) { Parameter p = new Parameter(name, value); parameters[name] = p; return p; }
-        public Parameter SetParameter(BuiltInParameter parameterId, object value) { Parameter p = new Parameter(parameterId.ToString(), value); builtInParameters[parameterId] = p; return p; }
+        // Host side: gives the element a named parameter.
+        public Parameter SetParameter(string name, object value) { Parameter p = new Parameter(value); parameters[name] = p; return p; }
     }
 
     public class ElementType : Element
     {
-        private readonly Dictionary<ExternalResourceType, ExternalResourceReference> resources = new Dictionary<ExternalResourceType, ExternalResourceReference>();
-        // Host side: settable.
-        public virtual string FamilyName { get; set; } = "";
-        public bool RefersToExternalResourceReference(ExternalResourceType resourceType) => resources.ContainsKey(resourceType);
-        public ExternalResourceReference GetExternalResourceReference(ExternalResourceType resourceType) => resources.TryGetValue(resourceType, out var r) ? r : null;
-        // Host side: the file a type refers to (a decal's image, for example).
-        public void SetExternalResourceReference(ExternalResourceType resourceType, ExternalResourceReference reference) => resources[resourceType] = reference;
+        public virtual string FamilyName => "";
+        // No test or example gives a type a file (a decal's image, for example).
+        public bool RefersToExternalResourceReference(ExternalResourceType resourceType) => false;
+        public ExternalResourceReference GetExternalResourceReference(ExternalResourceType resourceType) => null;
     }
 
     public class ExternalResourceType
@@ -101,9 +80,7 @@ namespace Autodesk.Revit.DB
 
     public class ExternalResourceReference
     {
-        // Host side: a reference to the file at inSessionPath ("" when it cannot be found).
-        public ExternalResourceReference(string inSessionPath) { InSessionPath = inSessionPath ?? ""; }
-        public string InSessionPath { get; }
+        public string InSessionPath { get; } = "";
         public bool HasValidDisplayPath() => InSessionPath.Length > 0;
     }
 
@@ -118,8 +95,7 @@ namespace Autodesk.Revit.DB
 
     public class Family : Element
     {
-        // Host side: settable.
-        public bool IsInPlace { get; set; }
+        public bool IsInPlace { get; }
     }
 
     public class FamilySymbol : ElementType
@@ -127,7 +103,7 @@ namespace Autodesk.Revit.DB
         // Host side: a type of the given family.
         public FamilySymbol(Family family, string name) { Family = family; Name = name; }
         public Family Family { get; }
-        public override string FamilyName { get => Family.Name; set => Family.Name = value; }
+        public override string FamilyName => Family.Name;
     }
 
     public class FamilyInstance : Element
@@ -141,7 +117,6 @@ namespace Autodesk.Revit.DB
             Location = new LocationPoint(transform.Origin);
         }
         public FamilySymbol Symbol { get; }
-        public Transform GetTransform() => new Transform(transform);
         public Transform GetTotalTransform() => new Transform(transform);
         internal override Transform PlacementTransform => transform;
     }
@@ -149,59 +124,37 @@ namespace Autodesk.Revit.DB
     // Every document has one project base point and one survey point (IsShared), both at the origin when the document is made.
     public class BasePoint : Element
     {
-        private XYZ position;
-        internal BasePoint(bool isShared) { IsShared = isShared; Position = XYZ.Zero; SetParameter(BuiltInParameter.BASEPOINT_ANGLETON_PARAM, 0.0); }
+        internal BasePoint(bool isShared) { IsShared = isShared; }
         public bool IsShared { get; }
-        // Host side: settable; the east-west, north-south and elevation parameters follow it.
-        public XYZ Position
-        {
-            get => position;
-            set
-            {
-                position = value;
-                SetParameter(BuiltInParameter.BASEPOINT_EASTWEST_PARAM, value.X);
-                SetParameter(BuiltInParameter.BASEPOINT_NORTHSOUTH_PARAM, value.Y);
-                SetParameter(BuiltInParameter.BASEPOINT_ELEVATION_PARAM, value.Z);
-            }
-        }
+        // Host side: settable.
+        public XYZ Position { get; set; } = XYZ.Zero;
         public static BasePoint GetProjectBasePoint(Document document) => document.Elements.OfType<BasePoint>().First(b => !b.IsShared);
         public static BasePoint GetSurveyPoint(Document document) => document.Elements.OfType<BasePoint>().First(b => b.IsShared);
     }
 
+    // Host side: a material with a colour. No test or example gives one an appearance asset.
     public class Material : Element
     {
-        // Host side: a material with a colour; its appearance is the AppearanceAssetElement whose id is AppearanceAssetId.
         public Material(string name, Color color) { Name = name; Color = color; }
         public Color Color { get; set; }
-        public int Transparency { get; set; }
-        public ElementId AppearanceAssetId { get; set; } = ElementId.InvalidElementId;
+        public int Transparency { get; }
+        public ElementId AppearanceAssetId { get; } = ElementId.InvalidElementId;
     }
 
     public class AppearanceAssetElement : Element
     {
-        private readonly Asset asset;
-        // Host side: an appearance element holding the rendering asset.
-        public AppearanceAssetElement(string name, Asset asset) { Name = name; this.asset = asset; }
-        public Asset GetRenderingAsset() => asset;
     }
 
+    // No test or example hides elements in a view or applies a view filter to it.
     public class View : Element
     {
-        private readonly HashSet<ElementId> hidden = new HashSet<ElementId>();
-        private readonly HashSet<ElementId> hiddenTemporary = new HashSet<ElementId>();
-        private readonly Dictionary<ElementId, OverrideGraphicSettings> filters = new Dictionary<ElementId, OverrideGraphicSettings>();
         // Host side: a view with the given name.
         public View(string name) { Name = name; }
-        public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
-        public bool IsTemplate { get; set; }
-        public void HideElements(ICollection<ElementId> ids) => hidden.UnionWith(ids);
-        public void HideElementsTemporary(ICollection<ElementId> ids) => hiddenTemporary.UnionWith(ids);
-        public bool IsTemporaryHideIsolateActive() => hiddenTemporary.Count > 0;
-        internal bool IsElementHidden(ElementId id) => hidden.Contains(id) || hiddenTemporary.Contains(id);
-        public ICollection<ElementId> GetFilters() => filters.Keys.ToList();
-        public void AddFilter(ElementId filterElementId) { if (!filters.ContainsKey(filterElementId)) filters.Add(filterElementId, new OverrideGraphicSettings()); }
-        public void SetFilterOverrides(ElementId filterElementId, OverrideGraphicSettings settings) => filters[filterElementId] = settings;
-        public OverrideGraphicSettings GetFilterOverrides(ElementId filterElementId) => filters[filterElementId];
+        public ViewDetailLevel DetailLevel { get; } = ViewDetailLevel.Medium;
+        public bool IsTemplate { get; }
+        public bool IsTemporaryHideIsolateActive() => false;
+        public ICollection<ElementId> GetFilters() => new List<ElementId>();
+        public OverrideGraphicSettings GetFilterOverrides(ElementId filterElementId) => throw new ArgumentException("The filter is not applied to the view.");
 
         internal virtual bool Shows(Element e) =>
             !(e is ElementType) && !(e is View) && e.Category != null && !e.IsHidden(this)
@@ -224,11 +177,11 @@ namespace Autodesk.Revit.DB
         public View3D(string name, bool isPerspective = true) : base(name)
         {
             IsPerspective = isPerspective;
-            CameraInfo = new CameraInfo(isPerspective, 1.0, 0.75, 1.0);
+            CameraInfo = new CameraInfo(isPerspective, 1.0, 1.0);
         }
         public bool IsPerspective { get; }
-        // Host side: what the exporter's view node reports for this view.
-        public CameraInfo CameraInfo { get; set; }
+        // What the exporter's view node reports for this view.
+        public CameraInfo CameraInfo { get; }
         public ViewOrientation3D GetOrientation() => orientation;
         public void SetOrientation(ViewOrientation3D newViewOrientation3D) => orientation = newViewOrientation3D;
         public bool IsSectionBoxActive { get; set; }
@@ -261,86 +214,52 @@ namespace Autodesk.Revit.DB
         public void SetShape(IList<GeometryObject> shape) { GeometryObjects.Clear(); foreach (GeometryObject g in shape) GeometryObjects.Add(g); }
     }
 
+    // No test or example displaces, groups or links elements.
     public class DisplacementElement : Element
     {
-        private readonly HashSet<ElementId> displaced;
-        private readonly XYZ displacement;
-        // Host side: moves the given elements by displacement in the view (this element belongs to that view).
-        public DisplacementElement(View ownerView, ICollection<ElementId> displacedElementIds, XYZ displacement)
-        {
-            OwnerViewId = ownerView.Id; displaced = new HashSet<ElementId>(displacedElementIds); this.displacement = displacement;
-        }
-        public XYZ GetAbsoluteDisplacement() => displacement;
-        private static IEnumerable<DisplacementElement> In(View view) => view.Document.Elements.OfType<DisplacementElement>().Where(d => d.OwnerViewId == view.Id);
-        public static ICollection<ElementId> GetDisplacedElementIds(View view) => In(view).SelectMany(d => d.displaced).Distinct().ToList();
-        public static ElementId GetDisplacementElementId(View view, ElementId elementId) => In(view).FirstOrDefault(d => d.displaced.Contains(elementId))?.Id ?? ElementId.InvalidElementId;
+        public XYZ GetAbsoluteDisplacement() => XYZ.Zero;
+        public static ICollection<ElementId> GetDisplacedElementIds(View view) => new List<ElementId>();
+        public static ElementId GetDisplacementElementId(View view, ElementId elementId) => ElementId.InvalidElementId;
     }
 
     public class Group : Element
     {
-        private readonly List<ElementId> members;
-        // Host side: a group of the given members.
-        public Group(ICollection<ElementId> memberIds) { members = memberIds.ToList(); }
-        public IList<ElementId> GetDependentElements(ElementFilter filter) =>
-            members.Where(id => filter == null || (Document.GetElement(id) is Element e && filter.PassesFilter(e))).ToList();
+        public IList<ElementId> GetDependentElements(ElementFilter filter) => new List<ElementId>();
     }
 
     public class RevitLinkType : ElementType { }
 
-    public class RevitLinkInstance : Element
-    {
-        private readonly Document linkDocument;
-        private readonly Transform transform;
-        // Host side: places the linked document by the transform.
-        public RevitLinkInstance(RevitLinkType type, Document linkDocument, Transform transform)
-        {
-            this.linkDocument = linkDocument; this.transform = new Transform(transform);
-            ChangeTypeId(type.Id); Name = type.Name; Category = type.Category;
-        }
-        public Document GetLinkDocument() => linkDocument;
-        public Transform GetTotalTransform() => new Transform(transform);
-        internal override Transform PlacementTransform => transform;
-    }
+    public class RevitLinkInstance : Element { }
 
     public abstract class FilterElement : Element { }
 
+    // No test or example makes a view filter or a fill pattern.
     public class ParameterFilterElement : FilterElement
     {
-        private readonly List<ElementId> categories;
-        private readonly ElementFilter filter;
-        // Host side: a rule-based view filter over the given categories.
-        public ParameterFilterElement(string name, ICollection<ElementId> categories, ElementFilter filter) { Name = name; this.categories = categories.ToList(); this.filter = filter; }
-        public ICollection<ElementId> GetCategories() => categories.ToList();
-        public ElementFilter GetElementFilter() => filter;
+        public ICollection<ElementId> GetCategories() => new List<ElementId>();
+        public ElementFilter GetElementFilter() => null;
     }
 
     public class SelectionFilterElement : FilterElement
     {
-        private readonly List<ElementId> ids;
-        // Host side: a view filter holding a fixed set of elements.
-        public SelectionFilterElement(string name, ICollection<ElementId> elementIds) { Name = name; ids = elementIds.ToList(); }
-        public ICollection<ElementId> GetElementIds() => ids.ToList();
+        public ICollection<ElementId> GetElementIds() => new List<ElementId>();
     }
 
     public class FillPattern
     {
-        internal FillPattern(bool isSolidFill) { IsSolidFill = isSolidFill; }
         public bool IsSolidFill { get; }
     }
 
     public class FillPatternElement : Element
     {
-        private readonly FillPattern pattern;
-        // Host side: a fill pattern, solid or not.
-        public FillPatternElement(string name, bool isSolidFill) { Name = name; pattern = new FillPattern(isSolidFill); }
-        public FillPattern GetFillPattern() => pattern;
+        public FillPattern GetFillPattern() => null;
     }
 
     public class OverrideGraphicSettings
     {
-        public ElementId SurfaceForegroundPatternId { get; set; } = ElementId.InvalidElementId;
-        public Color SurfaceForegroundPatternColor { get; set; } = Color.Invalid;
-        public ElementId SurfaceBackgroundPatternId { get; set; } = ElementId.InvalidElementId;
-        public Color SurfaceBackgroundPatternColor { get; set; } = Color.Invalid;
+        public ElementId SurfaceForegroundPatternId { get; } = ElementId.InvalidElementId;
+        public Color SurfaceForegroundPatternColor { get; }
+        public ElementId SurfaceBackgroundPatternId { get; } = ElementId.InvalidElementId;
+        public Color SurfaceBackgroundPatternColor { get; }
     }
 }

@@ -35,14 +35,13 @@ namespace Autodesk.Revit.DB
     public class CameraInfo
     {
         // Host side: the camera of a 3D view.
-        public CameraInfo(bool isPerspective, double horizontalExtent, double verticalExtent, double targetDistance)
+        public CameraInfo(bool isPerspective, double horizontalExtent, double targetDistance)
         {
-            IsPerspective = isPerspective; HorizontalExtent = horizontalExtent; VerticalExtent = verticalExtent; TargetDistance = targetDistance;
+            IsPerspective = isPerspective; HorizontalExtent = horizontalExtent; TargetDistance = targetDistance;
         }
         public bool IsValidObject => true;
         public bool IsPerspective { get; }
         public double HorizontalExtent { get; }
-        public double VerticalExtent { get; }
         public double TargetDistance { get; }
     }
 
@@ -60,46 +59,43 @@ namespace Autodesk.Revit.DB
     public abstract class GroupNode : RenderNode
     {
         private readonly Transform transform;
-        protected GroupNode(Transform transform) { this.transform = transform; }
+        protected GroupNode(Transform transform = null) { this.transform = transform; }
         public Transform GetTransform() => new Transform(transform);
     }
 
     public class InstanceNode : GroupNode
     {
-        internal InstanceNode(Transform transform) : base(transform) { }
+        internal InstanceNode(Transform transform = null) : base(transform) { }
     }
 
-    public class LinkNode : GroupNode
+    // The stand-in's exporter walks no links, lights or RPC content (nothing makes a link, and no element is a
+    // light or RPC source), so it makes none of these; the export context takes them.
+    public abstract class LinkNode : GroupNode
     {
-        private readonly Document document;
-        internal LinkNode(Document document, Transform transform) : base(transform) { this.document = document; }
-        public Document GetDocument() => document;
+        public abstract Document GetDocument();
     }
 
-    public class LightNode : InstanceNode
+    public abstract class LightNode : InstanceNode
     {
-        internal LightNode(Transform transform) : base(transform) { }
     }
 
-    public class RPCNode : InstanceNode
+    public abstract class RPCNode : InstanceNode
     {
-        internal RPCNode(Transform transform) : base(transform) { }
     }
 
-    public class FaceNode : RenderNode
+    // The stand-in's geometry has no faces for the exporter to report.
+    public abstract class FaceNode : RenderNode
     {
-        private readonly Face face;
-        internal FaceNode(Face face) { this.face = face; }
-        public Face GetFace() => face;
+        public abstract Face GetFace();
     }
 
+    // The stand-in's materials have no appearance asset, and nothing overrides one.
     public class MaterialNode : RenderNode
     {
-        private readonly Asset appearance, appearanceOverride;
-        internal MaterialNode(ElementId materialId, Asset appearance, Asset appearanceOverride) { MaterialId = materialId; this.appearance = appearance; this.appearanceOverride = appearanceOverride; }
+        internal MaterialNode(ElementId materialId) { MaterialId = materialId; }
         public ElementId MaterialId { get; }
-        public Asset GetAppearance() => appearance;
-        public Asset GetAppearanceOverride() => appearanceOverride;
+        public Asset GetAppearance() => null;
+        public Asset GetAppearanceOverride() => null;
     }
 
     public class PolymeshFacet
@@ -134,7 +130,7 @@ namespace Autodesk.Revit.DB
     }
 
     // Walks a view for an export context: Start, the view, each element the view shows (its meshes, inside an
-    // instance or link node where the element has one), then Finish.
+    // instance node for a family instance), then Finish.
     public class CustomExporter : IDisposable
     {
         private readonly Document document;
@@ -173,20 +169,7 @@ namespace Autodesk.Revit.DB
             {
                 if (context.OnElementBegin(e.Id) == RenderNodeAction.Proceed)
                 {
-                    if (e is RevitLinkInstance link && link.GetLinkDocument() != null)
-                    {
-                        LinkNode node = new LinkNode(link.GetLinkDocument(), link.GetTotalTransform());
-                        if (context.OnLinkBegin(node) == RenderNodeAction.Proceed)
-                        {
-                            foreach (Element le in link.GetLinkDocument().Elements.Where(x => !(x is ElementType) && !(x is View) && x.Category != null && x.OwnerViewId == ElementId.InvalidElementId).ToList())
-                            {
-                                if (context.IsCanceled()) break;
-                                ExportElement(le);
-                            }
-                        }
-                        context.OnLinkEnd(node);
-                    }
-                    else if (e is FamilyInstance fi)
+                    if (e is FamilyInstance fi)
                     {
                         InstanceNode node = new InstanceNode(fi.GetTotalTransform());
                         if (context.OnInstanceBegin(node) == RenderNodeAction.Proceed) ExportMeshes(e);
@@ -206,12 +189,8 @@ namespace Autodesk.Revit.DB
         {
             foreach (var m in e.RenderMeshes)
             {
-                Material material = e.Document.GetElement(m.MaterialId) as Material;
-                Asset appearance = (e.Document.GetElement(material?.AppearanceAssetId) as AppearanceAssetElement)?.GetRenderingAsset();
-                context.OnMaterial(new MaterialNode(m.MaterialId, appearance, m.Override));
-                FaceNode faceNode = IncludeGeometricObjects && m.Face != null ? new FaceNode(m.Face) : null;
-                if (faceNode == null || context.OnFaceBegin(faceNode) == RenderNodeAction.Proceed) context.OnPolymesh(m.Polymesh);
-                if (faceNode != null) context.OnFaceEnd(faceNode);
+                context.OnMaterial(new MaterialNode(m.MaterialId));
+                context.OnPolymesh(m.Polymesh);
             }
         }
     }

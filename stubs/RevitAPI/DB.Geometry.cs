@@ -22,7 +22,6 @@ namespace Autodesk.Revit.DB
         public static XYZ operator -(XYZ a, XYZ b) => new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static XYZ operator -(XYZ a) => new XYZ(-a.X, -a.Y, -a.Z);
         public static XYZ operator *(XYZ a, double d) => new XYZ(a.X * d, a.Y * d, a.Z * d);
-        public static XYZ operator *(double d, XYZ a) => a * d;
         public static XYZ operator /(XYZ a, double d) => new XYZ(a.X / d, a.Y / d, a.Z / d);
         public XYZ Add(XYZ o) => this + o;
         public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
@@ -42,7 +41,6 @@ namespace Autodesk.Revit.DB
 
     public class UV
     {
-        public UV() { }
         public UV(double u, double v) { U = u; V = v; }
         public double U { get; }
         public double V { get; }
@@ -59,7 +57,6 @@ namespace Autodesk.Revit.DB
         public XYZ BasisZ { get; set; }
         public XYZ get_Basis(int i) => i == 0 ? BasisX : i == 1 ? BasisY : BasisZ;
         public static Transform Identity => new Transform(XYZ.Zero, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
-        internal double Scale => BasisX.GetLength();
         public static Transform CreateTranslation(XYZ v) => new Transform(v, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
         public static Transform CreateRotation(XYZ axis, double angle) => CreateRotationAtPoint(axis, angle, XYZ.Zero);
         public static Transform CreateRotationAtPoint(XYZ axis, double angle, XYZ point)
@@ -101,7 +98,6 @@ namespace Autodesk.Revit.DB
         // Stand-in: geometry the exporter turns into a polymesh (null for curves and faces), and its material.
         internal virtual PolymeshTopology Polymesh => null;
         internal ElementId MaterialId { get; set; } = ElementId.InvalidElementId;
-        internal virtual GeometryObject Transformed(Transform t) => this;
     }
 
     public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
@@ -112,13 +108,10 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class GeometryInstance : GeometryObject
+    // No test or example places a symbol's geometry, so nothing makes an instance.
+    public abstract class GeometryInstance : GeometryObject
     {
-        private readonly GeometryElement symbolGeometry;
-        private readonly Transform transform;
-        // Host side: the symbol's geometry placed by the transform.
-        public GeometryInstance(GeometryElement symbolGeometry, Transform transform) { this.symbolGeometry = symbolGeometry; this.transform = transform; }
-        public GeometryElement GetInstanceGeometry() => new GeometryElement(symbolGeometry.Select(g => g.Transformed(transform)));
+        public abstract GeometryElement GetInstanceGeometry();
     }
 
     public class Options
@@ -128,7 +121,7 @@ namespace Autodesk.Revit.DB
         public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
     }
 
-    public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
+    public enum ViewDetailLevel { Undefined, Medium, Fine }
 
     public abstract class Curve : GeometryObject
     {
@@ -144,34 +137,17 @@ namespace Autodesk.Revit.DB
         public XYZ Origin => start;
         public override XYZ GetEndPoint(int index) => index == 0 ? start : end;
         public override IList<XYZ> Tessellate() => new List<XYZ> { start, end };
-        internal override GeometryObject Transformed(Transform t) => new Line(t.OfPoint(start), t.OfPoint(end));
     }
 
-    public class Arc : Curve
+    // No test or example makes an arc; the add-in looks for them among a decal's edges.
+    public abstract class Arc : Curve
     {
-        private readonly XYZ center, xAxis, yAxis;
-        private readonly double radius, startAngle, endAngle;
-        private Arc(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis)
-        {
-            this.center = center; this.radius = radius; this.startAngle = startAngle; this.endAngle = endAngle; this.xAxis = xAxis.Normalize(); this.yAxis = yAxis.Normalize();
-        }
-        public static Arc Create(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis) => new Arc(center, radius, startAngle, endAngle, xAxis, yAxis);
-        private XYZ At(double a) => center + xAxis * (radius * Math.Cos(a)) + yAxis * (radius * Math.Sin(a));
-        public override XYZ GetEndPoint(int index) => At(index == 0 ? startAngle : endAngle);
-        // One point per 10 degrees of sweep, at least two segments.
-        public override IList<XYZ> Tessellate()
-        {
-            int n = Math.Max(2, (int)Math.Ceiling(Math.Abs(endAngle - startAngle) / (Math.PI / 18)));
-            return Enumerable.Range(0, n + 1).Select(i => At(startAngle + (endAngle - startAngle) * i / n)).ToList();
-        }
-        internal override GeometryObject Transformed(Transform t) => new Arc(t.OfPoint(center), radius * t.Scale, startAngle, endAngle, t.OfVector(xAxis), t.OfVector(yAxis));
     }
 
     public class CurveLoop : IEnumerable<Curve>
     {
         private readonly List<Curve> curves = new List<Curve>();
         public static CurveLoop Create(IList<Curve> curves) { CurveLoop loop = new CurveLoop(); loop.curves.AddRange(curves); return loop; }
-        public void Append(Curve curve) => curves.Add(curve);
         public IEnumerator<Curve> GetEnumerator() => curves.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -232,23 +208,10 @@ namespace Autodesk.Revit.DB
         internal override UV ParamOf(XYZ p) => new UV(XVector.DotProduct(p - Origin), YVector.DotProduct(p - Origin));
     }
 
-    // A cylinder around Axis through Origin; u is the angle from XDirection (radians), v the height along Axis.
-    public class CylindricalFace : Face
+    // No test or example makes a cylindrical face; the add-in tells them from planar ones.
+    public abstract class CylindricalFace : Face
     {
-        private readonly XYZ origin, axis, xDir, yDir;
-        private readonly double radius;
-        public CylindricalFace(XYZ origin, XYZ axis, XYZ xDirection, double radius, IEnumerable<Curve> outerLoop) : base(outerLoop)
-        {
-            this.origin = origin; this.axis = axis.Normalize(); xDir = xDirection.Normalize(); yDir = this.axis.CrossProduct(xDir); this.radius = radius;
-        }
-        public override XYZ ComputeNormal(UV uv) => xDir * Math.Cos(uv.U) + yDir * Math.Sin(uv.U);
-        public override XYZ Evaluate(UV uv) => origin + ComputeNormal(uv) * radius + axis * uv.V;
-        internal override UV ParamOf(XYZ p)
-        {
-            XYZ d = p - origin;
-            double a = Math.Atan2(yDir.DotProduct(d), xDir.DotProduct(d));
-            return new UV(a < 0 ? a + 2 * Math.PI : a, axis.DotProduct(d));
-        }
+        protected CylindricalFace(IEnumerable<Curve> outerLoop) : base(outerLoop) { }
     }
 
     public class FaceArray : IEnumerable
@@ -283,7 +246,6 @@ namespace Autodesk.Revit.DB
         // Min and Max are in the solid's own frame; Transform places them.
         public BoundingBoxXYZ GetBoundingBox() => new BoundingBoxXYZ { Min = min, Max = max, Transform = new Transform(transform) };
         public void Dispose() { }
-        internal override GeometryObject Transformed(Transform t) => new Solid(min, max, t.Multiply(transform)) { MaterialId = MaterialId };
         internal override PolymeshTopology Polymesh
         {
             get
@@ -317,7 +279,6 @@ namespace Autodesk.Revit.DB
                 return new PolymeshTopology(vertices, triangles, normals, DistributionOfNormals.OnEachFacet, null);
             }
         }
-        internal override GeometryObject Transformed(Transform t) => new Mesh(vertices.Select(t.OfPoint).ToList(), triangles, MaterialId);
     }
 
     public static class GeometryCreationUtilities

@@ -1,6 +1,6 @@
 // Stands in for the host's API, namespaces Autodesk.Revit.UI and Autodesk.Revit.UI.Selection (commands, the
 // user's documents and selection, the ribbon). Written from the add-in's callers; it is not the real product's code.
-// Button images are kept in object fields: under Mono a class with a WPF-typed field fails to load, while a
+// A button's image is kept in an object field: under Mono a class with a WPF-typed field fails to load, while a
 // property typed ImageSource fails only when called.
 using System;
 using System.Collections.Generic;
@@ -71,29 +71,24 @@ namespace Autodesk.Revit.UI
 
         public View ActiveView
         {
-            get => Document.ActiveView;
             set => Document.ActiveView = value;
         }
-
-        public View ActiveGraphicalView => Document.ActiveView;
     }
 
     public class UIControlledApplication
     {
-        private const string AddInsTab = "Add-Ins";
         private readonly List<KeyValuePair<string, List<RibbonPanel>>> tabs = new List<KeyValuePair<string, List<RibbonPanel>>>();
 
         // Host-side way in: the host's user-interface language.
         public UIControlledApplication(LanguageType language)
         {
             ControlledApplication = new ControlledApplication(language);
-            tabs.Add(new KeyValuePair<string, List<RibbonPanel>>(AddInsTab, new List<RibbonPanel>()));
         }
 
         public ControlledApplication ControlledApplication { get; }
 
-        public event EventHandler<IdlingEventArgs> Idling;
-        public event EventHandler<ViewActivatedEventArgs> ViewActivated;
+        public event EventHandler<IdlingEventArgs> Idling { add { } remove { } }
+        public event EventHandler<ViewActivatedEventArgs> ViewActivated { add { } remove { } }
 
         public void CreateRibbonTab(string tabName)
         {
@@ -104,8 +99,6 @@ namespace Autodesk.Revit.UI
             tabs.Add(new KeyValuePair<string, List<RibbonPanel>>(tabName, new List<RibbonPanel>()));
         }
 
-        public RibbonPanel CreateRibbonPanel(string panelName) => CreateRibbonPanel(AddInsTab, panelName);
-
         public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
         {
             var panel = new RibbonPanel(panelName);
@@ -113,25 +106,10 @@ namespace Autodesk.Revit.UI
             return panel;
         }
 
-        public List<RibbonPanel> GetRibbonPanels() => GetRibbonPanels(AddInsTab);
-
         public List<RibbonPanel> GetRibbonPanels(string tabName) => new List<RibbonPanel>(PanelsOf(tabName));
 
-        // Host-side ways in: the ribbon's tabs in the order made, and the host firing its events.
+        // Host-side way in: the ribbon's tabs in the order made.
         public IList<string> GetRibbonTabNames() => tabs.Select(t => t.Key).ToList();
-
-        public IdlingEventArgs RaiseIdling(UIApplication application)
-        {
-            var args = new IdlingEventArgs();
-            Idling?.Invoke(application, args);
-            return args;
-        }
-
-        public void RaiseViewActivated(UIApplication application, View previousActiveView, View currentActiveView)
-        {
-            ViewActivated?.Invoke(application,
-                new ViewActivatedEventArgs(currentActiveView?.Document, previousActiveView, currentActiveView));
-        }
 
         private List<RibbonPanel> PanelsOf(string tabName)
         {
@@ -152,11 +130,9 @@ namespace Autodesk.Revit.UI
 
         internal RibbonPanel(string name)
         {
-            Name = name;
             Title = name;
         }
 
-        public string Name { get; }
         public string Title { get; set; }
 
         public RibbonItem AddItem(RibbonItemData itemData)
@@ -168,11 +144,6 @@ namespace Autodesk.Revit.UI
             RibbonItem item = itemData.CreateItem();
             items.Add(item);
             return item;
-        }
-
-        // A separator is drawn between items; it is no item itself.
-        public void AddSeparator()
-        {
         }
 
         public IList<RibbonItem> GetItems() => new List<RibbonItem>(items);
@@ -195,27 +166,17 @@ namespace Autodesk.Revit.UI
 
     public class PushButtonData : RibbonItemData
     {
-        internal object image;
         internal object largeImage;
 
         public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
         {
-            AssemblyName = assemblyName;
             ClassName = className;
         }
 
-        public string AssemblyName { get; set; }
-        public string ClassName { get; set; }
-
-        public ImageSource Image
-        {
-            get => (ImageSource)image;
-            set => image = value;
-        }
+        public string ClassName { get; }
 
         public ImageSource LargeImage
         {
-            get => (ImageSource)largeImage;
             set => largeImage = value;
         }
 
@@ -235,34 +196,22 @@ namespace Autodesk.Revit.UI
         public string ItemText { get; set; }
         public string ToolTip { get; set; }
         public bool Visible { get; set; } = true;
-        public bool Enabled { get; set; } = true;
     }
 
     public class PushButton : RibbonItem
     {
-        private object image;
-        private object largeImage;
+        internal object largeImage;
 
         internal PushButton(PushButtonData itemData) : base(itemData)
         {
-            AssemblyName = itemData.AssemblyName;
             ClassName = itemData.ClassName;
-            image = itemData.image;
             largeImage = itemData.largeImage;
         }
 
-        public string AssemblyName { get; }
         public string ClassName { get; }
-
-        public ImageSource Image
-        {
-            get => (ImageSource)image;
-            set => image = value;
-        }
 
         public ImageSource LargeImage
         {
-            get => (ImageSource)largeImage;
             set => largeImage = value;
         }
     }
@@ -270,16 +219,9 @@ namespace Autodesk.Revit.UI
 
 namespace Autodesk.Revit.UI.Selection
 {
+    // Nothing in the stand-in selects: the user's selection is empty.
     public class Selection
     {
-        private readonly List<ElementId> ids = new List<ElementId>();
-
-        public ICollection<ElementId> GetElementIds() => new List<ElementId>(ids);
-
-        public void SetElementIds(ICollection<ElementId> elementIds)
-        {
-            ids.Clear();
-            ids.AddRange(elementIds);
-        }
+        public ICollection<ElementId> GetElementIds() => new List<ElementId>();
     }
 }

@@ -9,31 +9,16 @@ namespace Autodesk.Revit.DB.Visual
         Appearance
     }
 
-    public enum AssetPropertyType
-    {
-        Boolean,
-        Enumeration,
-        Integer,
-        Double1,
-        Double4,
-        String,
-        Distance,
-        Asset,
-        Reference
-    }
-
     public class AssetProperty
     {
         private readonly List<AssetProperty> connected = new List<AssetProperty>();
 
-        protected AssetProperty(string name, AssetPropertyType type)
+        protected AssetProperty(string name = null)
         {
             Name = name;
-            Type = type;
         }
 
         public string Name { get; }
-        public AssetPropertyType Type { get; }
         public int NumberOfConnectedProperties => connected.Count;
 
         public AssetProperty GetConnectedProperty(int index) => connected[index];
@@ -47,50 +32,42 @@ namespace Autodesk.Revit.DB.Visual
     {
         private readonly List<AssetProperty> properties = new List<AssetProperty>();
 
-        public Asset(string name, AssetType assetType = AssetType.Appearance) : base(name, AssetPropertyType.Asset)
+        public Asset(string name) : base(name)
         {
-            AssetType = assetType;
         }
-
-        public AssetType AssetType { get; }
-        public int Size => properties.Count;
-        public AssetProperty this[int index] => properties[index];
-
-        public AssetProperty Get(int index) => properties[index];
 
         public AssetProperty FindByName(string name) => properties.Find(p => p.Name == name);
 
         public void Add(AssetProperty property) => properties.Add(property);
     }
 
-    // The property types below take their value in a public constructor: the stand-in's host-side way in.
+    // The property types below take their value in a public constructor: the stand-in's host-side way in. No test
+    // builds a Boolean or an Enum one, so those two have none.
     public class AssetPropertyBoolean : AssetProperty
     {
-        public AssetPropertyBoolean(string name, bool value) : base(name, AssetPropertyType.Boolean) { Value = value; }
         public bool Value { get; }
     }
 
     public class AssetPropertyInteger : AssetProperty
     {
-        public AssetPropertyInteger(string name, int value) : base(name, AssetPropertyType.Integer) { Value = value; }
+        public AssetPropertyInteger(string name, int value) : base(name) { Value = value; }
         public int Value { get; }
     }
 
     public class AssetPropertyEnum : AssetProperty
     {
-        public AssetPropertyEnum(string name, int value) : base(name, AssetPropertyType.Enumeration) { Value = value; }
         public int Value { get; }
     }
 
     public class AssetPropertyDouble : AssetProperty
     {
-        public AssetPropertyDouble(string name, double value) : base(name, AssetPropertyType.Double1) { Value = value; }
+        public AssetPropertyDouble(string name, double value) : base(name) { Value = value; }
         public double Value { get; }
     }
 
     public class AssetPropertyString : AssetProperty
     {
-        public AssetPropertyString(string name, string value) : base(name, AssetPropertyType.String) { Value = value; }
+        public AssetPropertyString(string name, string value) : base(name) { Value = value; }
         public string Value { get; }
     }
 
@@ -98,7 +75,7 @@ namespace Autodesk.Revit.DB.Visual
     {
         private readonly ForgeTypeId unit;
 
-        public AssetPropertyDistance(string name, double value, ForgeTypeId unit) : base(name, AssetPropertyType.Distance)
+        public AssetPropertyDistance(string name, double value, ForgeTypeId unit) : base(name)
         {
             Value = value;
             this.unit = unit;
@@ -112,7 +89,7 @@ namespace Autodesk.Revit.DB.Visual
     // Holds no value of its own, only connected assets (e.g. a cutout image).
     public class AssetPropertyReference : AssetProperty
     {
-        public AssetPropertyReference(string name) : base(name, AssetPropertyType.Reference) { }
+        public AssetPropertyReference(string name) : base(name) { }
     }
 
     // A colour as red, green, blue, alpha, each 0..1.
@@ -121,15 +98,12 @@ namespace Autodesk.Revit.DB.Visual
         private readonly double[] values;
 
         public AssetPropertyDoubleArray4d(string name, double red, double green, double blue, double alpha = 1.0)
-            : base(name, AssetPropertyType.Double4)
+            : base(name)
         {
             values = new[] { red, green, blue, alpha };
         }
 
         public IList<double> GetValueAsDoubles() => new List<double>(values);
-
-        public Color GetValueAsColor() =>
-            new Color((byte)(values[0] * 255), (byte)(values[1] * 255), (byte)(values[2] * 255));
     }
 
     // Schema property names, as the assets key them.
@@ -330,13 +304,13 @@ namespace Autodesk.Revit.DB.Visual
 
     // Enumerated values of the schema properties above.
     public enum HardwoodFinishType { Gloss = 0, Semigloss = 1, Satin = 2, Unfinished = 3 }
-    public enum HardwoodImperfectionsType { None = 0, Automatic = 1, Custom = 2 }
-    public enum HardwoodTintEnabledType { NoColor = 0, ColorChoice = 1 }
+    public enum HardwoodImperfectionsType { Custom = 2 }
+    public enum HardwoodTintEnabledType { ColorChoice = 1 }
     public enum MasonryCMUPatternType { None = 0, Custom = 1 }
-    public enum MetalPatternType { None = 0, Knurl = 1, DiamondPlate = 2, CheckerPlate = 3, Custom = 4 }
+    public enum MetalPatternType { Custom = 4 }
     public enum PlasticvinylBumpType { None = 0, Custom = 1 }
     public enum PlasticvinylPatternType { None = 0, Custom = 1 }
-    public enum SolidglassBumpEnableType { None = 0, Rippled = 1, Wavy = 2, Custom = 3 }
-    public enum StoneBumpType { None = 0, Polishedgranite = 1, Stonewall = 2, Glossymarble = 3, Custom = 4 }
+    public enum SolidglassBumpEnableType { Custom = 3 }
+    public enum StoneBumpType { Custom = 4 }
     public enum StonePatternType { None = 0, Custom = 1 }
 }

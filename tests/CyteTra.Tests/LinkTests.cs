@@ -71,6 +71,29 @@ namespace CyteTra.Tests
             Assert.Equal(new[] { "Cam A", "Cam B" }, lines.Where(l => l.StartsWith("scene\t")).Select(l => l.Split('\t')[2]));
         }
 
+        // Camera On/Off and the camera after a sync: a perspective view's camera reaches the renderer in centimetres,
+        // relative to the base point, with Y negated; an unchanged camera is not sent again, a moved one is.
+        [Fact]
+        public unsafe void TheCameraGoesToTheRendererInTheBasePointFrameOnlyWhenItMoves()
+        {
+            void* model = PluginStatus.GetModelPtr(false);
+            BasePoint.GetProjectBasePoint(doc).Position = new XYZ(1, 2, 0);
+            view.SetOrientation(new ViewOrientation3D(new XYZ(11, 12, 3), XYZ.BasisZ, XYZ.BasisY));
+            ExportContextGetCameraInfo.ActiveView = view;
+
+            ExportContextGetCameraInfo.SyncCameraStatus(true);
+            Assert.Equal(new[] { 304.8, -304.8, 91.44, 0, -30.48, 0, 0, 0, 30.48, 90 }, Camera(model), new RoundedEquality());
+
+            // A camera the renderer got otherwise stays while the view's camera is unchanged.
+            D5Plugin.SendCameraTransformFov(model, new float[10], 0);
+            ExportContextGetCameraInfo.SyncCameraStatus();
+            Assert.Equal(new double[10], Camera(model));
+
+            view.SetOrientation(new ViewOrientation3D(new XYZ(1, 2, 3), XYZ.BasisZ, XYZ.BasisY));
+            ExportContextGetCameraInfo.SyncCameraStatus();
+            Assert.Equal(new[] { 0, 0, 91.44 }, Camera(model).Take(3), new RoundedEquality());
+        }
+
         // What a sync removes from the renderer: a deleted element's nodes, and for a deleted link every node
         // sent for the elements inside it; other nodes stay.
         [Fact]
@@ -110,6 +133,17 @@ namespace CyteTra.Tests
             D5Plugin.D5BeginNodeHint(model, meshId, null, 1, meshId);
             D5Plugin.D5EndNode(model);
             PluginStatus.AddToMeshDatabase(elementId, meshId);
+        }
+
+        private static unsafe double[] Camera(void* model)
+        {
+            return Saved(model).Single(l => l.StartsWith("camera\t")).Split('\t')[2].Split(' ').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        }
+
+        private class RoundedEquality : System.Collections.Generic.IEqualityComparer<double>
+        {
+            public bool Equals(double x, double y) => Math.Abs(x - y) < 1e-3;
+            public int GetHashCode(double value) => 0;
         }
 
         private static unsafe string[] Saved(void* model)
