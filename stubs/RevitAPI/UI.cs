@@ -1,7 +1,7 @@
 // Stands in for the host's API, namespaces Autodesk.Revit.UI and Autodesk.Revit.UI.Selection (commands, the
 // user's documents and selection, the ribbon). Written from the add-in's callers; it is not the real product's code.
-// A button's image is kept in an object field: under Mono a class with a WPF-typed field fails to load, while a
-// property typed ImageSource fails only when called.
+// Button images are not kept, since nothing reads them back; the image properties are typed ImageSource but hold
+// no field of that type, since under Mono a class with a WPF-typed field fails to load.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -166,8 +166,6 @@ namespace Autodesk.Revit.UI
 
     public class PushButtonData : RibbonItemData
     {
-        internal object largeImage;
-
         public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
         {
             ClassName = className;
@@ -177,7 +175,7 @@ namespace Autodesk.Revit.UI
 
         public ImageSource LargeImage
         {
-            set => largeImage = value;
+            set { }
         }
 
         internal override RibbonItem CreateItem() => new PushButton(this);
@@ -200,19 +198,16 @@ namespace Autodesk.Revit.UI
 
     public class PushButton : RibbonItem
     {
-        internal object largeImage;
-
         internal PushButton(PushButtonData itemData) : base(itemData)
         {
             ClassName = itemData.ClassName;
-            largeImage = itemData.largeImage;
         }
 
         public string ClassName { get; }
 
         public ImageSource LargeImage
         {
-            set => largeImage = value;
+            set { }
         }
     }
 }

@@ -927,16 +927,8 @@ namespace BIM.CyteTra
                                     // document's Lighting Fixtures name are kept.
                                     if (!(islight && currentfilteredID.Category.Name != IsForbiddenCategory("Lighting Fixtures")))
                                     {
-                                        // A proxy needs a family instance with a point location
-                                        // that is not an in-place family.
-                                        if (isProxyCompatible)
-                                        {
-                                            FamilyInstance currentFamily = CurrentDocument.GetElement(cat) as FamilyInstance;
-                                            LocationPoint locP = currentFamily?.Location as LocationPoint;
-                                            bool isEditableLaterally = currentFamily != null && currentFamily.Symbol.Family.IsInPlace;
-                                            if (currentFamily == null || locP == null || isEditableLaterally)
-                                                continue;
-                                        }
+                                        if (isProxyCompatible && !CanBeProxy(currentfilteredID))
+                                            continue;
                                         D5AfilteredElementIds.Add(cat);
                                     }
                                 }
@@ -950,6 +942,14 @@ namespace BIM.CyteTra
             }
             catch { }
             return false;
+        }
+
+        /// <summary>
+        /// A proxy needs a family instance with a point location that is not an in-place family.
+        /// </summary>
+        public static bool CanBeProxy(Element element)
+        {
+            return element is FamilyInstance family && family.Location is LocationPoint && !family.Symbol.Family.IsInPlace;
         }
 
         /// <summary>

@@ -222,8 +222,7 @@ namespace BIM.CyteTra
         /// <summary>
         /// 3: the selected instances; 1: the instances in the view of the selected types; 2: the
         /// elements in the view of the selected categories. While D5AcalculateLocalOrigin is set,
-        /// 1 and 2 keep only what DetectSelection lets through for a proxy: family instances with
-        /// a point location that are not in-place.
+        /// 1 and 2 keep only what DetectSelection lets through for a proxy (PluginStatus.CanBeProxy).
         /// </summary>
         static List<ElementId> GetGroupElementIds(Document doc, View3D view3d, int mode)
         {
@@ -234,7 +233,7 @@ namespace BIM.CyteTra
             IEnumerable<Element> elementsInView = new FilteredElementCollector(doc, view3d.Id).WhereElementIsNotElementType().ToElements();
             if (PluginStatus.D5AcalculateLocalOrigin)
             {
-                elementsInView = elementsInView.Where(e => e is FamilyInstance f && f.Location is LocationPoint && !f.Symbol.Family.IsInPlace);
+                elementsInView = elementsInView.Where(PluginStatus.CanBeProxy);
             }
             if (mode == 1)
             {
