@@ -58,7 +58,7 @@ namespace BIM.CyteTra
                     {
                         ZipArchiveEntry newAddinFile = archive.GetEntry(RevitVersionNumber+ "/CyteTra.addin");
                         IEnumerable<ZipArchiveEntry> entries = archive.Entries.Where(currEntry => currEntry.FullName.Contains(RevitVersionNumber + "/CyteTra/") 
-                        && currEntry.Name != "D5_Shell.dll");
+                        && currEntry.Name != "D5_Shell.dll" && currEntry.Name != "");
 
                         newAddinFile.ExtractToFile(Path.Combine(AddinFolderPath, newAddinFile.Name));
                         foreach (ZipArchiveEntry fileData in entries)

@@ -57,7 +57,8 @@ namespace Autodesk.Revit.DB
         public string Title { get; }
         public string PathName { get; }
         public bool IsFamilyDocument { get; }
-        public bool IsLinked { get; }
+        // Host side: settable, for a document loaded as a link.
+        public bool IsLinked { get; set; }
         public Autodesk.Revit.ApplicationServices.Application Application { get; set; }
         public View ActiveView { get; set; }
 

@@ -20,9 +20,10 @@ namespace CyteTra.Tests
     public class ExportTests
     {
         // A Hardwood asset through the extractor: the stain replaces the wood colour, the finish sets roughness,
-        // and a custom relief amount is read in the host's -10…10 range.
+        // and a custom relief amount is read in the host's -10…10 range. Water keeps its type and its opacity,
+        // and an asset without some of the maps its handler reads still gives its colour.
         [Fact]
-        public void HardwoodTakesItsStainFinishAndRelief()
+        public void AssetsGiveTheirColourFinishReliefAndType()
         {
             Asset asset = new Asset("HardwoodSchema");
             asset.Add(new AssetPropertyDoubleArray4d(Hardwood.HardwoodColor, 0.6, 0.4, 0.2));
@@ -54,6 +55,17 @@ namespace CyteTra.Tests
             Assert.Equal(0.6f, MaterialExtractor.BumpAmount, 4);
             Assert.Equal(bumpFile, MaterialExtractor.BumpTexturePath);
             File.Delete(bumpFile);
+
+            Asset water = new Asset("WaterSchema");
+            water.Add(new AssetPropertyInteger(Water.WaterType, 0));
+            Assert.True(MaterialExtractor.Extract(new Material("Pool", new Color(0, 0, 0)), water.Name, water, false));
+            Assert.Equal(D5MaterialType.MT_WATER, MaterialExtractor.d5MaterialType);
+            Assert.Equal(0.6f, MaterialExtractor.Opacity);
+
+            Asset generic = new Asset("GenericSchema");
+            generic.Add(new AssetPropertyDoubleArray4d(Generic.GenericDiffuse, 0.2, 0.4, 0.8));
+            Assert.True(MaterialExtractor.Extract(new Material("Plain", new Color(0, 0, 0)), generic.Name, generic, false));
+            Assert.Equal(new byte[] { 51, 102, 204, 255 }, MaterialExtractor.DiffuseColor);
         }
 
         // A decal is clipped to its face and triangulated; a later decal keeps only what earlier ones left
@@ -61,6 +73,11 @@ namespace CyteTra.Tests
         [Fact]
         public void DecalsAreClippedToTheFaceAndNeverOverlap()
         {
+            // The face's corners come once each and in order, whichever way its edges run.
+            XYZ[] c = { XYZ.Zero, new XYZ(2, 0, 0), new XYZ(2, 2, 0), new XYZ(0, 2, 0) };
+            PlanarFace square = new PlanarFace(XYZ.Zero, XYZ.BasisX, XYZ.BasisY, new Curve[] { Line.CreateBound(c[0], c[1]), Line.CreateBound(c[1], c[2]), Line.CreateBound(c[3], c[2]), Line.CreateBound(c[3], c[0]) });
+            Assert.Equal(c.Select(p => (p.X, p.Y)), PlanarDecalHelper.GetFacePolygon(square).Select(p => (p.X, p.Y)));
+
             List<IntPoint> face = Square(0, 0, 2);
             List<List<IntPoint>> covered = new List<List<IntPoint>>();
 

@@ -41,7 +41,7 @@ namespace CyteTra.Tests
         }
 
         [Fact]
-        public void StopEndsTheLinkAndEmptiesItsCaches()
+        public unsafe void StopEndsTheLinkAndEmptiesItsCaches()
         {
             AppRevit.CameraOn = true;
             PluginStatus.ElementCacheAdd(new[] { new ElementId(5) });
@@ -53,6 +53,8 @@ namespace CyteTra.Tests
 
             Assert.False(AppRevit.LinkOn);
             Assert.False(AppRevit.CameraOn);
+            // The freed sessions are not handed out, nor freed again.
+            Assert.True(PluginStatus.GetModelPtr(false) == null && PluginStatus.GetModelPtr(true) == null);
             Assert.Empty(PluginStatus.AllowedElements);
             Assert.Empty(PluginStatus.LiveElementIds);
             Assert.Empty(PluginStatus.LiveMaterialIds);
@@ -72,17 +74,24 @@ namespace CyteTra.Tests
         }
 
         // Camera On/Off and the camera after a sync: a perspective view's camera reaches the renderer in centimetres,
-        // relative to the base point, with Y negated; an unchanged camera is not sent again, a moved one is.
+        // relative to the base point, with Y negated, with its field of view; an unchanged camera is not sent again,
+        // a moved one is. An orthographic view, before any perspective view has given a field of view, sends none.
         [Fact]
         public unsafe void TheCameraGoesToTheRendererInTheBasePointFrameOnlyWhenItMoves()
         {
             void* model = PluginStatus.GetModelPtr(false);
+            typeof(ExportContextGetCameraInfo).GetProperty("FOV", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            ExportContextGetCameraInfo.ActiveView = AppRevit.GetAll3DView(doc).Single(v => !v.IsPerspective);
+            ExportContextGetCameraInfo.SyncCameraStatus();
+            Assert.DoesNotContain(Saved(model), l => l.StartsWith("camera\t"));
+
             BasePoint.GetProjectBasePoint(doc).Position = new XYZ(1, 2, 0);
             view.SetOrientation(new ViewOrientation3D(new XYZ(11, 12, 3), XYZ.BasisZ, XYZ.BasisY));
             ExportContextGetCameraInfo.ActiveView = view;
 
             ExportContextGetCameraInfo.SyncCameraStatus(true);
-            Assert.Equal(new[] { 304.8, -304.8, 91.44, 0, -30.48, 0, 0, 0, 30.48, 90 }, Camera(model), new RoundedEquality());
+            // The stand-in's views have extent 1 at distance 1: a field of view of 2 * atan(1 / 2).
+            Assert.Equal(new[] { 304.8, -304.8, 91.44, 0, -30.48, 0, 0, 0, 30.48, 53.1301 }, Camera(model), new RoundedEquality());
 
             // A camera the renderer got otherwise stays while the view's camera is unchanged.
             D5Plugin.SendCameraTransformFov(model, new float[10], 0);

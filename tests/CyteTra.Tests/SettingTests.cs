@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
 using BIM.CyteTra;
+using BIM.CyteTra.Common;
 using Xunit;
+using Application = Autodesk.Revit.ApplicationServices.Application;
 
 namespace CyteTra.Tests
 {
@@ -51,6 +56,32 @@ namespace CyteTra.Tests
                 Setting.GetExcludedCategories(Setting.Config.Export).Clear();
                 directoryName.SetValue(null, oldDirectory);
                 Directory.Delete(folder, true);
+            }
+        }
+
+        // The dialogs' category list: the model categories shown in the active 3D view and in each linked
+        // model's 3D view (a linked model has no active view), each once.
+        [Fact]
+        public void TheCategoryListHoldsTheLinkedModelsCategories()
+        {
+            Document host = new Document("Host", "/tmp/Host.rvt");
+            host.ActiveView = host.AddElement(new View3D("3D"));
+            host.AddElement(new Element { Category = Category.GetCategory(host, BuiltInCategory.OST_Planting) });
+            Document linked = new Document("Linked", "/tmp/Linked.rvt") { IsLinked = true };
+            linked.AddElement(new View3D("3D"));
+            linked.AddElement(new Element { Category = Category.GetCategory(linked, BuiltInCategory.OST_LightingFixtures) });
+            linked.AddElement(new Element { Category = Category.GetCategory(linked, BuiltInCategory.OST_Planting) });
+            Application app = new Application();
+            app.AddDocument(linked);
+            PluginStatus.CurrentUIApplication = new UIApplication(app, host);
+            try
+            {
+                List<string> categories = CategoryScanner.ScanLinked(app, PluginStatus.CurrentUIDocument, host);
+                Assert.Equal(new[] { "Lighting Fixtures", "Planting" }, categories.OrderBy(c => c));
+            }
+            finally
+            {
+                PluginStatus.CurrentUIApplication = null;
             }
         }
     }

@@ -35,6 +35,8 @@ namespace CyteTra.Tests
                 string package = Path.Combine(addinFolder, "d5_update_temp.zip");
                 using (ZipArchive zip = ZipFile.Open(package, ZipArchiveMode.Create))
                 {
+                    // A folder entry, as most zip tools write one, holds no file.
+                    zip.CreateEntry("2024/CyteTra/");
                     Add(zip, "2024/CyteTra.addin", "new addin");
                     Add(zip, "2024/CyteTra/CyteTra.dll", "new build");
                     Add(zip, "2024/CyteTra/new-only.txt", "new");

@@ -117,7 +117,8 @@ namespace BIM.CyteTra
 
         private ExportContext(Autodesk.Revit.ApplicationServices.Application revitApp, UIDocument uidocument, string fileName, ExportType exportType)
         {
-
+            // A new export starts uncancelled; an empty selection below cancels it again.
+            IsCancelled = false;
             this.exportedDocument = uidocument.Document;
             this.fileName = fileName;
             // Identity at the bottom keeps Peek valid outside any instance or link.
@@ -178,15 +179,15 @@ namespace BIM.CyteTra
             this.currentPolymeshIndex = 0;
             // The native model created here is destroyed in Finish after it is sent or saved.
             model = D5Plugin.CreateModel();
-            IsCancelled = false;
             return true;
         }
 
         public unsafe void Finish()
         {
-            // Once cancelled, nothing is sent or saved.
+            // Once cancelled, nothing is sent or saved, and the model is destroyed.
             if (IsCancelled)
             {
+                D5Plugin.DestroyModel(model);
                 return;
             }
 
@@ -207,6 +208,7 @@ namespace BIM.CyteTra
                     D5Plugin.ReloadDll();
                     return;
                 }
+                D5Plugin.DestroyModel(model);
             }
             else if (this.exportType == ExportType.SaveToFile)
             {
@@ -424,9 +426,9 @@ namespace BIM.CyteTra
             {
                 return RenderNodeAction.Skip;
             }
-            // When allowedElements is set, the elements in it are skipped. When it is null, this
-            // test skips nothing.
-            if (allowedElements != null && allowedElements.Contains(elementId))
+            // When allowedElements is set, only the elements in it are exported. When it is null,
+            // this test skips nothing.
+            if (allowedElements != null && !allowedElements.Contains(elementId))
             {
                 return RenderNodeAction.Skip;
             }
@@ -453,9 +455,9 @@ namespace BIM.CyteTra
                 return RenderNodeAction.Skip;
             }
 
-            if (this.exportType == ExportType.Sync && element.Category != null)
+            if (this.exportType == ExportType.Sync)
             {
-                if (!Setting.ShouldExportCategory(Setting.Config.Sync, element.Category.Name))
+                if (element.Category != null && !Setting.ShouldExportCategory(Setting.Config.Sync, element.Category.Name))
                 {
                     return RenderNodeAction.Skip;
                 }

@@ -112,6 +112,9 @@ namespace BIM.CyteTra
                 shouldDetectFOV = false;
                 UpdateCameraInfo();
             }
+            // No perspective view has given a FOV yet, so there is no camera to send.
+            if (FOV == null)
+                return null;
 
             var fov = FOV.Value;
             var viewOrientation = activeView.GetOrientation();
@@ -132,7 +135,7 @@ namespace BIM.CyteTra
                 (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(UpVec.X),
                 (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(UpVec.Y),
                 (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(UpVec.Z),
-                90
+                fov
             };
             return mat;
         }

@@ -117,6 +117,7 @@ namespace BIM.CyteTra
 			bool canFindValidCategory = false;
 			foreach (Element e in elements)
 			{
+				if (e.Category is null) continue;
 				directShapeCategoryId = e.Category.Id;
 				if (DirectShape.IsValidCategoryId(directShapeCategoryId, doc))
 				{
@@ -270,15 +271,6 @@ namespace BIM.CyteTra
 			BaseType origBasePointType = Setting.BasePointType;
 			bool origCaptureColors = Setting.CaptureColorFilters;
 
-			if (AppRevit.LinkOn)
-			{
-				Setting.GroupByAsset = Setting.GroupByAssetRecord;
-				Setting.ConsistentColors = Setting.ConsistentColorsRecord;
-				Setting.MeshSmoothness = Setting.MeshSmoothnessRecord;
-				Setting.BasePointType = Setting.BasePointTypeRecord;
-				Setting.CaptureColorFilters = Setting.CaptureColorFiltersRecord;
-			}
-
 			if (Setting.IsExportSelected)
 			{
 				ctx.allowedElements = PluginStatus.CurrentUIDocument.Selection.GetElementIds();
@@ -287,6 +279,15 @@ namespace BIM.CyteTra
 					WarningFormWpf.Toggle(StringRes.NoSelectionFound);
 					return;
 				}
+			}
+
+			if (AppRevit.LinkOn)
+			{
+				Setting.GroupByAsset = Setting.GroupByAssetRecord;
+				Setting.ConsistentColors = Setting.ConsistentColorsRecord;
+				Setting.MeshSmoothness = Setting.MeshSmoothnessRecord;
+				Setting.BasePointType = Setting.BasePointTypeRecord;
+				Setting.CaptureColorFilters = Setting.CaptureColorFiltersRecord;
 			}
 
 			AppRevit.CustomExport(ctx, view, true);
@@ -727,9 +728,9 @@ namespace BIM.CyteTra
 					{
 						if (PluginStatus.D5AgroupFolder is not null && correctedD5Apoint is not null)
 						{
-							// The normal goes through the same inverse transform as the positions
-							// and is then re-normalized.
-							XYZ normal2 = transform.Inverse.OfPoint(item).Normalize();
+							// The normal goes through the same inverse transform as the positions,
+							// as a direction without the translation, and is then re-normalized.
+							XYZ normal2 = transform.Inverse.OfVector(item).Normalize();
 							trian_normalData[trian_normal_curr_index++] = (float)normal2.X;
 							trian_normalData[trian_normal_curr_index++] = (float)normal2.Y;
 							trian_normalData[trian_normal_curr_index++] = (float)normal2.Z;
@@ -1030,7 +1031,7 @@ namespace BIM.CyteTra
 			{
 				// Elements inside a link are registered under the outermost link instance (the
 				// bottom of the stack).
-				PluginStatus.AddLink(linkedElementStack.First(), elementIdStr);
+				PluginStatus.AddLink(linkedElementStack.Last(), elementIdStr);
 			}
 
 			if (Setting.ShouldUseNaiveDecal && IsDecal(element))
@@ -2211,7 +2212,7 @@ namespace BIM.CyteTra
 					matId = name;
 				}
 
-				int numTri = uvIdxsAllArr.Length / 2;
+				int numTri = uvIdxsAllArr.Length / 3;
 
 				D5Plugin.D5BeginNodeHint(model, meshId, transformData, numTri, meshId);
 				D5Plugin.MaxAddTriangles(model, PluginStatus.UseMaterialV2NameAsId ? name : matId, numTri, final_trian_posDataMega, null, final_trian_uvDataMega, CoordOrder.XYZ);
@@ -2389,7 +2390,7 @@ namespace BIM.CyteTra
 				matId = name;
 			}
 
-			int numTri = trian_ind_data.Length / 2;
+			int numTri = trian_ind_data.Length / 3;
 
 			D5Plugin.D5BeginNodeHint(model, meshId, transformData, numTri, meshId);
 			D5Plugin.MaxAddTriangles(model, PluginStatus.UseMaterialV2NameAsId ? name : matId, numTri, final_trian_posData, null, final_trian_uvData, CoordOrder.XYZ);
@@ -2588,7 +2589,7 @@ namespace BIM.CyteTra
 				matId = name;
 			}
 
-			int numTri = trian_ind_data.Length / 2;
+			int numTri = trian_ind_data.Length / 3;
 
 			D5Plugin.D5BeginNodeHint(model, meshId, transformData, numTri, meshId);
 			D5Plugin.MaxAddTriangles(model, PluginStatus.UseMaterialV2NameAsId ? name : matId, numTri, final_trian_posData, null, final_trian_uvData, CoordOrder.XYZ);

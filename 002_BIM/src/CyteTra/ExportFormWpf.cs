@@ -308,10 +308,11 @@ namespace BIM.CyteTra
 
         private void meshSmoothnessText_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // The typed text is appended to the current text and checked as a whole. For example,
-            // "1" then "5" gives "15", which is accepted, but "1" then "6" gives "16", which is
-            // rejected.
-            e.Handled = !allowedSmoothnessValue.Contains((sender as TextBox).Text + e.Text);
+            // The typed text takes the place of the selection at the caret, and the result is
+            // checked as a whole. For example, "1" then "5" gives "15", which is accepted, but "1"
+            // then "6" gives "16", which is rejected.
+            var box = sender as TextBox;
+            e.Handled = !allowedSmoothnessValue.Contains(box.Text.Remove(box.SelectionStart, box.SelectionLength).Insert(box.SelectionStart, e.Text));
         }
 
     }

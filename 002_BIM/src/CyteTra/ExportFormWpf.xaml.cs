@@ -309,11 +309,11 @@ namespace BIM.CyteTra
 
         private void meshSmoothnessText_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Accepts a keystroke only if the current text with the new characters appended is a
-            // whole number from 1 to 15. For example, "1" then "5" gives "15" and is accepted, but
-            // "1" then "6" gives "16" and is rejected. The check always appends at the end,
-            // whatever the caret position or selection.
-            e.Handled = !allowedSmoothnessValue.Contains((sender as System.Windows.Controls.TextBox).Text+e.Text);
+            // Accepts a keystroke only if the current text with the new characters in place of the
+            // selection at the caret is a whole number from 1 to 15. For example, "1" then "5"
+            // gives "15" and is accepted, but "1" then "6" gives "16" and is rejected.
+            var box = sender as System.Windows.Controls.TextBox;
+            e.Handled = !allowedSmoothnessValue.Contains(box.Text.Remove(box.SelectionStart, box.SelectionLength).Insert(box.SelectionStart, e.Text));
         }
     }
 

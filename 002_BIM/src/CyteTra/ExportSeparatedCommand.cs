@@ -52,9 +52,12 @@ namespace BIM.CyteTra
                 AppRevit.SetActiveView(uiapp.ActiveUIDocument, activeView);
 
                 ExportSeparatedFormWpf ESW = new ExportSeparatedFormWpf(PluginStatus.CurrentServiceApplication, commandData.Application.ActiveUIDocument);
-                // The dialog result is ignored, so the command returns Succeeded whether the user
-                // confirmed or closed it.
-                ESW.ShowDialog();
+                // The export buttons run their own exports and close the dialog; a confirmed dialog
+                // exports the view to the chosen file, as the Export command does.
+                if (ESW.ShowDialog().GetValueOrDefault())
+                {
+                    ExportContextMain.ExecuteExport(activeView, ESW.ExportPath);
+                }
 
                 #region catch
                 return Result.Succeeded;

@@ -340,10 +340,12 @@ namespace BIM.CyteTra
 
         private void meshSmoothnessText_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Input is accepted only if the current text plus the typed text is one of "1" to
-            // "15". For example, "1" then "5" gives "15" and is kept, while "1" then "6" gives
-            // "16" and is rejected. A leading "0" is always rejected.
-            e.Handled = !allowedSmoothnessValue.Contains((sender as System.Windows.Controls.TextBox).Text + e.Text);
+            // Input is accepted only if the current text with the typed text in place of the
+            // selection at the caret is one of "1" to "15". For example, "1" then "5" gives "15"
+            // and is kept, while "1" then "6" gives "16" and is rejected. A leading "0" is always
+            // rejected.
+            var box = sender as System.Windows.Controls.TextBox;
+            e.Handled = !allowedSmoothnessValue.Contains(box.Text.Remove(box.SelectionStart, box.SelectionLength).Insert(box.SelectionStart, e.Text));
         }
     }
 }

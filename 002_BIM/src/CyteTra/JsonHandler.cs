@@ -11,6 +11,8 @@ namespace BIM.CyteTra
     /// </summary>
     internal static class JsonHandler
     {
+        // One generator for every call, so placements written in quick succession get different scales.
+        private static readonly Random randGenerator = new Random();
         /// <summary>
         /// Each model folder must hold a position.json; it is parsed and then deleted, so a second
         /// call on the same folders fails on the missing file.
@@ -92,9 +94,6 @@ namespace BIM.CyteTra
             {
                 var minRand = 0.5;
                 var maxRand = 1.5;
-                // A new Random per call is seeded from the clock, so calls in quick succession can
-                // get the same scale.
-                var randGenerator = new Random();
                 // Scale is uniform on all three axes and lies in [0.5, 1.5); for example
                 // NextDouble 0.25 gives 0.25 * 1.0 + 0.5 = 0.75.
                 randScale = randGenerator.NextDouble() * (maxRand - minRand) + minRand;

@@ -489,18 +489,18 @@ namespace BIM.CyteTra
                 }
 
                 // In this branch any partial opacity from a handler, such as 0.5 for glazing or
-                // 0.85 for solid glass, drops to 0 and roughness to 0. The consistent-colour
-                // branch keeps its computed opacity.
-                if (Opacity < 1)
+                // 0.85 for solid glass, drops to 0 and roughness to 0; water keeps its own. The
+                // consistent-colour branch keeps its computed opacity.
+                if (Opacity < 1 && d5MaterialType != D5MaterialType.MT_WATER)
                 {
                     Opacity = 0;
                     Roughness = 0;
                 }
             }
 
-            // Opacity below 1 gives the opacity type only for materials that do not glow. The mask
-            // check below runs later and replaces it with the UV type.
-            if (Opacity < 1 && EmissiveStrength == 0)
+            // Opacity below 1 gives the opacity type only for materials that do not glow and are
+            // not water. The mask check below runs later and replaces it with the UV type.
+            if (Opacity < 1 && EmissiveStrength == 0 && d5MaterialType != D5MaterialType.MT_WATER)
             {
                 d5MaterialType = D5MaterialType.MT_OPACITY;
             }
@@ -848,7 +848,7 @@ namespace BIM.CyteTra
             var propByName = GetAssetProperty(propName);
             // An unconnected property returns null, so callers fall back to the plain value. Only
             // the first connected asset is examined.
-            if (propByName.NumberOfConnectedProperties == 0)
+            if (propByName == null || propByName.NumberOfConnectedProperties == 0)
             {
                 return null;
             }
@@ -1597,7 +1597,7 @@ namespace BIM.CyteTra
                                     DiffuseColor = new byte[4] { 58, 58, 58, 255 };
                                     break;
                                 case 3:
-                                    DiffuseColor = new byte[4] { 58, 58, 58, 58 };
+                                    DiffuseColor = new byte[4] { 58, 58, 58, 255 };
                                     break;
                                 case 4:
                                     DiffuseColor = new byte[4] { 112, 112, 82, 255 };

@@ -61,22 +61,21 @@ namespace BIM.CyteTra
         {
             List<XYZ> allVertices = new List<XYZ>();
 
-            var edges = face.EdgeLoops.get_Item(0).Cast<Edge>().Select(a => a.AsCurve());
+            var edges = face.EdgeLoops.get_Item(0).Cast<Edge>().Select(a => a.AsCurve()).ToList();
+            Curve previous = edges.Last();
             foreach (var edge in edges)
             {
                 // Eliminate duplicate vertices that may happen due to non-3D edges
                 XYZ endpoint = edge.GetEndPoint(0);
-                foreach (XYZ v in allVertices)
+                // Each corner is the point that an edge shares (within 0.001) with the edge before
+                // it in the loop, the last edge for the first one. If its start point is not
+                // shared, its end point is used instead. This keeps each corner once, whichever way
+                // the edges run.
+                if (previous.GetEndPoint(0).DistanceTo(endpoint) >= 0.001 && previous.GetEndPoint(1).DistanceTo(endpoint) >= 0.001)
                 {
-                    // If an edge's start point is within 0.001 of a vertex already collected, its
-                    // end point is used instead. This keeps each corner once, whichever way the
-                    // edges run.
-                    if (v.DistanceTo(endpoint) < 0.001)
-                    {
-                        endpoint = edge.GetEndPoint(1);
-                        break;
-                    }
+                    endpoint = edge.GetEndPoint(1);
                 }
+                previous = edge;
                 allVertices.Add(endpoint);
             }
             return allVertices.ToArray();

@@ -228,14 +228,14 @@ namespace BIM.CyteTra
         }
 
         /// <summary>
-        /// The char buffer is copied to unmanaged memory and read back as ANSI, and the temporary
-        /// allocation is freed right away.
+        /// The char buffer is copied to unmanaged memory and read back in the same platform
+        /// encoding, and the temporary allocation is freed right away.
         /// </summary>
         public static void GetMacCID()
         {
             D5Plugin.D5GetCid(cidMAC, 33);
             IntPtr cidMacPtr = Marshal.StringToHGlobalAuto(new String(cidMAC));
-            cidMACstring = Marshal.PtrToStringAnsi(cidMacPtr);
+            cidMACstring = Marshal.PtrToStringAuto(cidMacPtr);
             Marshal.FreeHGlobal(cidMacPtr);
         }
         /// <summary>
@@ -252,12 +252,14 @@ namespace BIM.CyteTra
                       if (D5Plugin.HasConnected((void*)model))
                           D5Plugin.DisConnect((void*)model);
                       D5Plugin.DestroySession((void*)model);
+                      model = System.IntPtr.Zero;
                   }
                   if (modelExtra != System.IntPtr.Zero)
                   {
                       if (D5Plugin.HasConnected((void*)modelExtra))
                           D5Plugin.DisConnect((void*)modelExtra);
                       D5Plugin.DestroySession((void*)modelExtra);
+                      modelExtra = System.IntPtr.Zero;
                   }
                 }
             }

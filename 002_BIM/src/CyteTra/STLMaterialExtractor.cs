@@ -425,7 +425,7 @@ namespace BIM.CyteTra
 		{
 			var prop = GetAssetProperty(propName);
 			// Only the first connected property is examined.
-			if (prop.NumberOfConnectedProperties == 0)
+			if (prop == null || prop.NumberOfConnectedProperties == 0)
 				return null;
 
 			var connectedAsset = prop.GetConnectedProperty(0) as Asset;
@@ -876,7 +876,7 @@ namespace BIM.CyteTra
 								case WaterTintEnableType.Murky:
 									DiffuseColor = new byte[] { 58, 58, 58, 255 }; break;
 								case WaterTintEnableType.GenericReflectingPool:
-									DiffuseColor = new byte[] { 58, 58, 58, 58 }; break;
+									DiffuseColor = new byte[] { 58, 58, 58, 255 }; break;
 								case WaterTintEnableType.GenericStream:
 								case WaterTintEnableType.GenericPond:
 								case WaterTintEnableType.GenericSea:

@@ -46,7 +46,7 @@ namespace BIM.CyteTra
                     // GetCameraStatus reads the static ActiveView, so it must be set to each view
                     // before the call.
                     ExportContextGetCameraInfo.ActiveView = v;
-                    float[] _cameraInfo = ExportContextGetCameraInfo.GetCameraStatus(false);
+                    float[] _cameraInfo = ExportContextGetCameraInfo.GetCameraStatus(true);
                     // The last element of the camera array is also passed on its own; an empty
                     // array would make Last throw.
                     D5Plugin.AddScene(PluginStatus.GetModelPtr(false), v.Name, v.Name, _cameraInfo, _cameraInfo.Last());

@@ -138,9 +138,10 @@ namespace BIM.CyteTra
         /// </summary>
         public static void SaveToFile()
         {
+            XmlWriter doc = null;
             try
             {
-                XmlWriter doc = XmlWriter.Create(SettingFilePath);
+                doc = XmlWriter.Create(SettingFilePath);
 
                 doc.WriteStartElement("CyteTra");
                 // SyncCategories
@@ -245,13 +246,17 @@ namespace BIM.CyteTra
                 doc.WriteEndElement();
 
                 doc.WriteEndElement();
-                // Flush and Close are skipped when an exception is thrown, leaving the writer open
-                // until it is collected.
+                // Flush and Close are skipped when an exception is thrown; the finally below then
+                // closes the writer, so the file is free for the next save.
                 doc.Flush();
                 doc.Close();
             }
             catch
             {
+            }
+            finally
+            {
+                try { doc?.Close(); } catch { }
             }
         }
 

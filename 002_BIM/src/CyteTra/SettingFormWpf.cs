@@ -315,7 +315,8 @@ namespace BIM.CyteTra
 
         private void refinedMeshToggle_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            e.Handled = !allowedSmoothnessValue.Contains((sender as TextBox).Text + e.Text);
+var box = sender as TextBox;
+            e.Handled = !allowedSmoothnessValue.Contains(box.Text.Remove(box.SelectionStart, box.SelectionLength).Insert(box.SelectionStart, e.Text));
         }
 
         /// <summary>

@@ -314,10 +314,10 @@ namespace BIM.CyteTra
 
         private void refinedMeshToggle_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
         {
-            // The new input is appended to the current text regardless of caret or selection. For
-            // example, "1" then "5" gives "15", which is accepted, but "16", or a leading "0", is
-            // rejected.
-            e.Handled = !allowedSmoothnessValue.Contains((sender as System.Windows.Controls.TextBox).Text + e.Text);
+            // The new input takes the place of the selection at the caret. For example, "1" then
+            // "5" gives "15", which is accepted, but "16", or a leading "0", is rejected.
+            var box = sender as System.Windows.Controls.TextBox;
+            e.Handled = !allowedSmoothnessValue.Contains(box.Text.Remove(box.SelectionStart, box.SelectionLength).Insert(box.SelectionStart, e.Text));
         }
 
 

@@ -23,11 +23,13 @@ namespace BIM.CyteTra
         static EventWaitHandle formShownHandle = new ManualResetEvent(false);
         /// <summary>
         /// The window lives on its own STA thread. Dispatcher.Run keeps that thread pumping
-        /// messages until its dispatcher shuts down.
+        /// messages until its dispatcher shuts down, which CloseSyncExportForm asks for.
         /// </summary>
         static void ProgressFuncSync()
         {
             syncFormInst = new SyncFormWpf();
+            // A form that failed to build has closed itself: nothing is shown, and updates find no form.
+            if (syncFormInst.canBeClosed) { syncFormInst = null; formShownHandle.Set(); return; }
             syncFormInst.ShowActivated = false;
             syncFormInst.Title = StringRes.SyncProgressTitle;
             syncFormInst.Show();
@@ -37,6 +39,8 @@ namespace BIM.CyteTra
         static void ProgressFuncExport()
         {
             syncFormInst = new SyncFormWpf();
+            // A form that failed to build has closed itself: nothing is shown, and updates find no form.
+            if (syncFormInst.canBeClosed) { syncFormInst = null; formShownHandle.Set(); return; }
             syncFormInst.ShowActivated = false;
             syncFormInst.Title = StringRes.ExportProgressTitle;
             syncFormInst.Show();
@@ -72,6 +76,8 @@ namespace BIM.CyteTra
             syncFormInst.Dispatcher.Invoke(() =>
             {
                 syncFormInst.RealClose();
+                // Ends Dispatcher.Run, so the form's thread ends with it.
+                syncFormInst.Dispatcher.BeginInvokeShutdown(DispatcherPriority.Background);
                 syncFormInst = null;
             });
         }

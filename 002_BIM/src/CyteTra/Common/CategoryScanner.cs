@@ -60,9 +60,9 @@ namespace BIM.CyteTra.Common
 
     private static HashSet<string> Scan( UIDocument uidoc, Document doc, out int nelem )
     {
-      // When the document's active view is not a 3D view, nothing is collected and the result is
-      // empty with a count of zero.
-      View3D view3d = doc.ActiveView as View3D;
+      // A linked document has no active view, so its own first 3D view is scanned. When the
+      // view is not a 3D view, nothing is collected and the result is empty with a count of zero.
+      View3D view3d = doc.IsLinked ? AppRevit.Get3DViewActiveFirst( doc ) : doc.ActiveView as View3D;
       HashSet<string> results = new HashSet<string>(); // common scan-result
       HashSet<ElementId> catIDs = new HashSet<ElementId>(); // mark that it added to result list already
       SortedList<string, Category> objs = new SortedList<string, Category>();
