@@ -1,5 +1,5 @@
-/* Stand-in for the renderer link D5Plugin (imported by 002_BIM/src/CyteTra/D5Plugin.cs as "D5Plugin.dll",
- * CharSet.Unicode). Built by 002_BIM/CyteTra.csproj with the machine's cc into libD5Plugin.so.
+/* Stand-in for the renderer link D5Plugin (imported by BIM/src/CyteTra/D5Plugin.cs as "D5Plugin.dll",
+ * CharSet.Unicode). Built by BIM/CyteTra.csproj with the machine's cc into libD5Plugin.so.
  * A session (the void* handle) keeps its nodes, materials, scenes, the last camera and the last lights it
  * was given; no renderer runs and nothing leaves the machine.
  *

@@ -1,7 +1,7 @@
 /* Stand-in for the analytics library common_utils (imported by CommonUtils.cs as "common_utils.dll",
  * CharSet.Ansi). It accepts every call and sends nothing. Every function answers 1, the code that
  * CommonUtilsResultHandler.Handle reads as None (success).
- * Built by 002_BIM/CyteTra.csproj with the machine's cc into libcommon_utils.so. */
+ * Built by BIM/CyteTra.csproj with the machine's cc into libcommon_utils.so. */
 
 typedef struct { const char *name; const char *value; } GAParamsC;
 
