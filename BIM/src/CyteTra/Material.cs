@@ -66,12 +66,12 @@ namespace BIM.CyteTra
 
         public static readonly string VersionNumberBig = "2024";
 
-        private static readonly string UserName = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+        private static readonly string UserProfileFolder = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
         /// <summary>
         /// The version string is fixed, so only that release's ini files are read.
         /// </summary>
         private static readonly string RevitConfigPathA = @"C:\ProgramData\Autodesk\Autodesk Revit " + VersionNumberBig + @"\UserDataCache\Revit.ini";
-        private static readonly string RevitConfigPathB = UserName + @"\AppData\Roaming\Autodesk\Revit\Autodesk Revit " + VersionNumberBig + @"\Revit.ini";
+        private static readonly string RevitConfigPathB = UserProfileFolder + @"\AppData\Roaming\Autodesk\Revit\Autodesk Revit " + VersionNumberBig + @"\Revit.ini";
         private static string[] additionalTexturePath = null;
 
         #region 材质各属性拓展
@@ -611,12 +611,12 @@ namespace BIM.CyteTra
             {
                 if (GetAssetProperty(propName) is AssetPropertyDouble propertyByName)
                 {
-                    BumpAmount = (float)((float)propertyByName.Value - bmin) / (bmax - bmin) * 10f;
+                    BumpAmount = ((float)propertyByName.Value - bmin) / (bmax - bmin) * 10f;
                 }
             }
             else if (GetAssetProperty(propName) is AssetPropertyDouble propertyByName)
             {
-                BumpAmount = (float)((float)propertyByName.Value - bmin) / (bmax - bmin);
+                BumpAmount = ((float)propertyByName.Value - bmin) / (bmax - bmin);
             }
         }
 
@@ -669,11 +669,11 @@ namespace BIM.CyteTra
         {
             // The polynomials work on kelvin / 1000. At or below 6600 K red is full; above 6600 K
             // green is full; at or below 2000 K green is zero. For example, 6500 K gives red 255.
-            var tmp_internal = (float)(temp / 1000.0);
-            float tp2 = tmp_internal * tmp_internal;
-            float tp3 = tp2 * tmp_internal;
-            float tp4 = tp3 * tmp_internal;
-            float tp5 = tp4 * tmp_internal;
+            var kiloKelvin = (float)(temp / 1000.0);
+            float tp2 = kiloKelvin * kiloKelvin;
+            float tp3 = tp2 * kiloKelvin;
+            float tp4 = tp3 * kiloKelvin;
+            float tp5 = tp4 * kiloKelvin;
 
             float redRes;
             float blueRes;
@@ -686,19 +686,19 @@ namespace BIM.CyteTra
             }
             else
             {
-                redRes = 0.0002889f * tp5 - 0.01258f * tp4 + 0.2148f * tp3 - 1.776f * tp2 + 6.907f * tmp_internal -
+                redRes = 0.0002889f * tp5 - 0.01258f * tp4 + 0.2148f * tp3 - 1.776f * tp2 + 6.907f * kiloKelvin -
                          8.723f;
             }
 
             if (temp <= 6600)
             {
-                blueRes = -0.00004593f * tp5 + 0.001424f * tp4 - 0.01489f * tp3 + 0.0498f * tp2 + 0.1669f * tmp_internal -
+                blueRes = -0.00004593f * tp5 + 0.001424f * tp4 - 0.01489f * tp3 + 0.0498f * tp2 + 0.1669f * kiloKelvin -
                           0.1653f;
             }
             else
             {
                 blueRes = -0.0000001308f * tp5 + 0.00001745f * tp4 - 0.0009116f * tp3 + 0.02348f * tp2 -
-                          0.3048f * tmp_internal + 2.159f;
+                          0.3048f * kiloKelvin + 2.159f;
             }
 
             if (temp <= 2000)
@@ -708,7 +708,7 @@ namespace BIM.CyteTra
             else if (temp < 6600)
             {
                 greenRes = 0.00001764f * tp5 + 0.0003575f * tp4 - 0.01554f * tp3 + 0.1549f * tp2 - 0.3682f *
-                    tmp_internal + 0.2386f;
+                    kiloKelvin + 0.2386f;
             }
             else
             {
@@ -896,23 +896,23 @@ namespace BIM.CyteTra
         // 解析漫反射属性
         private static void DiffuseColorImagePropertyHandler(string propName)
         {
-            var imgPropertyDatas = GetConnectedImage(propName);
-            if (imgPropertyDatas != null)
+            var imageData = GetConnectedImage(propName);
+            if (imageData != null)
             {
-                if (imgPropertyDatas.TexPath != null)
+                if (imageData.TexPath != null)
                 {
-                    TexturePath = imgPropertyDatas.TexPath;
-                    RawTexturePath = imgPropertyDatas.RawPath;
-                    RealWorldScale = imgPropertyDatas.Scale;
-                    RealWorldOffset = imgPropertyDatas.Offset;
-                    RealWorldRotation = imgPropertyDatas.Rotation;
+                    TexturePath = imageData.TexPath;
+                    RawTexturePath = imageData.RawPath;
+                    RealWorldScale = imageData.Scale;
+                    RealWorldOffset = imageData.Offset;
+                    RealWorldRotation = imageData.Rotation;
                 }
                 else
                 {
                     // The file could not be found. The raw name is kept for the unique key and the
                     // colour value is used instead; that colour may be null, which Extract later
                     // turns into white.
-                    RawTexturePath = imgPropertyDatas.RawPath;
+                    RawTexturePath = imageData.RawPath;
                     DiffuseColor = AssetPropertyToColorByte(propName);
                 }
             }
@@ -925,14 +925,14 @@ namespace BIM.CyteTra
         // 解析凹凸属性
         private static void BumpReferenceImagePropertyHandler(string propName, bool handleBumpAmount)
         {
-            var imgPropertyDatas = GetConnectedImage(propName);
-            if (imgPropertyDatas != null)
+            var imageData = GetConnectedImage(propName);
+            if (imageData != null)
             {
-                if (imgPropertyDatas.TexPath != null)
+                if (imageData.TexPath != null)
                 {
-                    BumpTexturePath = imgPropertyDatas.TexPath;
-                    BumpRealWorldScale = imgPropertyDatas.Scale;
-                    BumpRealWorldOffset = imgPropertyDatas.Offset;
+                    BumpTexturePath = imageData.TexPath;
+                    BumpRealWorldScale = imageData.Scale;
+                    BumpRealWorldOffset = imageData.Offset;
                 }
                 else
                 {
@@ -950,31 +950,31 @@ namespace BIM.CyteTra
         // 解析蒙版属性
         private static void MaskReferenceImagePropertyHandler(string propName)
         {
-            var imgPropertyDatas = GetConnectedImage(propName);
-            if (imgPropertyDatas == null)
+            var imageData = GetConnectedImage(propName);
+            if (imageData == null)
             {
                 return;
             }
 
-            if (imgPropertyDatas.TexPath != null)
+            if (imageData.TexPath != null)
             {
-                MaskTexturePath = imgPropertyDatas.TexPath;
-                MaskRealWorldScale = imgPropertyDatas.Scale;
-                MaskRealWorldOffset = imgPropertyDatas.Offset;
+                MaskTexturePath = imageData.TexPath;
+                MaskRealWorldScale = imageData.Scale;
+                MaskRealWorldOffset = imageData.Offset;
             }
         }
 
         // 解析反射属性
         private static void SpecularSliderImagePropertyHandler(string propName)
         {
-            var imgPropertyDatas = GetConnectedImage(propName);
-            if (imgPropertyDatas != null)
+            var imageData = GetConnectedImage(propName);
+            if (imageData != null)
             {
-                if (imgPropertyDatas.TexPath != null)
+                if (imageData.TexPath != null)
                 {
-                    SpecularTexturePath = imgPropertyDatas.TexPath;
-                    SpecularRealWorldScale = imgPropertyDatas.Scale;
-                    SpecularRealWorldOffset = imgPropertyDatas.Offset;
+                    SpecularTexturePath = imageData.TexPath;
+                    SpecularRealWorldScale = imageData.Scale;
+                    SpecularRealWorldOffset = imageData.Offset;
                 }
                 else
                 {
@@ -990,14 +990,14 @@ namespace BIM.CyteTra
         // 解析粗糙度属性
         private static void RoughnessSliderImagePropertyHandler(string propName, bool IsGeneric = false)
         {
-            var imgPropertyDatas = GetConnectedImage(propName);
-            if (imgPropertyDatas != null)
+            var imageData = GetConnectedImage(propName);
+            if (imageData != null)
             {
-                if (imgPropertyDatas.TexPath != null)
+                if (imageData.TexPath != null)
                 {
-                    RoughnessTexturePath = imgPropertyDatas.TexPath;
-                    RoughnessRealWorldScale = imgPropertyDatas.Scale;
-                    RoughnessRealWorldOffset = imgPropertyDatas.Offset;
+                    RoughnessTexturePath = imageData.TexPath;
+                    RoughnessRealWorldScale = imageData.Scale;
+                    RoughnessRealWorldOffset = imageData.Offset;
                 }
                 else if (IsGeneric)
                 {
@@ -1088,9 +1088,9 @@ namespace BIM.CyteTra
             SpecularSliderImagePropertyHandler(AdvancedOpaque.OpaqueF0);
             BumpReferenceImagePropertyHandler(AdvancedOpaque.SurfaceNormal, true);
             MaskReferenceImagePropertyHandler(AdvancedOpaque.SurfaceCutout);
-            if (GetAssetProperty(AdvancedOpaque.OpaqueLuminance) is AssetPropertyDouble propertyByName1)
+            if (GetAssetProperty(AdvancedOpaque.OpaqueLuminance) is AssetPropertyDouble luminanceProperty)
             {
-                EmissiveStrength = (float)propertyByName1.Value;
+                EmissiveStrength = (float)luminanceProperty.Value;
                 if (EmissiveStrength != 0)
                 {
                     EmissiveColor = AssetPropertyToColorByte(AdvancedOpaque.OpaqueLuminanceModifier);
@@ -1172,15 +1172,15 @@ namespace BIM.CyteTra
             }
 
             DiffuseColorImagePropertyHandler(Generic.GenericDiffuse);
-            if (GetAssetProperty(Generic.GenericTransparency) is AssetPropertyDouble propertyByName1)
+            if (GetAssetProperty(Generic.GenericTransparency) is AssetPropertyDouble transparencyProperty)
             {
                 // Generic transparency is a fraction, so 0.25 gives opacity 0.75.
-                Opacity = (float)(1.0 - propertyByName1.Value);
+                Opacity = (float)(1.0 - transparencyProperty.Value);
             }
 
-            if (GetAssetProperty(Generic.GenericSelfIllumLuminance) is AssetPropertyDouble propertyByName2)
+            if (GetAssetProperty(Generic.GenericSelfIllumLuminance) is AssetPropertyDouble luminanceProperty)
             {
-                EmissiveStrength = (float)propertyByName2.Value;
+                EmissiveStrength = (float)luminanceProperty.Value;
                 if (EmissiveStrength != 0)
                 {
                     EmissiveColor = AssetPropertyToColorByte(Generic.GenericSelfIllumFilterMap);
@@ -1191,9 +1191,9 @@ namespace BIM.CyteTra
                     if ("#" + EmissiveColor[0].ToString("X2") + EmissiveColor[1].ToString("X2") +
                         EmissiveColor[2].ToString("X2") == "#FFFFFF" &&
                         GetAssetProperty(Generic.GenericSelfIllumColorTemperature) is AssetPropertyDouble
-                            propertyByName3)
+                            colorTemperatureProperty)
                     {
-                        EmissiveTemperature = (float)propertyByName3.Value;
+                        EmissiveTemperature = (float)colorTemperatureProperty.Value;
                         if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1)
                         {
                             EmissiveColor = TemperatureToColorByte(EmissiveTemperature);
@@ -1226,10 +1226,10 @@ namespace BIM.CyteTra
 
             // The transmittance colour is read as an integer choice. The listed codes set fixed
             // colours and 6 takes the custom map; any other code leaves the current colour.
-            var integer = GetAssetInteger(Glazing.GlazingTransmittanceColor);
-            if (integer != null)
+            var transmittanceColor = GetAssetInteger(Glazing.GlazingTransmittanceColor);
+            if (transmittanceColor != null)
             {
-                switch (integer.Value)
+                switch (transmittanceColor.Value)
                 {
                     case 3:
                         DiffuseColor = new byte[4] { 0, 0, 255, 255 };
@@ -1319,8 +1319,8 @@ namespace BIM.CyteTra
             DiffuseColorImagePropertyHandler(MasonryCMU.MasonryCMUColor);
             Opacity = 1f;
             AssetPropretyToBumpAmount(MasonryCMU.MasonryCMUPatternHeight, 0f, 2f);
-            var integer = GetAssetInteger(MasonryCMU.MasonryCMUPattern);
-            switch ((MasonryCMUPatternType)integer.Value)
+            var patternType = GetAssetInteger(MasonryCMU.MasonryCMUPattern);
+            switch ((MasonryCMUPatternType)patternType.Value)
             {
                 case MasonryCMUPatternType.None:
                     break;
@@ -1340,12 +1340,12 @@ namespace BIM.CyteTra
                 return false;
             }
 
-            var integer = GetAssetInteger(Metal.MetalType);
-            var assetPropertyBoolean = GetAssetProperty(Metal.CommonTintToggle) as AssetPropertyBoolean;
-            var isTintChanges = false;
-            if (integer != null)
+            var metalType = GetAssetInteger(Metal.MetalType);
+            var tintToggle = GetAssetProperty(Metal.CommonTintToggle) as AssetPropertyBoolean;
+            var usesOwnMetalColor = false;
+            if (metalType != null)
             {
-                switch (integer.Value)
+                switch (metalType.Value)
                 {
                     case 4:
                         DiffuseColor = new byte[4] { 179, 160, 88, 255 };
@@ -1366,14 +1366,14 @@ namespace BIM.CyteTra
                     // the other types, an enabled tint replaces the preset colour.
                     case 1:
                         AssetPropertyToDiffuse(Metal.MetalColor);
-                        isTintChanges = true;
+                        usesOwnMetalColor = true;
                         break;
                 }
             }
 
-            if (assetPropertyBoolean != null)
+            if (tintToggle != null)
             {
-                if (assetPropertyBoolean.Value && !isTintChanges)
+                if (tintToggle.Value && !usesOwnMetalColor)
                 {
                     AssetPropertyToDiffuse(Metal.CommonTintColor);
                 }
@@ -1382,8 +1382,8 @@ namespace BIM.CyteTra
             Opacity = 1f;
             Metallic = 0.95f;
             AssetPropretyToBumpAmount(Metal.MetalPatternHeight, 0f, 2f);
-            var integer1 = GetAssetInteger(Metal.MetalPattern);
-            switch ((MetalPatternType)integer1.Value)
+            var patternType = GetAssetInteger(Metal.MetalPattern);
+            switch ((MetalPatternType)patternType.Value)
             {
                 case MetalPatternType.Custom:
                     BumpReferenceImagePropertyHandler(Metal.MetalPatternShader, false);
@@ -1432,12 +1432,12 @@ namespace BIM.CyteTra
 
             DiffuseColorImagePropertyHandler(PlasticVinyl.PlasticvinylColor);
             Opacity = 1f;
-            var integer = GetAssetInteger(PlasticVinyl.PlasticvinylPattern);
-            switch ((PlasticvinylPatternType)integer.Value)
+            var patternType = GetAssetInteger(PlasticVinyl.PlasticvinylPattern);
+            switch ((PlasticvinylPatternType)patternType.Value)
             {
                 case PlasticvinylPatternType.None:
-                    var integer1 = GetAssetInteger(PlasticVinyl.PlasticvinylBump);
-                    switch ((PlasticvinylBumpType)integer1.Value)
+                    var bumpType = GetAssetInteger(PlasticVinyl.PlasticvinylBump);
+                    switch ((PlasticvinylBumpType)bumpType.Value)
                     {
                         case PlasticvinylBumpType.None:
                             break;
@@ -1465,10 +1465,10 @@ namespace BIM.CyteTra
                 return false;
             }
 
-            var integer = GetAssetInteger(SolidGlass.SolidglassTransmittance);
-            if (integer != null)
+            var transmittance = GetAssetInteger(SolidGlass.SolidglassTransmittance);
+            if (transmittance != null)
             {
-                switch (integer.Value)
+                switch (transmittance.Value)
                 {
                     case 3:
                         DiffuseColor = new byte[4] { 0, 0, 255, 255 };
@@ -1500,8 +1500,8 @@ namespace BIM.CyteTra
             IsSolidGlass = true;
             AssetPropretyToRoughness(SolidGlass.SolidglassGlossiness, 0f, 1f);
             AssetPropretyToIndexOfRefraction(SolidGlass.SolidglassRefractionIor);
-            var integer1 = GetAssetInteger(SolidGlass.SolidglassBumpEnable);
-            switch ((SolidglassBumpEnableType)integer1.Value)
+            var bumpEnable = GetAssetInteger(SolidGlass.SolidglassBumpEnable);
+            switch ((SolidglassBumpEnableType)bumpEnable.Value)
             {
                 case SolidglassBumpEnableType.Custom:
                     BumpReferenceImagePropertyHandler(SolidGlass.SolidglassBumpMap, false);
@@ -1523,12 +1523,12 @@ namespace BIM.CyteTra
 
             DiffuseColorImagePropertyHandler(Stone.StoneColor);
             Opacity = 1f;
-            var integer = GetAssetInteger(Stone.StonePattern);
-            switch ((StonePatternType)integer.Value)
+            var patternType = GetAssetInteger(Stone.StonePattern);
+            switch ((StonePatternType)patternType.Value)
             {
                 case StonePatternType.None:
-                    var integer1 = GetAssetInteger(Stone.StoneBump);
-                    switch ((StoneBumpType)integer1.Value)
+                    var bumpType = GetAssetInteger(Stone.StoneBump);
+                    switch ((StoneBumpType)bumpType.Value)
                     {
                         case StoneBumpType.Custom:
                             AssetPropretyToBumpAmount(Stone.StoneBumpAmount, 0f, 1f);
@@ -1570,10 +1570,10 @@ namespace BIM.CyteTra
                 return false;
             }
 
-            var integer = GetAssetInteger(Water.WaterType);
-            if (integer != null)
+            var waterType = GetAssetInteger(Water.WaterType);
+            if (waterType != null)
             {
-                switch (integer.Value)
+                switch (waterType.Value)
                 {
                     case 0:
                     case 1:
@@ -1582,10 +1582,10 @@ namespace BIM.CyteTra
                     case 2:
                     case 3:
                     case 4:
-                        var integer1 = GetAssetInteger(Water.WaterTintEnable);
-                        if (integer1 != null)
+                        var tintType = GetAssetInteger(Water.WaterTintEnable);
+                        if (tintType != null)
                         {
-                            switch (integer1.Value)
+                            switch (tintType.Value)
                             {
                                 case 0:
                                     DiffuseColor = new byte[4] { 38, 217, 175, 255 };

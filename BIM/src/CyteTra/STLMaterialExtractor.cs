@@ -133,24 +133,24 @@ namespace BIM.CyteTra
 			MetalRealWorldOffset = new Vector(0, 0);
 			if (schemaName == null || asset == null)
 				return true;
-			var ret = false;
+			var extracted = false;
 			try
 			{
 				if (schemaHandlerMap.ContainsKey(schemaName) && schemaHandlerMap[schemaName].Invoke())
 				{
-					ret = true;
+					extracted = true;
 				}
 				// The named handler was missing or found no key property, so every handler is
 				// tried in turn and the first one whose key property exists wins. A handler
 				// returning false has written no output, so failed probes leave the defaults
 				// intact.
-				if (!ret)
+				if (!extracted)
 				{
 					foreach (var handler in schemaHandlerMap.Values)
 					{
 						if (handler.Invoke())
 						{
-							ret = true;
+							extracted = true;
 							break;
 						}
 					}
@@ -173,7 +173,7 @@ namespace BIM.CyteTra
 				Opacity = 0;
 				Roughness = 0;
 			}
-			return ret;
+			return extracted;
 		}
 		#endregion
 		#region Utility
@@ -229,11 +229,11 @@ namespace BIM.CyteTra
 				revitConfigPath = RevitConfigPathB;
 			if (revitConfigPath != null)
 			{
-				var lines = File.ReadAllText(revitConfigPath);
+				var iniText = File.ReadAllText(revitConfigPath);
 				// The value must be followed by CRLF to match, and everything up to it is split on
 				// '|' into extra texture folders.
 				var re = new Regex("AdditionalRenderAppearancePaths=(.*)\\r\\n");
-				var match = re.Match(lines);
+				var match = re.Match(iniText);
 				if (match.Success && match.Groups.Count > 1)
 				{
 					// Empty segments are kept, so a trailing '|' adds an empty folder entry.
@@ -316,9 +316,9 @@ namespace BIM.CyteTra
 		/// </summary>
 		static void AssetPropretyToGlossiness(String propName, float gmin, float gmax)
 		{
-			var roughnessProp = GetAssetProperty(propName) as AssetPropertyDouble;
-			if (roughnessProp != null)
-				Roughness = 1 - ((float)roughnessProp.Value - gmin) / (gmax - gmin);
+			var glossinessProp = GetAssetProperty(propName) as AssetPropertyDouble;
+			if (glossinessProp != null)
+				Roughness = 1 - ((float)glossinessProp.Value - gmin) / (gmax - gmin);
 		}
 		/// <summary>
 		/// Maps [bmin, bmax] onto 0..10 with no clamping. For example, Generic's 0 in -10..10 gives
@@ -680,16 +680,16 @@ namespace BIM.CyteTra
 		{
 			if (GetAssetProperty(Metal.MetalType) == null)
 				return false;
-			var patType = GetAssetInteger(Metal.MetalType);
+			var metalType = GetAssetInteger(Metal.MetalType);
 			var toggle = GetAssetProperty(Metal.CommonTintToggle) as AssetPropertyBoolean;
 			// An enabled tint overrides the colour implied by the metal type.
 			if (toggle != null && toggle.Value)
 			{
 				AssetPropertyToDiffuse(Metal.CommonTintColor);
 			}
-			else if (patType != null)
+			else if (metalType != null)
 			{
-				switch ((MetalType)patType.Value)
+				switch ((MetalType)metalType.Value)
 				{
 					case MetalType.Copper:
 						DiffuseColor = new byte[] { 177, 113, 76, 255 }; break;
@@ -851,12 +851,12 @@ namespace BIM.CyteTra
 		{
 			if (GetAssetProperty(Water.WaterType) == null)
 				return false;
-			var patternType = GetAssetInteger(Water.WaterType);
-			if (patternType != null)
+			var waterType = GetAssetInteger(Water.WaterType);
+			if (waterType != null)
 			{
 				// Pools get a fixed colour. Streams, ponds and seas take their colour from the
 				// tint setting, and only Custom reads the tint colour property.
-				switch ((WaterType)patternType.Value)
+				switch ((WaterType)waterType.Value)
 				{
 					case WaterType.SwimmingPool:
 					case WaterType.GenericReflectingPool:
