@@ -213,14 +213,14 @@ namespace BIM.CyteTra
         PluginStatus.MeshDatabase_ElementIds.Remove(elementId);
         // ToHashSet makes a separate set, so removing from MeshDatabase inside the loop does not
         // break the enumeration.
-        foreach (var temp in PluginStatus.MeshDatabase.ToHashSet())
+        foreach (var meshId in PluginStatus.MeshDatabase.ToHashSet())
         {
           // The "_" keeps prefixes apart. For element "12", node "12_0" matches but "123_0" does
           // not.
-          if (temp.StartsWith(elementId + "_"))
+          if (meshId.StartsWith(elementId + "_"))
           {
-            D5Plugin.MaxDeleteNode(model, temp);
-            PluginStatus.MeshDatabase.Remove(temp);
+            D5Plugin.MaxDeleteNode(model, meshId);
+            PluginStatus.MeshDatabase.Remove(meshId);
           }
         }
       }

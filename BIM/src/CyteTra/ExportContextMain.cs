@@ -51,8 +51,8 @@ namespace BIM.CyteTra
 		private List<float[]> trian_posDataListMega;
 		private List<float[]> trian_normalDataListMega;
 		private List<float[]> trian_uvDataListMega;
-		private List<float[]> transform_normalMega;
-		private List<string> transform_normalStringMega;
+		private List<float[]> transformDataMega;
+		private List<string> transformKeyMega;
 
 		/// <summary>
 		/// Builds one tiny extruded mesh per live material, so all materials can be exported even
@@ -156,7 +156,7 @@ namespace BIM.CyteTra
 				{
 					try
 					{
-						shapes.Add(TessellatedShapeBuilder.CreateMeshByExtrusion(profiles, XYZ.BasisZ, legalX, item).GetMesh() as GeometryObject);
+						shapes.Add(TessellatedShapeBuilder.CreateMeshByExtrusion(profiles, XYZ.BasisZ, legalX, item).GetMesh());
 					}
 					catch { }
 				}
@@ -173,7 +173,7 @@ namespace BIM.CyteTra
 			}
 			return null;
 		}
-		public static unsafe void ExecuteSync(void* model, View3D view, ICollection<ElementId> allowedElements, bool ActivateProxy = false, bool ActivateLinks = false, bool StoreMaterials = true, IList<GeometryObject> GeometryBoxList = null, string selectedFolder = null)
+		public static unsafe void ExecuteSync(void* model, View3D view, ICollection<ElementId> allowedElements, bool ActivateProxy = false, bool ActivateLinks = false, bool StoreMaterials = true, IList<GeometryObject> GeometryBoxList = null, string selectedFile = null)
 		{
 			// Overrides the argument, so the material-mesh branch below never runs from this
 			// entry.
@@ -220,11 +220,11 @@ namespace BIM.CyteTra
 			ctx.exportType = ExportType.Sync;
 			ctx.allowedElements = allowedElements;
 			ctx.exportedDocument = view.Document;
-			if (selectedFolder != null)
+			if (selectedFile != null)
 			{
 				// The last four characters (the extension) are dropped, and the first allowed
 				// element id is appended to the file name.
-				ctx.fileName = selectedFolder.Substring(0, selectedFolder.Length - 4) + "_" + allowedElements.First().IntegerValue.ToString() + ".d5a";
+				ctx.fileName = selectedFile.Substring(0, selectedFile.Length - 4) + "_" + allowedElements.First().IntegerValue.ToString() + ".d5a";
 			}
 			if (ActivateProxy)
 			{
@@ -666,28 +666,28 @@ namespace BIM.CyteTra
 
 				// Order matters: the filter above may have replaced currentMaterialId, and that id
 				// is what gets added to materials at the end.
-				XYZ[] XYZarr = polymesh.GetPoints().ToArray();
+				XYZ[] points = polymesh.GetPoints().ToArray();
 
 				(int, int, int)[] facets = polymesh.GetFacets().Select(f => (f.V1, f.V2, f.V3)).ToArray();
 
-				UV[] uvarr = polymesh.GetUVs().ToArray();
+				UV[] uvs = polymesh.GetUVs().ToArray();
 
-				int size1 = polymesh.NumberOfPoints;
-				int size2 = polymesh.NumberOfFacets;
-				int size3 = polymesh.NumberOfUVs;
-				int size4 = polymesh.NumberOfNormals;
+				int pointCount = polymesh.NumberOfPoints;
+				int facetCount = polymesh.NumberOfFacets;
+				int uvCount = polymesh.NumberOfUVs;
+				int normalCount = polymesh.NumberOfNormals;
 
 				// Per-point buffers: 3 floats per point for position and normal, 2 for UV, and 3
 				// indices per facet.
-				float[] trian_posData = new float[size1 * 3];
-				int[] trian_indData = new int[size2 * 3];
-				float[] trian_uvData = new float[size1 * 2];
-				float[] trian_normalData = new float[size1 * 3];
+				float[] trian_posData = new float[pointCount * 3];
+				int[] trian_indData = new int[facetCount * 3];
+				float[] trian_uvData = new float[pointCount * 2];
+				float[] trian_normalData = new float[pointCount * 3];
 
 				long trian_pos_curr_index = 0;
 				long trian_normal_curr_index = 0;
 
-				foreach (var item in XYZarr)
+				foreach (var item in points)
 				{
 					// In grouped D5A mode with a corrected point, vertices are made relative to
 					// that point and then taken back through the inverse of the current transform.
@@ -695,10 +695,10 @@ namespace BIM.CyteTra
 					// applied twice.
 					if (PluginStatus.D5AgroupFolder is not null && correctedD5Apoint is not null) 
 					{
-						XYZ b = transform.Inverse.OfPoint(new XYZ(item.X - correctedD5Apoint.X, item.Y - correctedD5Apoint.Y, item.Z - correctedD5Apoint.Z));
-						trian_posData[trian_pos_curr_index++] = (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(b.X);
-						trian_posData[trian_pos_curr_index++] = (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(b.Y);
-						trian_posData[trian_pos_curr_index++] = (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(b.Z);
+						XYZ localPoint = transform.Inverse.OfPoint(new XYZ(item.X - correctedD5Apoint.X, item.Y - correctedD5Apoint.Y, item.Z - correctedD5Apoint.Z));
+						trian_posData[trian_pos_curr_index++] = (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(localPoint.X);
+						trian_posData[trian_pos_curr_index++] = (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(localPoint.Y);
+						trian_posData[trian_pos_curr_index++] = (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(localPoint.Z);
 					}
 					else
 					{
@@ -719,7 +719,7 @@ namespace BIM.CyteTra
 
 				// Per-point normals are only used when there is exactly one per point. Otherwise
 				// the indexing into trian_normalData would not line up.
-				if (polymesh.DistributionOfNormals == DistributionOfNormals.AtEachPoint && size4 == size1)
+				if (polymesh.DistributionOfNormals == DistributionOfNormals.AtEachPoint && normalCount == pointCount)
 				{
 					XYZ[] normalarr = polymesh.GetNormals().ToArray();
 					trian_normal_curr_index = 0;
@@ -730,10 +730,10 @@ namespace BIM.CyteTra
 						{
 							// The normal goes through the same inverse transform as the positions,
 							// as a direction without the translation, and is then re-normalized.
-							XYZ normal2 = transform.Inverse.OfVector(item).Normalize();
-							trian_normalData[trian_normal_curr_index++] = (float)normal2.X;
-							trian_normalData[trian_normal_curr_index++] = (float)normal2.Y;
-							trian_normalData[trian_normal_curr_index++] = (float)normal2.Z;
+							XYZ localNormal = transform.Inverse.OfVector(item).Normalize();
+							trian_normalData[trian_normal_curr_index++] = (float)localNormal.X;
+							trian_normalData[trian_normal_curr_index++] = (float)localNormal.Y;
+							trian_normalData[trian_normal_curr_index++] = (float)localNormal.Z;
 						}
 						else
 						{
@@ -755,31 +755,31 @@ namespace BIM.CyteTra
 						trian_normalData[i + 2] = (float)normal.Z;
 					}
 				}   
-				else if (polymesh.DistributionOfNormals == DistributionOfNormals.OnEachFacet && size4 == size2)
+				else if (polymesh.DistributionOfNormals == DistributionOfNormals.OnEachFacet && normalCount == facetCount)
 				{
-					XYZ[] normals = new XYZ[size1];
+					XYZ[] normals = new XYZ[pointCount];
 					for (int i = 0; i < normals.Length; i++)
 					{
 						normals[i] = new XYZ();
 					}
 					XYZ[] normalarr = polymesh.GetNormals().ToArray();
-					for (int i = 0; i < size2; i++)
+					for (int i = 0; i < facetCount; i++)
 					{
 						(int, int, int) face = facets[i];
-						XYZ p1 = XYZarr[face.Item1];
-						XYZ p2 = XYZarr[face.Item2];
-						XYZ p3 = XYZarr[face.Item3];
+						XYZ p1 = points[face.Item1];
+						XYZ p2 = points[face.Item2];
+						XYZ p3 = points[face.Item3];
 						// Angle-weighted vertex normals. Each facet normal is added to its three
 						// corners, weighted by the corner angle, and then normalized. This turns
 						// per-facet normals into smooth per-point normals that match the per-point
 						// layout used below.
-						double a1 = (p2 - p1).AngleTo(p3 - p1);
-						double a2 = (p3 - p2).AngleTo(p1 - p2);
-						double a3 = (p1 - p3).AngleTo(p2 - p3);
+						double angle1 = (p2 - p1).AngleTo(p3 - p1);
+						double angle2 = (p3 - p2).AngleTo(p1 - p2);
+						double angle3 = (p1 - p3).AngleTo(p2 - p3);
 						XYZ normal = normalarr[i];
-						normals[face.Item1] += normal * a1;
-						normals[face.Item2] += normal * a2;
-						normals[face.Item3] += normal * a3;
+						normals[face.Item1] += normal * angle1;
+						normals[face.Item2] += normal * angle2;
+						normals[face.Item3] += normal * angle3;
 					}
 					for (int i = 0; i < normals.Length; i++)
 					{
@@ -804,21 +804,21 @@ namespace BIM.CyteTra
 
 				// UVs are used only when there is one per point. Otherwise every point gets (1,
 				// 1), so the mesh samples a single texel.
-				if (size3 > 0 && size3 == size1)
+				if (uvCount > 0 && uvCount == pointCount)
 				{
 					// Default tile of 100 by 100 cm with no offset or rotation when the material
 					// has no extracted data.
-					Vector diff = new Vector(100, 100);
+					Vector tileSize = new Vector(100, 100);
 					Vector offset = new Vector(0, 0);
 					float rot = 0;
 					if (extractData is not null)
 					{
-						diff = extractData.RealWorldScale;
+						tileSize = extractData.RealWorldScale;
 						offset = extractData.RealWorldOffset;
 						rot = extractData.RealWorldRotation * (float)Math.PI / 180;
 					}
 					trian_pos_curr_index = 0;
-					foreach (var item in uvarr)
+					foreach (var item in uvs)
 					{
 						double tempU = UnitConvert.ConvertFromInteralUnitsToCentimeters(item.U);
 						double tempV = UnitConvert.ConvertFromInteralUnitsToCentimeters(item.V);
@@ -827,8 +827,8 @@ namespace BIM.CyteTra
 						// then expressed in tiles of the material's real-world size. Example: U =
 						// 150 cm, offset 50, scale 100 gives 1.0. V is inverted because the
 						// renderer counts V from the other edge.
-						tempU = (tempU - offset.X) / diff.X; // shifted to tile info, u
-						tempV = 1 - (tempV - offset.Y) / diff.Y; // shifted to tile info, v
+						tempU = (tempU - offset.X) / tileSize.X; // shifted to tile info, u
+						tempV = 1 - (tempV - offset.Y) / tileSize.Y; // shifted to tile info, v
 						// Rotation is applied about (0, 1), which after the V flip is the original
 						// UV origin. The angle is the material's rotation in degrees converted to
 						// radians.
@@ -840,9 +840,8 @@ namespace BIM.CyteTra
 				}
 				else
 				{
-					int currSize = polymesh.NumberOfPoints;
 					trian_pos_curr_index = 0;
-					for (int i = 0; i < currSize; i++)
+					for (int i = 0; i < pointCount; i++)
 					{
 						trian_uvData[trian_pos_curr_index++] = 1;
 						trian_uvData[trian_pos_curr_index++] = 1;
@@ -876,13 +875,13 @@ namespace BIM.CyteTra
 
 				for (int j = 0; j < trian_indData.Length; j++)
 				{
-					int _i1 = (trian_indData[j] + 1) * 3 - 1;
-					float x = trian_posData[_i1 - 2];
-					float y = trian_posData[_i1 - 1];
-					float z = trian_posData[_i1];
-					float nx = trian_normalData[_i1 - 2];
-					float ny = trian_normalData[_i1 - 1];
-					float nz = trian_normalData[_i1];
+					int zSlot = (trian_indData[j] + 1) * 3 - 1;
+					float x = trian_posData[zSlot - 2];
+					float y = trian_posData[zSlot - 1];
+					float z = trian_posData[zSlot];
+					float nx = trian_normalData[zSlot - 2];
+					float ny = trian_normalData[zSlot - 1];
+					float nz = trian_normalData[zSlot];
 					final_trian_posDataMega[pos_count++] = x;
 					final_trian_posDataMega[pos_count++] = y;
 					final_trian_posDataMega[pos_count++] = z;
@@ -892,9 +891,9 @@ namespace BIM.CyteTra
 
 					// Same trick for two-float UVs: (index + 1) * 2 - 1 is the v slot. For vertex
 					// 4 this reads floats 8 and 9.
-					int _i2 = (trian_indData[j] + 1) * 2 - 1;
-					float u = trian_uvData[_i2 - 1];
-					float v = trian_uvData[_i2];
+					int vSlot = (trian_indData[j] + 1) * 2 - 1;
+					float u = trian_uvData[vSlot - 1];
+					float v = trian_uvData[vSlot];
 					final_trian_uvDataMega[uv_count++] = u;
 					final_trian_uvDataMega[uv_count++] = v;
 				}
@@ -919,12 +918,12 @@ namespace BIM.CyteTra
 				}
 
 				DecidedMaterialMega.Add(currentMaterialString);
-				nFacetsMega.Add(size2);
+				nFacetsMega.Add(facetCount);
 				trian_posDataListMega.Add(final_trian_posDataMega);
 				trian_normalDataListMega.Add(final_trian_normalDataMega);
 				trian_uvDataListMega.Add(final_trian_uvDataMega);
-				transform_normalMega.Add(transformData);
-				transform_normalStringMega.Add(FlattenTransform(transformData));
+				transformDataMega.Add(transformData);
+				transformKeyMega.Add(FlattenTransform(transformData));
 
 				materials.Add(currentMaterialId);
 			}
@@ -980,8 +979,8 @@ namespace BIM.CyteTra
 			trian_posDataListMega = new List<float[]>();
 			trian_normalDataListMega = new List<float[]>();
 			trian_uvDataListMega = new List<float[]>();
-			transform_normalMega = new List<float[]>();
-			transform_normalStringMega = new List<string>();
+			transformDataMega = new List<float[]>();
+			transformKeyMega = new List<string>();
 
 			if (Setting.CaptureColorFilters)
 			{
@@ -1015,7 +1014,7 @@ namespace BIM.CyteTra
 			}
 			if (element.Category is not null)
 			{
-				if (element.Category.Name == PluginStatus.IsForbiddenCategory("Levels") || element.Category.Name == PluginStatus.IsForbiddenCategory("Grids"))
+				if (element.Category.Name == PluginStatus.GetForbiddenCategoryName("Levels") || element.Category.Name == PluginStatus.GetForbiddenCategoryName("Grids"))
 				{
 					return RenderNodeAction.Skip;
 				}
@@ -1063,20 +1062,20 @@ namespace BIM.CyteTra
 			// this element. Transforms are compared through their flattened string, and materials
 			// by the decided material string.
 			var uniqueMa = DecidedMaterialMega.Distinct();
-			var uniqueTr = transform_normalStringMega.Distinct();
+			var uniqueTr = transformKeyMega.Distinct();
 			foreach (var key in uniqueTr)
 			{
-				int[] transformIndexSpecs = PluginStatus.FindAllMegaIndexof(transform_normalStringMega, key);
+				int[] transformIndexSpecs = PluginStatus.FindAllMegaIndexof(transformKeyMega, key);
 				// The copy masks every entry that belongs to another transform with "D5NULL". The
 				// material lookup below then only finds polymeshes under the current transform.
 				// The original list stays untouched for the actual material names.
-				List<string> MatNewNullMega = DecidedMaterialMega.ToList();
+				List<string> maskedMaterialMega = DecidedMaterialMega.ToList();
 				int counter = 0;
 				foreach (var ma in DecidedMaterialMega)
 				{
 					if (!transformIndexSpecs.Contains(counter))
 					{
-						MatNewNullMega[counter] = "D5NULL";
+						maskedMaterialMega[counter] = "D5NULL";
 					}
 					counter++;
 				}
@@ -1085,7 +1084,7 @@ namespace BIM.CyteTra
 					// meshIdCounter is static, so mesh ids keep growing across exports and stay
 					// unique within the session. Being BigInteger, it cannot overflow.
 					string meshId = currentElementIdString + "_" + meshIdCounter++;
-					int[] indexSpecs = PluginStatus.FindAllMegaIndexof(MatNewNullMega, ma);
+					int[] indexSpecs = PluginStatus.FindAllMegaIndexof(maskedMaterialMega, ma);
 					int totalFacetCount = 0;
 					foreach (var index in indexSpecs)
 					{
@@ -1094,7 +1093,7 @@ namespace BIM.CyteTra
 					// The transform for the node is taken from the first polymesh of this
 					// transform group. All entries in the group share it, since they were grouped
 					// by its string.
-					D5Plugin.D5BeginNodeHint(model, meshId, transform_normalMega[transformIndexSpecs[0]], totalFacetCount, meshId);
+					D5Plugin.D5BeginNodeHint(model, meshId, transformDataMega[transformIndexSpecs[0]], totalFacetCount, meshId);
 
 					if (proxyMode == ProxyMode.Deactivated)
 					{
@@ -1115,8 +1114,8 @@ namespace BIM.CyteTra
 			trian_posDataListMega.Clear();
 			trian_normalDataListMega.Clear();
 			trian_uvDataListMega.Clear();
-			transform_normalMega.Clear();
-			transform_normalStringMega.Clear();
+			transformDataMega.Clear();
+			transformKeyMega.Clear();
 			currentElement = null;
 		}
 		public RenderNodeAction OnFaceBegin(FaceNode node)
@@ -1158,26 +1157,26 @@ namespace BIM.CyteTra
 				if (PluginStatus.D5AcalculateLocalOrigin)
 				{
 					Transform t = node.GetTransform();
-					XYZ p = (currentElement.Location as LocationPoint).Point;
-					XYZ bbrc = null;
+					XYZ locationPoint = (currentElement.Location as LocationPoint).Point;
+					XYZ boxReference = null;
 					bool isplanting = false;
 
 					// Reset per instance, so a correction from a previous instance is never
 					// reused.
 					correctedD5Apoint = null;
 
-					if (currentElement.Category.Name == PluginStatus.IsForbiddenCategory("Planting") || currentElement.Category.Name == PluginStatus.IsForbiddenCategory("Entourage"))
+					if (currentElement.Category.Name == PluginStatus.GetForbiddenCategoryName("Planting") || currentElement.Category.Name == PluginStatus.GetForbiddenCategoryName("Entourage"))
 					{
 						if (currentElement as FamilyInstance is not null)
 						{
-							FamilyInstance decal = currentElement as FamilyInstance;
+							FamilyInstance familyInstance = currentElement as FamilyInstance;
 							
 							// Only planting or entourage family instances with this work-plane
 							// setting use the fast bounding-box reference, and they also get the
 							// vertex correction.
-							if (decal.Symbol.Family.get_Parameter(BuiltInParameter.FAMILY_WORK_PLANE_BASED).AsInteger() == 4)
+							if (familyInstance.Symbol.Family.get_Parameter(BuiltInParameter.FAMILY_WORK_PLANE_BASED).AsInteger() == 4)
 							{
-								bbrc = PluginStatus.ComputeFastBoundingBoxReference(currentElement);
+								boxReference = PluginStatus.ComputeFastBoundingBoxReference(currentElement);
 								isplanting = true;
 							}
 						}
@@ -1185,38 +1184,38 @@ namespace BIM.CyteTra
 
 					if (!isplanting && !PluginStatus.IsMoreThanVersion("2.4"))
 					{
-						bbrc = PluginStatus.ComputeBoundingBoxReference(currentElement);
+						boxReference = PluginStatus.ComputeBoundingBoxReference(currentElement);
 					}
 					
 					// World transform of the instance. The local transform t is undone from the
 					// location point and then the full chain is applied, giving the point pv in
 					// export space.
-					Transform verticalt = transformationStack.Peek().Multiply(t);
-					XYZ pv = PluginStatus.TransformPoint(PluginStatus.TransformPoint(p, t.Inverse), verticalt);
-					XYZ bbrcv = null;
-					if (bbrc is not null) 
+					Transform worldTransform = transformationStack.Peek().Multiply(t);
+					XYZ pv = PluginStatus.TransformPoint(PluginStatus.TransformPoint(locationPoint, t.Inverse), worldTransform);
+					XYZ worldBoxReference = null;
+					if (boxReference is not null) 
 					{ 
-						bbrcv = PluginStatus.TransformPoint(PluginStatus.TransformPoint(bbrc, t.Inverse), verticalt);
+						worldBoxReference = PluginStatus.TransformPoint(PluginStatus.TransformPoint(boxReference, t.Inverse), worldTransform);
 					}
 
 					// Euler angles in degrees, ZYX order, taken from the world transform.
-					double[] vr = LightExtractor.RotationToEulerAnglesDegree(verticalt, EulerAngleOrder.ZYX);
+					double[] eulerAngles = LightExtractor.RotationToEulerAnglesDegree(worldTransform, EulerAngleOrder.ZYX);
 
 					// Rotations by the negated Euler angles about pv, combined with moving pv to
 					// the origin, take the instance's rotation out of the pushed transform. The
 					// rotation is reported separately as a quaternion in the group location.
-					Transform t1 = Transform.CreateRotationAtPoint(XYZ.BasisX, Math.PI * (-vr[0]) / 180, pv);
-					Transform t2 = Transform.CreateRotationAtPoint(XYZ.BasisY, Math.PI * (-vr[1]) / 180, pv);
-					Transform t3 = Transform.CreateRotationAtPoint(XYZ.BasisZ, Math.PI * (-vr[2]) / 180, pv);
-					transformationStack.Push(Transform.CreateTranslation(pv).Inverse.Multiply(t1).Multiply(t2).Multiply(t3).Multiply(verticalt));
+					Transform t1 = Transform.CreateRotationAtPoint(XYZ.BasisX, Math.PI * (-eulerAngles[0]) / 180, pv);
+					Transform t2 = Transform.CreateRotationAtPoint(XYZ.BasisY, Math.PI * (-eulerAngles[1]) / 180, pv);
+					Transform t3 = Transform.CreateRotationAtPoint(XYZ.BasisZ, Math.PI * (-eulerAngles[2]) / 180, pv);
+					transformationStack.Push(Transform.CreateTranslation(pv).Inverse.Multiply(t1).Multiply(t2).Multiply(t3).Multiply(worldTransform));
 
-					double[] q = LightExtractor.ToQuaternion(vr);
-					if (bbrcv is not null)
+					double[] q = LightExtractor.ToQuaternion(eulerAngles);
+					if (worldBoxReference is not null)
 					{
-						PluginStatus.AddToD5AgroupLocations((float)bbrcv.Y, (float)bbrcv.X, (float)bbrcv.Z, (float)q[0], (float)q[1], (float)q[2], (float)q[3]);
+						PluginStatus.AddToD5AgroupLocations((float)worldBoxReference.Y, (float)worldBoxReference.X, (float)worldBoxReference.Z, (float)q[0], (float)q[1], (float)q[2], (float)q[3]);
 						if (isplanting) 
 						{
-							correctedD5Apoint = bbrc;
+							correctedD5Apoint = boxReference;
 						}
 					}
 					else
@@ -1224,7 +1223,7 @@ namespace BIM.CyteTra
 						PluginStatus.AddToD5AgroupLocations((float)pv.Y, (float)pv.X, (float)pv.Z, (float)q[0], (float)q[1], (float)q[2], (float)q[3]);
 						if (isplanting)
 						{
-							correctedD5Apoint = p;
+							correctedD5Apoint = locationPoint;
 						}
 					}
 				}
@@ -1300,154 +1299,154 @@ namespace BIM.CyteTra
 					MaterialExtractData extractData = matCache[eId];
 					if (PluginStatus.GlobalMATVersion != D5MaterialVersion.MAT_V1)
 					{
-						string currentMaterialId2 = extractData.MaterialId;
+						string materialKey = extractData.MaterialId;
 						// Colour-filter and decal entries have no Material, so their plain name is
 						// shown.
-						string compGroupName = extractData.Material is null ? extractData.Name : extractData.GroupName;
+						string displayName = extractData.Material is null ? extractData.Name : extractData.GroupName;
 						if (PluginStatus.UseLegacyMaterialId)
 						{
-							currentMaterialId2 = extractData.V1GroupName;
-							compGroupName = currentMaterialId2;
+							materialKey = extractData.V1GroupName;
+							displayName = materialKey;
 						}
-						D5Plugin.D5AddMaterial(model, currentMaterialId2);
+						D5Plugin.D5AddMaterial(model, materialKey);
 
-						D5Plugin.D5SetMaterialType(model, currentMaterialId2, extractData.d5MaterialType);
+						D5Plugin.D5SetMaterialType(model, materialKey, extractData.d5MaterialType);
 
 						if (extractData.TexturePath is not null && !Setting.ConsistentColors)
 						{
-							D5Plugin.D5SetMaterialStringProperty(model, currentMaterialId2, "Diffuse Map", HandleTexturePath(extractData.TexturePath));
+							D5Plugin.D5SetMaterialStringProperty(model, materialKey, "Diffuse Map", HandleTexturePath(extractData.TexturePath));
 
 						}
 						else
 						{
-							D5Plugin.D5RemoveMaterialProperty(model, currentMaterialId2, "Diffuse Map");
+							D5Plugin.D5RemoveMaterialProperty(model, materialKey, "Diffuse Map");
 						}
-						D5Plugin.D5SetMaterialStringProperty(model, currentMaterialId2, "Diffuse (Color)", "#" + extractData.DiffuseColor[0].ToString("X2") + extractData.DiffuseColor[1].ToString("X2") + extractData.DiffuseColor[2].ToString("X2"));
-						D5Plugin.D5SetMaterialStringProperty(model, currentMaterialId2, "name", compGroupName);
+						D5Plugin.D5SetMaterialStringProperty(model, materialKey, "Diffuse (Color)", "#" + extractData.DiffuseColor[0].ToString("X2") + extractData.DiffuseColor[1].ToString("X2") + extractData.DiffuseColor[2].ToString("X2"));
+						D5Plugin.D5SetMaterialStringProperty(model, materialKey, "name", displayName);
 						// The value sent is 1 minus the extracted opacity. The property key is
 						// matched exactly as written, including its trailing space.
-						D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Opacity ", 1 - extractData.Opacity);
+						D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Opacity ", 1 - extractData.Opacity);
 						if (extractData.EmissiveStrength != 0)
 						{
-							D5Plugin.D5SetMaterialIntProperty(model, currentMaterialId2, "EmissiveSwitcher", 1);
-							D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Light", extractData.EmissiveStrength);
+							D5Plugin.D5SetMaterialIntProperty(model, materialKey, "EmissiveSwitcher", 1);
+							D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Light", extractData.EmissiveStrength);
 							string emissive = "#" + extractData.EmissiveColor[0].ToString("X2") + extractData.EmissiveColor[1].ToString("X2") + extractData.EmissiveColor[2].ToString("X2");
 							// Pure white emissive is sent as a colour temperature instead of a
 							// colour, and the other property is removed so only one of the two is
 							// active.
 							if (emissive == "#FFFFFF")
 							{
-								D5Plugin.D5RemoveMaterialProperty(model, currentMaterialId2, "Emissive Color");
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "EmissiveTemperature", extractData.EmissiveTemperature);
+								D5Plugin.D5RemoveMaterialProperty(model, materialKey, "Emissive Color");
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "EmissiveTemperature", extractData.EmissiveTemperature);
 							}
 							else
 							{
-								D5Plugin.D5RemoveMaterialProperty(model, currentMaterialId2, "EmissiveTemperature");
-								D5Plugin.D5SetMaterialStringProperty(model, currentMaterialId2, "Emissive Color", emissive);
+								D5Plugin.D5RemoveMaterialProperty(model, materialKey, "EmissiveTemperature");
+								D5Plugin.D5SetMaterialStringProperty(model, materialKey, "Emissive Color", emissive);
 							}
 							if (extractData.Opacity < 1)
 							{
-								D5Plugin.D5SetMaterialIntProperty(model, currentMaterialId2, "InVisable", 1);
+								D5Plugin.D5SetMaterialIntProperty(model, materialKey, "InVisable", 1);
 							}
 							else
 							{
-								D5Plugin.D5SetMaterialIntProperty(model, currentMaterialId2, "InVisable", 0);
+								D5Plugin.D5SetMaterialIntProperty(model, materialKey, "InVisable", 0);
 							}
 						}
 						else
 						{
-							D5Plugin.D5SetMaterialIntProperty(model, currentMaterialId2, "EmissiveSwitcher", 0);
-							D5Plugin.D5SetMaterialIntProperty(model, currentMaterialId2, "InVisable", 0);
+							D5Plugin.D5SetMaterialIntProperty(model, materialKey, "EmissiveSwitcher", 0);
+							D5Plugin.D5SetMaterialIntProperty(model, materialKey, "InVisable", 0);
 						}
-						D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Roughness Map (opacity)", extractData.Roughness);
-						D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Normal Map (opacity)", extractData.BumpAmount);
-						D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Metallic", extractData.Metallic);
-						D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Specular", extractData.Specular);
+						D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Roughness Map (opacity)", extractData.Roughness);
+						D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Normal Map (opacity)", extractData.BumpAmount);
+						D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Metallic", extractData.Metallic);
+						D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Specular", extractData.Specular);
 						if (extractData.RoughnessTexturePath is not null)
 						{
 							// Here the ratio is base scale over map scale, which is a repeat
 							// count. The V1 XML below uses the inverse (map over base), which is a
 							// size.
-							double diffU = extractData.RealWorldScale.X / extractData.RoughnessRealWorldScale.X;
-							double diffV = extractData.RealWorldScale.Y / extractData.RoughnessRealWorldScale.Y;
+							double tilingU = extractData.RealWorldScale.X / extractData.RoughnessRealWorldScale.X;
+							double tilingV = extractData.RealWorldScale.Y / extractData.RoughnessRealWorldScale.Y;
 							double moveU = 1 - ShiftTo01((extractData.RoughnessRealWorldOffset.X - extractData.RealWorldOffset.X) / extractData.RoughnessRealWorldScale.X);
 							double moveV = TransformVOffsetRoughness(extractData);
-							D5Plugin.D5SetMaterialStringProperty(model, currentMaterialId2, "Roughness Map", HandleTexturePath(extractData.RoughnessTexturePath));
+							D5Plugin.D5SetMaterialStringProperty(model, materialKey, "Roughness Map", HandleTexturePath(extractData.RoughnessTexturePath));
 							// A per-map UV transform is only sent when the tiling ratio differs
 							// between U and V, or when the offset is not one of the four tile
 							// corners. For those corners an offset is the same as none.
-							if (diffU != diffV || (moveU != 0 || moveV != 0) && (moveU != 1 || moveV != 1) && (moveU != 0 || moveV != 1) && (moveU != 1 || moveV != 0))
+							if (tilingU != tilingV || (moveU != 0 || moveV != 0) && (moveU != 1 || moveV != 1) && (moveU != 0 || moveV != 1) && (moveU != 1 || moveV != 0))
 							{
-								D5Plugin.D5SetMaterialIntProperty(model, currentMaterialId2, "Local_UV_R", 1);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Utiling_R", (float)diffU);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Vtiling_R", (float)diffV);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Xmove_R", (float)moveU);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Ymove_R", (float)moveV);
+								D5Plugin.D5SetMaterialIntProperty(model, materialKey, "Local_UV_R", 1);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Utiling_R", (float)tilingU);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Vtiling_R", (float)tilingV);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Xmove_R", (float)moveU);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Ymove_R", (float)moveV);
 							}
 						}
 						else
 						{
-							D5Plugin.D5RemoveMaterialProperty(model, currentMaterialId2, "Roughness Map");
+							D5Plugin.D5RemoveMaterialProperty(model, materialKey, "Roughness Map");
 						}
 						if (extractData.SpecularTexturePath is not null)
 						{
-							double diffU = extractData.RealWorldScale.X / extractData.SpecularRealWorldScale.X;
-							double diffV = extractData.RealWorldScale.Y / extractData.SpecularRealWorldScale.Y;
+							double tilingU = extractData.RealWorldScale.X / extractData.SpecularRealWorldScale.X;
+							double tilingV = extractData.RealWorldScale.Y / extractData.SpecularRealWorldScale.Y;
 							double moveU = 1 - ShiftTo01((extractData.SpecularRealWorldOffset.X - extractData.RealWorldOffset.X) / extractData.SpecularRealWorldScale.X);
 							double moveV = TransformVOffsetSpecular(extractData);
-							D5Plugin.D5SetMaterialStringProperty(model, currentMaterialId2, "SpecularMap", HandleTexturePath(extractData.SpecularTexturePath));
-							if (diffU != diffV || (moveU != 0 || moveV != 0) && (moveU != 1 || moveV != 1) && (moveU != 0 || moveV != 1) && (moveU != 1 || moveV != 0))
+							D5Plugin.D5SetMaterialStringProperty(model, materialKey, "SpecularMap", HandleTexturePath(extractData.SpecularTexturePath));
+							if (tilingU != tilingV || (moveU != 0 || moveV != 0) && (moveU != 1 || moveV != 1) && (moveU != 0 || moveV != 1) && (moveU != 1 || moveV != 0))
 							{
-								D5Plugin.D5SetMaterialIntProperty(model, currentMaterialId2, "Local_UV_S", 1);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Utiling_S", (float)diffU);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Vtiling_S", (float)diffV);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Xmove_S", (float)moveU);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Ymove_S", (float)moveV);
+								D5Plugin.D5SetMaterialIntProperty(model, materialKey, "Local_UV_S", 1);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Utiling_S", (float)tilingU);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Vtiling_S", (float)tilingV);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Xmove_S", (float)moveU);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Ymove_S", (float)moveV);
 							}
 						}
 						else
 						{
-							D5Plugin.D5RemoveMaterialProperty(model, currentMaterialId2, "SpecularMap");
+							D5Plugin.D5RemoveMaterialProperty(model, materialKey, "SpecularMap");
 						}
 						if (extractData.BumpTexturePath is not null)
 						{
-							double diffU = extractData.RealWorldScale.X / extractData.BumpRealWorldScale.X;
-							double diffV = extractData.RealWorldScale.Y / extractData.BumpRealWorldScale.Y;
+							double tilingU = extractData.RealWorldScale.X / extractData.BumpRealWorldScale.X;
+							double tilingV = extractData.RealWorldScale.Y / extractData.BumpRealWorldScale.Y;
 							double moveU = 1 - ShiftTo01((extractData.BumpRealWorldOffset.X - extractData.RealWorldOffset.X) / extractData.BumpRealWorldScale.X);
 							double moveV = TransformVOffsetBump(extractData);
-							D5Plugin.D5SetMaterialStringProperty(model, currentMaterialId2, "Normal Map One", HandleTexturePath(extractData.BumpTexturePath));
-							if (diffU != diffV || (moveU != 0 || moveV != 0) && (moveU != 1 || moveV != 1) && (moveU != 0 || moveV != 1) && (moveU != 1 || moveV != 0))
+							D5Plugin.D5SetMaterialStringProperty(model, materialKey, "Normal Map One", HandleTexturePath(extractData.BumpTexturePath));
+							if (tilingU != tilingV || (moveU != 0 || moveV != 0) && (moveU != 1 || moveV != 1) && (moveU != 0 || moveV != 1) && (moveU != 1 || moveV != 0))
 							{
-								D5Plugin.D5SetMaterialIntProperty(model, currentMaterialId2, "Local_UV_N", 1);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Utiling_N", (float)diffU);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Vtiling_N", (float)diffV);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Xmove_N", (float)moveU);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Ymove_N", (float)moveV);
+								D5Plugin.D5SetMaterialIntProperty(model, materialKey, "Local_UV_N", 1);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Utiling_N", (float)tilingU);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Vtiling_N", (float)tilingV);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Xmove_N", (float)moveU);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Ymove_N", (float)moveV);
 							}
 						}
 						else
 						{
-							D5Plugin.D5RemoveMaterialProperty(model, currentMaterialId2, "Normal Map One");
+							D5Plugin.D5RemoveMaterialProperty(model, materialKey, "Normal Map One");
 						}
 						if (extractData.MaskTexturePath is not null)
 						{
-							double diffU = extractData.RealWorldScale.X / extractData.MaskRealWorldScale.X;
-							double diffV = extractData.RealWorldScale.Y / extractData.MaskRealWorldScale.Y;
+							double tilingU = extractData.RealWorldScale.X / extractData.MaskRealWorldScale.X;
+							double tilingV = extractData.RealWorldScale.Y / extractData.MaskRealWorldScale.Y;
 							double moveU = 1 - ShiftTo01((extractData.MaskRealWorldOffset.X - extractData.RealWorldOffset.X) / extractData.MaskRealWorldScale.X);
 							double moveV = TransformVOffsetMask(extractData);
-							D5Plugin.D5SetMaterialStringProperty(model, currentMaterialId2, "OpacityMap", HandleTexturePath(extractData.MaskTexturePath));
-							if (diffU != diffV || (moveU != 0 || moveV != 0) && (moveU != 1 || moveV != 1) && (moveU != 0 || moveV != 1) && (moveU != 1 || moveV != 0))
+							D5Plugin.D5SetMaterialStringProperty(model, materialKey, "OpacityMap", HandleTexturePath(extractData.MaskTexturePath));
+							if (tilingU != tilingV || (moveU != 0 || moveV != 0) && (moveU != 1 || moveV != 1) && (moveU != 0 || moveV != 1) && (moveU != 1 || moveV != 0))
 							{
-								D5Plugin.D5SetMaterialIntProperty(model, currentMaterialId2, "Local_UV_T", 1);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Utiling_T", (float)diffU);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Vtiling_T", (float)diffV);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Xmove_T", (float)moveU);
-								D5Plugin.D5SetMaterialFloatProperty(model, currentMaterialId2, "Ymove_T", (float)moveV);
+								D5Plugin.D5SetMaterialIntProperty(model, materialKey, "Local_UV_T", 1);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Utiling_T", (float)tilingU);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Vtiling_T", (float)tilingV);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Xmove_T", (float)moveU);
+								D5Plugin.D5SetMaterialFloatProperty(model, materialKey, "Ymove_T", (float)moveV);
 							}
 						}
 						else
 						{
-							D5Plugin.D5RemoveMaterialProperty(model, currentMaterialId2, "OpacityMap");
+							D5Plugin.D5RemoveMaterialProperty(model, materialKey, "OpacityMap");
 						}
 					}
 
@@ -1490,22 +1489,22 @@ namespace BIM.CyteTra
 							}
 							if (extractData.RoughnessTexturePath is not null)
 							{
-								double diffU = extractData.RoughnessRealWorldScale.X / extractData.RealWorldScale.X;
-								double diffV = extractData.RoughnessRealWorldScale.Y / extractData.RealWorldScale.Y;
+								double sizeU = extractData.RoughnessRealWorldScale.X / extractData.RealWorldScale.X;
+								double sizeV = extractData.RoughnessRealWorldScale.Y / extractData.RealWorldScale.Y;
 								double moveU = 1 - ShiftTo01((extractData.RoughnessRealWorldOffset.X - extractData.RealWorldOffset.X) / extractData.RoughnessRealWorldScale.X);
 								double moveV = TransformVOffsetRoughness(extractData);
-								bool UseEx = true;
+								bool useExplicitTransformation = true;
 								// Mirrors the V2 rule: with equal U and V ratios and a corner
 								// offset, no explicit transformation is requested.
-								if (diffU == diffV)
+								if (sizeU == sizeV)
 								{
-									if ((moveU == 0 && moveV == 0) || (moveU == 1 && moveV == 1) || (moveU == 0 && moveV == 1) || (moveU == 1 && moveV == 0)) { UseEx = false; }
+									if ((moveU == 0 && moveV == 0) || (moveU == 1 && moveV == 1) || (moveU == 0 && moveV == 1) || (moveU == 1 && moveV == 0)) { useExplicitTransformation = false; }
 								}
 								StrWtr.Write("<RoughnessTexture>");
 								StrWtr.Write("<Filepath>" + HandleTexturePath(extractData.RoughnessTexturePath) + "</Filepath>");
 								StrWtr.Write("<Brightness>1.0</Brightness>");
 								StrWtr.Write("<IsInverted>false</IsInverted>");
-								if (UseEx)
+								if (useExplicitTransformation)
 								{
 									StrWtr.Write("<UseExplicitTransformation>true</UseExplicitTransformation>");
 								}
@@ -1513,8 +1512,8 @@ namespace BIM.CyteTra
 								{
 									StrWtr.Write("<UseExplicitTransformation>false</UseExplicitTransformation>");
 								}
-								StrWtr.Write($"<Width>{diffU}</Width>");
-								StrWtr.Write($"<Height>{diffV}</Height>");
+								StrWtr.Write($"<Width>{sizeU}</Width>");
+								StrWtr.Write($"<Height>{sizeV}</Height>");
 								StrWtr.Write($"<U_Offset>{moveU}</U_Offset>");
 								StrWtr.Write($"<V_Offset>{moveV}</V_Offset>");
 								StrWtr.Write("<Rotation>0.0</Rotation>");
@@ -1522,20 +1521,20 @@ namespace BIM.CyteTra
 							}
 							if (extractData.SpecularTexturePath is not null)
 							{
-								double diffU = extractData.SpecularRealWorldScale.X / extractData.RealWorldScale.X;
-								double diffV = extractData.SpecularRealWorldScale.Y / extractData.RealWorldScale.Y;
+								double sizeU = extractData.SpecularRealWorldScale.X / extractData.RealWorldScale.X;
+								double sizeV = extractData.SpecularRealWorldScale.Y / extractData.RealWorldScale.Y;
 								double moveU = 1 - ShiftTo01((extractData.SpecularRealWorldOffset.X - extractData.RealWorldOffset.X) / extractData.SpecularRealWorldScale.X);
 								double moveV = TransformVOffsetSpecular(extractData);
-								bool UseEx = true;
-								if (diffU == diffV)
+								bool useExplicitTransformation = true;
+								if (sizeU == sizeV)
 								{
-									if ((moveU == 0 && moveV == 0) || (moveU == 1 && moveV == 1) || (moveU == 0 && moveV == 1) || (moveU == 1 && moveV == 0)) { UseEx = false; }
+									if ((moveU == 0 && moveV == 0) || (moveU == 1 && moveV == 1) || (moveU == 0 && moveV == 1) || (moveU == 1 && moveV == 0)) { useExplicitTransformation = false; }
 								}
 								StrWtr.Write("<SpecularTexture>");
 								StrWtr.Write("<Filepath>" + HandleTexturePath(extractData.SpecularTexturePath) + "</Filepath>");
 								StrWtr.Write("<Brightness>1.0</Brightness>");
 								StrWtr.Write("<IsInverted>false</IsInverted>");
-								if (UseEx)
+								if (useExplicitTransformation)
 								{
 									StrWtr.Write("<UseExplicitTransformation>true</UseExplicitTransformation>");
 								}
@@ -1543,8 +1542,8 @@ namespace BIM.CyteTra
 								{
 									StrWtr.Write("<UseExplicitTransformation>false</UseExplicitTransformation>");
 								}
-								StrWtr.Write($"<Width>{diffU}</Width>");
-								StrWtr.Write($"<Height>{diffV}</Height>");
+								StrWtr.Write($"<Width>{sizeU}</Width>");
+								StrWtr.Write($"<Height>{sizeV}</Height>");
 								StrWtr.Write($"<U_Offset>{moveU}</U_Offset>");
 								StrWtr.Write($"<V_Offset>{moveV}</V_Offset>");
 								StrWtr.Write("<Rotation>0.0</Rotation>");
@@ -1552,20 +1551,20 @@ namespace BIM.CyteTra
 							}
 							if (extractData.BumpTexturePath is not null)
 							{
-								double diffU = extractData.BumpRealWorldScale.X / extractData.RealWorldScale.X;
-								double diffV = extractData.BumpRealWorldScale.Y / extractData.RealWorldScale.Y;
+								double sizeU = extractData.BumpRealWorldScale.X / extractData.RealWorldScale.X;
+								double sizeV = extractData.BumpRealWorldScale.Y / extractData.RealWorldScale.Y;
 								double moveU = 1 - ShiftTo01((extractData.BumpRealWorldOffset.X - extractData.RealWorldOffset.X) / extractData.BumpRealWorldScale.X);
 								double moveV = TransformVOffsetBump(extractData);
-								bool UseEx = true;
-								if (diffU == diffV)
+								bool useExplicitTransformation = true;
+								if (sizeU == sizeV)
 								{
-									if ((moveU == 0 && moveV == 0) || (moveU == 1 && moveV == 1) || (moveU == 0 && moveV == 1) || (moveU == 1 && moveV == 0)) { UseEx = false; }
+									if ((moveU == 0 && moveV == 0) || (moveU == 1 && moveV == 1) || (moveU == 0 && moveV == 1) || (moveU == 1 && moveV == 0)) { useExplicitTransformation = false; }
 								}
 								StrWtr.Write("<BumpTexture>");
 								StrWtr.Write("<Filepath>" + HandleTexturePath(extractData.BumpTexturePath) + "</Filepath>");
 								StrWtr.Write("<Brightness>1.0</Brightness>");
 								StrWtr.Write("<IsInverted>false</IsInverted>");
-								if (UseEx)
+								if (useExplicitTransformation)
 								{
 									StrWtr.Write("<UseExplicitTransformation>true</UseExplicitTransformation>");
 								}
@@ -1573,8 +1572,8 @@ namespace BIM.CyteTra
 								{
 									StrWtr.Write("<UseExplicitTransformation>false</UseExplicitTransformation>");
 								}
-								StrWtr.Write($"<Width>{diffU}</Width>");
-								StrWtr.Write($"<Height>{diffV}</Height>");
+								StrWtr.Write($"<Width>{sizeU}</Width>");
+								StrWtr.Write($"<Height>{sizeV}</Height>");
 								StrWtr.Write($"<U_Offset>{moveU}</U_Offset>");
 								StrWtr.Write($"<V_Offset>{moveV}</V_Offset>");
 								StrWtr.Write("<Rotation>0.0</Rotation>");
@@ -1582,20 +1581,20 @@ namespace BIM.CyteTra
 							}
 							if (extractData.MaskTexturePath is not null)
 							{
-								double diffU = extractData.MaskRealWorldScale.X / extractData.RealWorldScale.X;
-								double diffV = extractData.MaskRealWorldScale.Y / extractData.RealWorldScale.Y;
+								double sizeU = extractData.MaskRealWorldScale.X / extractData.RealWorldScale.X;
+								double sizeV = extractData.MaskRealWorldScale.Y / extractData.RealWorldScale.Y;
 								double moveU = 1 - ShiftTo01((extractData.MaskRealWorldOffset.X - extractData.RealWorldOffset.X) / extractData.MaskRealWorldScale.X);
 								double moveV = TransformVOffsetMask(extractData);
-								bool UseEx = true;
-								if (diffU == diffV)
+								bool useExplicitTransformation = true;
+								if (sizeU == sizeV)
 								{
-									if ((moveU == 0 && moveV == 0) || (moveU == 1 && moveV == 1) || (moveU == 0 && moveV == 1) || (moveU == 1 && moveV == 0)) { UseEx = false; }
+									if ((moveU == 0 && moveV == 0) || (moveU == 1 && moveV == 1) || (moveU == 0 && moveV == 1) || (moveU == 1 && moveV == 0)) { useExplicitTransformation = false; }
 								}
 								StrWtr.Write("<MaskTexture>");
 								StrWtr.Write("<Filepath>" + HandleTexturePath(extractData.MaskTexturePath) + "</Filepath>");
 								StrWtr.Write("<Brightness>1.0</Brightness>");
 								StrWtr.Write("<IsInverted>false</IsInverted>");
-								if (UseEx)
+								if (useExplicitTransformation)
 								{
 									StrWtr.Write("<UseExplicitTransformation>true</UseExplicitTransformation>");
 								}
@@ -1603,8 +1602,8 @@ namespace BIM.CyteTra
 								{
 									StrWtr.Write("<UseExplicitTransformation>false</UseExplicitTransformation>");
 								}
-								StrWtr.Write($"<Width>{diffU}</Width>");
-								StrWtr.Write($"<Height>{diffV}</Height>");
+								StrWtr.Write($"<Width>{sizeU}</Width>");
+								StrWtr.Write($"<Height>{sizeV}</Height>");
 								StrWtr.Write($"<U_Offset>{moveU}</U_Offset>");
 								StrWtr.Write($"<V_Offset>{moveV}</V_Offset>");
 								StrWtr.Write("<Rotation>0.0</Rotation>");
@@ -1653,16 +1652,16 @@ namespace BIM.CyteTra
 				string originalFileName = Path.GetFileName(texturePath).ToLower();
 				if (textureItems.ContainsKey(originalFileName))
 				{
-					bool sameName = false;
+					bool samePathFound = false;
 					foreach (var item in textureItems[originalFileName])
 					{
 						if (item.OriginalPath.ToLower().Equals(texturePath.ToLower()))
 						{
-							sameName = true;
+							samePathFound = true;
 							return item.NumberedName;
 						}
 					}
-					if (!sameName)
+					if (!samePathFound)
 					{
 						int itemCount = textureItems[originalFileName].Count;
 						string directory = Path.GetDirectoryName(texturePath);
@@ -1856,7 +1855,7 @@ namespace BIM.CyteTra
 			List<List<IntPoint>> prevDecals = new List<List<IntPoint>>();
 			List<IntPoint> facePoly = PlanarDecalHelper.GetPlanarFacePoly(face);
 			Transform transform = transformationStack.Peek();
-			Transform transform2 = transformationStackSep.Peek().Inverse;
+			Transform localInverse = transformationStackSep.Peek().Inverse;
 			for (int i = 0; i < decalsDsc.Length; i++)
 			{
 				Element elem = decalsDsc[i];
@@ -1866,8 +1865,8 @@ namespace BIM.CyteTra
 					continue;
 				}
 				string texturePath = null;
-				string texturePath2 = null;
-				string texturePath3 = null;
+				string bumpTexturePath = null;
+				string maskTexturePath = null;
 				try
 				{
 					ExternalResourceReference externalResRef = elemType.GetExternalResourceReference(ExternalResourceTypes.BuiltInExternalResourceTypes.DecalMap);
@@ -1884,7 +1883,7 @@ namespace BIM.CyteTra
 					ExternalResourceReference externalResRef = elemType.GetExternalResourceReference(ExternalResourceTypes.BuiltInExternalResourceTypes.DecalBumpMap);
 					if (externalResRef.HasValidDisplayPath())
 					{
-						texturePath2 = externalResRef.InSessionPath;
+						bumpTexturePath = externalResRef.InSessionPath;
 					}
 				}
 				catch
@@ -1895,7 +1894,7 @@ namespace BIM.CyteTra
 					ExternalResourceReference externalResRef = elemType.GetExternalResourceReference(ExternalResourceTypes.BuiltInExternalResourceTypes.DecalCutOut);
 					if (externalResRef.HasValidDisplayPath())
 					{
-						texturePath3 = externalResRef.InSessionPath;
+						maskTexturePath = externalResRef.InSessionPath;
 					}
 				}
 				catch
@@ -1909,7 +1908,7 @@ namespace BIM.CyteTra
 				}
 
 				GeometryElement decalGeometry = DecalHelper.GetDecalGeometry(elem);
-				List<IntPoint> decalPoly = PlanarDecalHelper.ProjectDecalPoly(face, elem, transform2);
+				List<IntPoint> decalPoly = PlanarDecalHelper.ProjectDecalPoly(face, elem, localInverse);
 
 				if (decalPoly is not null)
 				{
@@ -1920,26 +1919,26 @@ namespace BIM.CyteTra
 					results = ClipperHelper.Difference(results, prevDecals);
 					prevDecals = ClipperHelper.Union(prevDecals, results);
 					UV[] uvs = ClipperHelper.PolyToUVs(results);
-					System.Numerics.Vector2[] normalUVOut = null;
-					int[] normalUVOutIdxs = null;
-					Triangulator.Triangulator.Triangulate(uvs.Select((UV uv) => new System.Numerics.Vector2((float)uv.U, (float)uv.V)).ToArray(), WindingOrder.CounterClockwise, out normalUVOut, out normalUVOutIdxs);
+					System.Numerics.Vector2[] triVertices = null;
+					int[] triIndices = null;
+					Triangulator.Triangulator.Triangulate(uvs.Select((UV uv) => new System.Numerics.Vector2((float)uv.U, (float)uv.V)).ToArray(), WindingOrder.CounterClockwise, out triVertices, out triIndices);
 
-					PlanarDecalAxes decalAxes = new PlanarDecalAxes(decalGeometry, transform2);
+					PlanarDecalAxes decalAxes = new PlanarDecalAxes(decalGeometry, localInverse);
 
-					float[] trian_posDataMega = new float[normalUVOut.Length * 3];
+					float[] trian_posDataMega = new float[triVertices.Length * 3];
 
-					float[] trian_uvDataMega = new float[normalUVOut.Length * 2];
+					float[] trian_uvDataMega = new float[triVertices.Length * 2];
 
 					string meshId = currentElementIdString + "_" + meshIdCounter++;
 
 					PluginStatus.AddToMeshDatabase(currentElementIdString, meshId);
 
 					int posIndex = 0, uvIndex = 0;
-					foreach (System.Numerics.Vector2 normalUV in normalUVOut)
+					foreach (System.Numerics.Vector2 faceUV in triVertices)
 					{
 						// Each point is pushed slightly off the face along its normal so the decal
 						// sits in front of the surface it lies on.
-						XYZ pointOnFace = face.Evaluate(new UV(normalUV.X, normalUV.Y)) + face.FaceNormal.Normalize() * 0.001;
+						XYZ pointOnFace = face.Evaluate(new UV(faceUV.X, faceUV.Y)) + face.FaceNormal.Normalize() * 0.001;
 						trian_posDataMega[posIndex++] = (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(pointOnFace.X);
 						trian_posDataMega[posIndex++] = (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(pointOnFace.Y);
 						trian_posDataMega[posIndex++] = (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(pointOnFace.Z);
@@ -1961,22 +1960,22 @@ namespace BIM.CyteTra
 					long pos_count = 0;
 					long uv_count = 0;
 
-					float[] final_trian_posDataMega = new float[normalUVOutIdxs.Length * 3];
-					float[] final_trian_uvDataMega = new float[normalUVOutIdxs.Length * 2];
+					float[] final_trian_posDataMega = new float[triIndices.Length * 3];
+					float[] final_trian_uvDataMega = new float[triIndices.Length * 2];
 
-					for (int j = 0; j < normalUVOutIdxs.Length; j++)
+					for (int j = 0; j < triIndices.Length; j++)
 					{
-						int _i1 = (normalUVOutIdxs[j] + 1) * 3 - 1;
-						float x = trian_posDataMega[_i1 - 2];
-						float y = trian_posDataMega[_i1 - 1];
-						float z = trian_posDataMega[_i1];
+						int zSlot = (triIndices[j] + 1) * 3 - 1;
+						float x = trian_posDataMega[zSlot - 2];
+						float y = trian_posDataMega[zSlot - 1];
+						float z = trian_posDataMega[zSlot];
 						final_trian_posDataMega[pos_count++] = x;
 						final_trian_posDataMega[pos_count++] = y;
 						final_trian_posDataMega[pos_count++] = z;
 
-						int _i2 = (normalUVOutIdxs[j] + 1) * 2 - 1;
-						float u = trian_uvDataMega[_i2 - 1];
-						float v = trian_uvDataMega[_i2];
+						int vSlot = (triIndices[j] + 1) * 2 - 1;
+						float u = trian_uvDataMega[vSlot - 1];
+						float v = trian_uvDataMega[vSlot];
 						final_trian_uvDataMega[uv_count++] = u;
 						final_trian_uvDataMega[uv_count++] = v;
 					}
@@ -1995,9 +1994,9 @@ namespace BIM.CyteTra
 					if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1 || PluginStatus.UseLegacyMaterialId)
 					{
 						name = elemType.Name + "_" + Path.GetFileName(texturePath);
-						if (texturePath3 is not null)
+						if (maskTexturePath is not null)
 						{
-							name += "_" + Path.GetFileName(texturePath3);
+							name += "_" + Path.GetFileName(maskTexturePath);
 						}
 						// Pixel index to float offset: (index + 1) * 3 - 1 is the z slot of that
 						// vertex, and x and y sit at -2 and -1. For vertex 4 this reads floats 12,
@@ -2007,7 +2006,7 @@ namespace BIM.CyteTra
 						matId = name;
 					}
 
-					int numTri = normalUVOutIdxs.Length / 3;
+					int numTri = triIndices.Length / 3;
 
 					D5Plugin.D5BeginNodeHint(model, meshId, transformData, numTri, meshId);
 					D5Plugin.MaxAddTriangles(model, PluginStatus.UseMaterialV2NameAsId ? name : matId, numTri, final_trian_posDataMega, null, final_trian_uvDataMega, CoordOrder.XYZ);
@@ -2022,8 +2021,8 @@ namespace BIM.CyteTra
 						extractData.Name = name;
 						extractData.V1GroupName = extractData.Name;
 						extractData.TexturePath = texturePath;
-						extractData.BumpTexturePath = texturePath2;
-						extractData.MaskTexturePath = texturePath3;
+						extractData.BumpTexturePath = bumpTexturePath;
+						extractData.MaskTexturePath = maskTexturePath;
 						matCache.Add(materialId, extractData);
 					}
 
@@ -2059,8 +2058,8 @@ namespace BIM.CyteTra
 					continue;
 				}
 				string texturePath = null;
-				string texturePath2 = null;
-				string texturePath3 = null;
+				string bumpTexturePath = null;
+				string maskTexturePath = null;
 				try
 				{
 					ExternalResourceReference externalResRef = elemType.GetExternalResourceReference(ExternalResourceTypes.BuiltInExternalResourceTypes.DecalMap);
@@ -2077,7 +2076,7 @@ namespace BIM.CyteTra
 					ExternalResourceReference externalResRef = elemType.GetExternalResourceReference(ExternalResourceTypes.BuiltInExternalResourceTypes.DecalBumpMap);
 					if (externalResRef.HasValidDisplayPath())
 					{
-						texturePath2 = externalResRef.InSessionPath;
+						bumpTexturePath = externalResRef.InSessionPath;
 					}
 				}
 				catch
@@ -2088,7 +2087,7 @@ namespace BIM.CyteTra
 					ExternalResourceReference externalResRef = elemType.GetExternalResourceReference(ExternalResourceTypes.BuiltInExternalResourceTypes.DecalCutOut);
 					if (externalResRef.HasValidDisplayPath())
 					{
-						texturePath3 = externalResRef.InSessionPath;
+						maskTexturePath = externalResRef.InSessionPath;
 					}
 				}
 				catch
@@ -2119,13 +2118,13 @@ namespace BIM.CyteTra
 				foreach (var result in decalPolys)
 				{
 					UV[] uvs = ClipperHelper.PolyToUVs(result);
-					System.Numerics.Vector2[] normalUVOut = null;
-					int[] normalUVOutIdxs = null;
-					Triangulator.Triangulator.Triangulate(uvs.Select((UV uv) => new System.Numerics.Vector2((float)uv.U, (float)uv.V)).ToArray(), WindingOrder.CounterClockwise, out normalUVOut, out normalUVOutIdxs);
+					System.Numerics.Vector2[] triVertices = null;
+					int[] triIndices = null;
+					Triangulator.Triangulator.Triangulate(uvs.Select((UV uv) => new System.Numerics.Vector2((float)uv.U, (float)uv.V)).ToArray(), WindingOrder.CounterClockwise, out triVertices, out triIndices);
 					// Indices of each triangulated piece are offset by the vertices already
 					// collected, so all pieces share one vertex buffer.
-					uvIdxsAll.AddRange(normalUVOutIdxs.Select(idx => idx + uvVertsAll.Count));
-					uvVertsAll.AddRange(normalUVOut);
+					uvIdxsAll.AddRange(triIndices.Select(idx => idx + uvVertsAll.Count));
+					uvVertsAll.AddRange(triVertices);
 				}
 
 				UV[] decalSizeUVBound = CylindricalDecalHelper.GetDecalUVBound(face, decalGeometry);
@@ -2139,9 +2138,9 @@ namespace BIM.CyteTra
 				PluginStatus.AddToMeshDatabase(currentElementIdString, meshId);
 
 				int posIndex = 0, uvIndex = 0;
-				foreach (System.Numerics.Vector2 normalUV in uvVertsAll)
+				foreach (System.Numerics.Vector2 faceUV in uvVertsAll)
 				{
-					UV point = new UV(normalUV.X, normalUV.Y);
+					UV point = new UV(faceUV.X, faceUV.Y);
 					// The cylindrical offset uses the local surface normal at each point, because
 					// it varies around the cylinder.
 					XYZ pointOnFace = face.Evaluate(point) + face.ComputeNormal(point).Normalize() * 0.01;
@@ -2151,8 +2150,8 @@ namespace BIM.CyteTra
 
 					// UVs are normalized to the decal's own bound on the face, so 0..1 spans the
 					// decal image. V is inverted like the polymesh UVs.
-					trian_uvDataMega[uvIndex++] = (float)(normalUV.X - decalSizeUVBound[0].U) / (float)(decalSizeUVBound[1].U - decalSizeUVBound[0].U);
-					trian_uvDataMega[uvIndex++] = 1 - (float)(normalUV.Y - decalSizeUVBound[0].V) / (float)(decalSizeUVBound[1].V - decalSizeUVBound[0].V);
+					trian_uvDataMega[uvIndex++] = (float)(faceUV.X - decalSizeUVBound[0].U) / (float)(decalSizeUVBound[1].U - decalSizeUVBound[0].U);
+					trian_uvDataMega[uvIndex++] = 1 - (float)(faceUV.Y - decalSizeUVBound[0].V) / (float)(decalSizeUVBound[1].V - decalSizeUVBound[0].V);
 				}
 
 				// flip y regardless!
@@ -2174,17 +2173,17 @@ namespace BIM.CyteTra
 
 				for (int j = 0; j < uvIdxsAllArr.Length; j++)
 				{
-					int _i1 = (uvIdxsAllArr[j] + 1) * 3 - 1;
-					float x = trian_posDataMega[_i1 - 2];
-					float y = trian_posDataMega[_i1 - 1];
-					float z = trian_posDataMega[_i1];
+					int zSlot = (uvIdxsAllArr[j] + 1) * 3 - 1;
+					float x = trian_posDataMega[zSlot - 2];
+					float y = trian_posDataMega[zSlot - 1];
+					float z = trian_posDataMega[zSlot];
 					final_trian_posDataMega[pos_count++] = x;
 					final_trian_posDataMega[pos_count++] = y;
 					final_trian_posDataMega[pos_count++] = z;
 
-					int _i2 = (uvIdxsAllArr[j] + 1) * 2 - 1;
-					float u = trian_uvDataMega[_i2 - 1];
-					float v = trian_uvDataMega[_i2];
+					int vSlot = (uvIdxsAllArr[j] + 1) * 2 - 1;
+					float u = trian_uvDataMega[vSlot - 1];
+					float v = trian_uvDataMega[vSlot];
 					final_trian_uvDataMega[uv_count++] = u;
 					final_trian_uvDataMega[uv_count++] = v;
 				}
@@ -2205,9 +2204,9 @@ namespace BIM.CyteTra
 				if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1 || PluginStatus.UseLegacyMaterialId)
 				{
 					name = elemType.Name + "_" + Path.GetFileName(texturePath);
-					if (texturePath3 is not null)
+					if (maskTexturePath is not null)
 					{
-						name += "_" + Path.GetFileName(texturePath3);
+						name += "_" + Path.GetFileName(maskTexturePath);
 					}
 					matId = name;
 				}
@@ -2227,8 +2226,8 @@ namespace BIM.CyteTra
 					extractData.Name = name;
 					extractData.V1GroupName = extractData.Name;
 					extractData.TexturePath = texturePath;
-					extractData.BumpTexturePath = texturePath2;
-					extractData.MaskTexturePath = texturePath3;
+					extractData.BumpTexturePath = bumpTexturePath;
+					extractData.MaskTexturePath = maskTexturePath;
 					matCache.Add(materialId, extractData);
 				}
 			}
@@ -2271,15 +2270,15 @@ namespace BIM.CyteTra
 			{
 				return;
 			}
-			string texturePath1 = null;
-			string texturePath2 = null;
-			string texturePath3 = null;
+			string texturePath = null;
+			string bumpTexturePath = null;
+			string maskTexturePath = null;
 			try
 			{
 				ExternalResourceReference externalResRef = elemType.GetExternalResourceReference(ExternalResourceTypes.BuiltInExternalResourceTypes.DecalMap);
 				if (externalResRef.HasValidDisplayPath())
 				{
-					texturePath1 = externalResRef.InSessionPath;
+					texturePath = externalResRef.InSessionPath;
 				}
 			}
 			catch
@@ -2290,7 +2289,7 @@ namespace BIM.CyteTra
 				ExternalResourceReference externalResRef = elemType.GetExternalResourceReference(ExternalResourceTypes.BuiltInExternalResourceTypes.DecalBumpMap);
 				if (externalResRef.HasValidDisplayPath())
 				{
-					texturePath2 = externalResRef.InSessionPath;
+					bumpTexturePath = externalResRef.InSessionPath;
 				}
 			}
 			catch
@@ -2301,24 +2300,24 @@ namespace BIM.CyteTra
 				ExternalResourceReference externalResRef = elemType.GetExternalResourceReference(ExternalResourceTypes.BuiltInExternalResourceTypes.DecalCutOut);
 				if (externalResRef.HasValidDisplayPath())
 				{
-					texturePath3 = externalResRef.InSessionPath;
+					maskTexturePath = externalResRef.InSessionPath;
 				}
 			}
 			catch
 			{
 			}
 
-			if (string.IsNullOrEmpty(texturePath1))
+			if (string.IsNullOrEmpty(texturePath))
 			{
 				return;
 			}
 
-			GeometryElement instGeom = DecalHelper.GetDecalGeometry(decalElem);
+			GeometryElement decalGeometry = DecalHelper.GetDecalGeometry(decalElem);
 			float[] trian_pos_data = new float[12];
 			int posIdx = 0;
 			// Each geometry object is cast to Line, so a non-line throws and is swallowed in
 			// OnElementBegin. Only line origins are collected, and exactly four are required.
-			foreach (Line line in instGeom)
+			foreach (Line line in decalGeometry)
 			{
 				if (line is not null)
 				{
@@ -2355,17 +2354,17 @@ namespace BIM.CyteTra
 
 			for (int j = 0; j < trian_ind_data.Length; j++)
 			{
-				int _i1 = (trian_ind_data[j] + 1) * 3 - 1;
-				float x = trian_pos_data[_i1 - 2];
-				float y = trian_pos_data[_i1 - 1];
-				float z = trian_pos_data[_i1];
+				int zSlot = (trian_ind_data[j] + 1) * 3 - 1;
+				float x = trian_pos_data[zSlot - 2];
+				float y = trian_pos_data[zSlot - 1];
+				float z = trian_pos_data[zSlot];
 				final_trian_posData[pos_count++] = x;
 				final_trian_posData[pos_count++] = y;
 				final_trian_posData[pos_count++] = z;
 
-				int _i2 = (trian_ind_data[j] + 1) * 2 - 1;
-				float u = trian_uv_data[_i2 - 1];
-				float v = trian_uv_data[_i2];
+				int vSlot = (trian_ind_data[j] + 1) * 2 - 1;
+				float u = trian_uv_data[vSlot - 1];
+				float v = trian_uv_data[vSlot];
 				final_trian_uvData[uv_count++] = u;
 				final_trian_uvData[uv_count++] = v;
 			}
@@ -2382,10 +2381,10 @@ namespace BIM.CyteTra
 			string matId = materialId.IntegerValue.ToString();
 			if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1 || PluginStatus.UseLegacyMaterialId)
 			{
-				name = elemType.Name + "_" + Path.GetFileName(texturePath1);
-				if (texturePath3 is not null)
+				name = elemType.Name + "_" + Path.GetFileName(texturePath);
+				if (maskTexturePath is not null)
 				{
-					name += "_" + Path.GetFileName(texturePath3);
+					name += "_" + Path.GetFileName(maskTexturePath);
 				}
 				matId = name;
 			}
@@ -2404,9 +2403,9 @@ namespace BIM.CyteTra
 				extractData.MaterialId = PluginStatus.UseMaterialV2NameAsId ? name : matId;
 				extractData.Name = name;
 				extractData.V1GroupName = extractData.Name;
-				extractData.TexturePath = texturePath1;
-				extractData.BumpTexturePath = texturePath2;
-				extractData.MaskTexturePath = texturePath3;
+				extractData.TexturePath = texturePath;
+				extractData.BumpTexturePath = bumpTexturePath;
+				extractData.MaskTexturePath = maskTexturePath;
 				matCache.Add(materialId, extractData);
 			}
 		}
@@ -2417,15 +2416,15 @@ namespace BIM.CyteTra
 			{
 				return;
 			}
-			string texturePath1 = null;
-			string texturePath2 = null;
-			string texturePath3 = null;
+			string texturePath = null;
+			string bumpTexturePath = null;
+			string maskTexturePath = null;
 			try
 			{
 				ExternalResourceReference externalResRef = elemType.GetExternalResourceReference(ExternalResourceTypes.BuiltInExternalResourceTypes.DecalMap);
 				if (externalResRef.HasValidDisplayPath())
 				{
-					texturePath1 = externalResRef.InSessionPath;
+					texturePath = externalResRef.InSessionPath;
 				}
 			}
 			catch
@@ -2436,7 +2435,7 @@ namespace BIM.CyteTra
 				ExternalResourceReference externalResRef = elemType.GetExternalResourceReference(ExternalResourceTypes.BuiltInExternalResourceTypes.DecalBumpMap);
 				if (externalResRef.HasValidDisplayPath())
 				{
-					texturePath2 = externalResRef.InSessionPath;
+					bumpTexturePath = externalResRef.InSessionPath;
 				}
 			}
 			catch
@@ -2447,23 +2446,23 @@ namespace BIM.CyteTra
 				ExternalResourceReference externalResRef = elemType.GetExternalResourceReference(ExternalResourceTypes.BuiltInExternalResourceTypes.DecalCutOut);
 				if (externalResRef.HasValidDisplayPath())
 				{
-					texturePath3 = externalResRef.InSessionPath;
+					maskTexturePath = externalResRef.InSessionPath;
 				}
 			}
 			catch
 			{
 			}
 
-			if (string.IsNullOrEmpty(texturePath1))
+			if (string.IsNullOrEmpty(texturePath))
 			{
 				return;
 			}
 
-			GeometryElement instGeom = DecalHelper.GetDecalGeometry(decalElem);
+			GeometryElement decalGeometry = DecalHelper.GetDecalGeometry(decalElem);
 			// The first and last arcs are the two long edges of the decal. Their tessellations
 			// must have the same number of points to be paired.
-			IList<XYZ> cylinderCurve1 = instGeom.OfType<Arc>().First().Tessellate();
-			IList<XYZ> cylinderCurve2 = instGeom.OfType<Arc>().Last().Tessellate();
+			IList<XYZ> cylinderCurve1 = decalGeometry.OfType<Arc>().First().Tessellate();
+			IList<XYZ> cylinderCurve2 = decalGeometry.OfType<Arc>().Last().Tessellate();
 			if (cylinderCurve1.Count != cylinderCurve2.Count)
 			{
 				return;
@@ -2492,7 +2491,7 @@ namespace BIM.CyteTra
 
 			// The UV axes depend on whether the geometry starts with an arc or a line. The second
 			// edge runs in reverse, matching the reversed index pairing below.
-			if (instGeom.First() as Arc is null)
+			if (decalGeometry.First() as Arc is null)
 			{
 				for (int i = 0; i < segCount; i++)
 				{
@@ -2551,17 +2550,17 @@ namespace BIM.CyteTra
 
 			for (int j = 0; j < trian_ind_data.Length; j++)
 			{
-				int _i1 = (trian_ind_data[j] + 1) * 3 - 1;
-				float x = trian_pos_data[_i1 - 2];
-				float y = trian_pos_data[_i1 - 1];
-				float z = trian_pos_data[_i1];
+				int zSlot = (trian_ind_data[j] + 1) * 3 - 1;
+				float x = trian_pos_data[zSlot - 2];
+				float y = trian_pos_data[zSlot - 1];
+				float z = trian_pos_data[zSlot];
 				final_trian_posData[pos_count++] = x;
 				final_trian_posData[pos_count++] = y;
 				final_trian_posData[pos_count++] = z;
 
-				int _i2 = (trian_ind_data[j] + 1) * 2 - 1;
-				float u = trian_uv_data[_i2 - 1];
-				float v = trian_uv_data[_i2];
+				int vSlot = (trian_ind_data[j] + 1) * 2 - 1;
+				float u = trian_uv_data[vSlot - 1];
+				float v = trian_uv_data[vSlot];
 				final_trian_uvData[uv_count++] = u;
 				final_trian_uvData[uv_count++] = v;
 			}
@@ -2581,10 +2580,10 @@ namespace BIM.CyteTra
 			string matId = materialId.IntegerValue.ToString();
 			if (PluginStatus.GlobalMATVersion == D5MaterialVersion.MAT_V1 || PluginStatus.UseLegacyMaterialId)
 			{
-				name = elemType.Name + "_" + Path.GetFileName(texturePath1);
-				if (texturePath3 is not null)
+				name = elemType.Name + "_" + Path.GetFileName(texturePath);
+				if (maskTexturePath is not null)
 				{
-					name += "_" + Path.GetFileName(texturePath3);
+					name += "_" + Path.GetFileName(maskTexturePath);
 				}
 				matId = name;
 			}
@@ -2603,9 +2602,9 @@ namespace BIM.CyteTra
 				extractData.MaterialId = PluginStatus.UseMaterialV2NameAsId ? name : matId;
 				extractData.Name = name;
 				extractData.V1GroupName = extractData.Name;
-				extractData.TexturePath = texturePath1;
-				extractData.BumpTexturePath = texturePath2;
-				extractData.MaskTexturePath = texturePath3;
+				extractData.TexturePath = texturePath;
+				extractData.BumpTexturePath = bumpTexturePath;
+				extractData.MaskTexturePath = maskTexturePath;
 				matCache.Add(materialId, extractData);
 			}
 		}

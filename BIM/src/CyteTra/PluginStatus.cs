@@ -379,10 +379,10 @@ namespace BIM.CyteTra
         {
             for(int i= StoredLinks.Count-1; i >= 0; i--) // test for all the link that are missing now
             {
-                ElementId MissingId = StoredLinks[i];
-                if(doc.GetElement(MissingId) == null) // make sure it is missing
+                ElementId storedLinkId = StoredLinks[i];
+                if(doc.GetElement(storedLinkId) == null) // make sure it is missing
                 {
-                    int position = StoredLinks.IndexOf(MissingId);
+                    int position = StoredLinks.IndexOf(storedLinkId);
                     ElementId typeId = StoredLinksTypes[position];
                     if (!AllowedElements.Contains(typeId)) { AllowedElements.Add(typeId); }
                     StoredLinks.RemoveAt(position);
@@ -454,9 +454,9 @@ namespace BIM.CyteTra
                             }
                             if(!triggered)
                             {
-                                foreach (ElementId matInDup in modelelem.GetMaterialIds(true))
+                                foreach (ElementId paintMaterialId in modelelem.GetMaterialIds(true))
                                 {
-                                    if (material == matInDup)
+                                    if (material == paintMaterialId)
                                     {
                                         ElementId elementid = modelelem.Id;
                                         if (!AllowedElements.Contains(elementid))
@@ -569,18 +569,18 @@ namespace BIM.CyteTra
             }
             else
             {
-                XYZ newBBox = new XYZ(0,0,0);
+                XYZ origin = new XYZ(0,0,0);
                 if (isLink)
                 { 
                     LinkSectionBoxBounding = new BoundingBoxXYZ();
-                    LinkSectionBoxBounding.Min = newBBox;
-                    LinkSectionBoxBounding.Max = newBBox;
+                    LinkSectionBoxBounding.Min = origin;
+                    LinkSectionBoxBounding.Max = origin;
                 }
                 else 
                 {
                     SectionBoxBounding = new BoundingBoxXYZ();
-                    SectionBoxBounding.Min = newBBox;
-                    SectionBoxBounding.Max = newBBox;
+                    SectionBoxBounding.Min = origin;
+                    SectionBoxBounding.Max = origin;
                 }
             }
         }
@@ -594,23 +594,23 @@ namespace BIM.CyteTra
         {
             if (view3d.IsSectionBoxActive)
             {
-                ElementId eid = new ElementId(Current3DView.Id.IntegerValue - 1); // sectionBox id =3D view has we know it ... v19.01.2024 onwards, this id is the View3D Id -1
+                ElementId sectionBoxId = new ElementId(Current3DView.Id.IntegerValue - 1); // sectionBox id =3D view has we know it ... v19.01.2024 onwards, this id is the View3D Id -1
                 // An edit to the section box element counts as a change without comparing
                 // geometry.
-                if(AllowedElements.Contains(eid))
+                if(AllowedElements.Contains(sectionBoxId))
                     return true;
                 Solid solidbox = SyncCommand.GetBoundingBoxSolid(SyncCommand.GetViewSectionBoxBounding(view3d));
-                BoundingBoxXYZ pastCheckCurrentBbox = solidbox.GetBoundingBox();
+                BoundingBoxXYZ currentBBox = solidbox.GetBoundingBox();
                 solidbox.Dispose();
                 // avoid editing if nothing Changed
                 if (isLink)
                 {
-                    if (LinkSectionBoxBounding.Min.IsAlmostEqualTo(pastCheckCurrentBbox.Min) && LinkSectionBoxBounding.Max.IsAlmostEqualTo(pastCheckCurrentBbox.Max)) 
+                    if (LinkSectionBoxBounding.Min.IsAlmostEqualTo(currentBBox.Min) && LinkSectionBoxBounding.Max.IsAlmostEqualTo(currentBBox.Max)) 
                         return false;
                 }
                 else
                 {
-                    if (SectionBoxBounding.Min.IsAlmostEqualTo(pastCheckCurrentBbox.Min) && SectionBoxBounding.Max.IsAlmostEqualTo(pastCheckCurrentBbox.Max)) 
+                    if (SectionBoxBounding.Min.IsAlmostEqualTo(currentBBox.Min) && SectionBoxBounding.Max.IsAlmostEqualTo(currentBBox.Max)) 
                         return false;
                 }
             }
@@ -618,14 +618,14 @@ namespace BIM.CyteTra
             {
                 if(isLink) 
                 {
-                    XYZ pastCheckCurrentBbox = new XYZ(0, 0, 0);
-                    if (LinkSectionBoxBounding.Min.IsAlmostEqualTo(pastCheckCurrentBbox) && LinkSectionBoxBounding.Max.IsAlmostEqualTo(pastCheckCurrentBbox))
+                    XYZ origin = new XYZ(0, 0, 0);
+                    if (LinkSectionBoxBounding.Min.IsAlmostEqualTo(origin) && LinkSectionBoxBounding.Max.IsAlmostEqualTo(origin))
                         return false;
                 }
                 else
                 {
-                    XYZ pastCheckCurrentBbox = new XYZ(0, 0, 0);
-                    if (SectionBoxBounding.Min.IsAlmostEqualTo(pastCheckCurrentBbox) && SectionBoxBounding.Max.IsAlmostEqualTo(pastCheckCurrentBbox))
+                    XYZ origin = new XYZ(0, 0, 0);
+                    if (SectionBoxBounding.Min.IsAlmostEqualTo(origin) && SectionBoxBounding.Max.IsAlmostEqualTo(origin))
                         return false;
                 }
             }
@@ -707,12 +707,12 @@ namespace BIM.CyteTra
             ElementId ViewPhaseId = (view3d.get_Parameter(BuiltInParameter.VIEW_PHASE)).AsElementId();
             ElementId ViewPhaseFilterId = (view3d.get_Parameter(BuiltInParameter.VIEW_PHASE_FILTER)).AsElementId();
 
-            bool changedA = false;
-            bool changedB = false;
+            bool phaseChanged = false;
+            bool phaseFilterChanged = false;
 
-            if(ViewPhaseId != (isLink ? LinkStartPhaseId : StartPhaseId))   { changedA = true; }
-            if(ViewPhaseFilterId != (isLink ? LinkStartPhaseFilterId : StartPhaseFilterId)) { changedB = true; }
-            if(changedA || changedB)
+            if(ViewPhaseId != (isLink ? LinkStartPhaseId : StartPhaseId))   { phaseChanged = true; }
+            if(ViewPhaseFilterId != (isLink ? LinkStartPhaseFilterId : StartPhaseFilterId)) { phaseFilterChanged = true; }
+            if(phaseChanged || phaseFilterChanged)
             {
                 if (giveChoise)
                 {
@@ -877,13 +877,13 @@ namespace BIM.CyteTra
         /// </summary>
         public static ElementId StoreMeshId(ElementId meshId, bool Reset = false)
         {
-            ElementId tmp = ToDeleteMeshId;
+            ElementId previousMeshId = ToDeleteMeshId;
             if (Reset) {
                 ToDeleteMeshId = null;
-                return tmp;
+                return previousMeshId;
             }
             ToDeleteMeshId = meshId;
-            return tmp;
+            return previousMeshId;
         }
 
         /// <summary>
@@ -891,12 +891,12 @@ namespace BIM.CyteTra
         /// is 0 when the coordinate is within 500000 cm. Example: 1 200 000 cm gives round(2.4) =
         /// 2, so the result is −1 000 000 cm converted to internal units.
         /// </summary>
-        public static double LimitOrigin(double num)
+        public static double LimitOrigin(double coordinate)
         {
-            num = UnitConvert.ConvertFromInteralUnitsToCentimeters(num);
-            if (Math.Abs(num) > skyBoxRadiusLimit)
+            coordinate = UnitConvert.ConvertFromInteralUnitsToCentimeters(coordinate);
+            if (Math.Abs(coordinate) > skyBoxRadiusLimit)
             {
-                return -UnitConvert.ConvertFromCentimetersToInteralUnits((Math.Round(num / skyBoxRadiusLimit)) * skyBoxRadiusLimit);
+                return -UnitConvert.ConvertFromCentimetersToInteralUnits((Math.Round(coordinate / skyBoxRadiusLimit)) * skyBoxRadiusLimit);
             }
             else
             {
@@ -914,24 +914,24 @@ namespace BIM.CyteTra
             try
             {
                 D5AfilteredElementIds.Clear();
-                foreach (ElementId cat in FetchGroupMembers(CurrentUIDocument.Selection.GetElementIds()))
+                foreach (ElementId selectedId in FetchGroupMembers(CurrentUIDocument.Selection.GetElementIds()))
                 {
-                    if (cat != null)
+                    if (selectedId != null)
                     {
-                        Element currentfilteredID = CurrentDocument.GetElement(cat);
-                        if (currentfilteredID != null)
+                        Element selectedElement = CurrentDocument.GetElement(selectedId);
+                        if (selectedElement != null)
                         {
-                            if (currentfilteredID.IsValidObject)
+                            if (selectedElement.IsValidObject)
                             {
-                                if (currentfilteredID.Category.CategoryType == Autodesk.Revit.DB.CategoryType.Model)
+                                if (selectedElement.Category.CategoryType == Autodesk.Revit.DB.CategoryType.Model)
                                 {
                                     // With islight, only elements whose category name equals the
                                     // document's Lighting Fixtures name are kept.
-                                    if (!(islight && currentfilteredID.Category.Name != IsForbiddenCategory("Lighting Fixtures")))
+                                    if (!(islight && selectedElement.Category.Name != GetForbiddenCategoryName("Lighting Fixtures")))
                                     {
-                                        if (isProxyCompatible && !CanBeProxy(currentfilteredID))
+                                        if (isProxyCompatible && !CanBeProxy(selectedElement))
                                             continue;
-                                        D5AfilteredElementIds.Add(cat);
+                                        D5AfilteredElementIds.Add(selectedId);
                                     }
                                 }
                             }
@@ -951,7 +951,7 @@ namespace BIM.CyteTra
         /// </summary>
         public static bool CanBeProxy(Element element)
         {
-            return element is FamilyInstance family && family.Location is LocationPoint && !family.Symbol.Family.IsInPlace;
+            return element is FamilyInstance instance && instance.Location is LocationPoint && !instance.Symbol.Family.IsInPlace;
         }
 
         /// <summary>
@@ -1030,13 +1030,13 @@ namespace BIM.CyteTra
             {
                 if(element != null)
                 {
-                    foreach (ElementId elementId in element.GetMaterialIds(false))
+                    foreach (ElementId materialId in element.GetMaterialIds(false))
                     {
-                        LiveMaterialIdsAdd(elementId);
+                        LiveMaterialIdsAdd(materialId);
                     }
-                    foreach (ElementId elementId in element.GetMaterialIds(true))
+                    foreach (ElementId materialId in element.GetMaterialIds(true))
                     {
-                        LiveMaterialIdsAdd(elementId);
+                        LiveMaterialIdsAdd(materialId);
                     }
                 }
             }
@@ -1199,7 +1199,7 @@ namespace BIM.CyteTra
         /// Fills the map on first use from the current document. Returns the document's category
         /// name for the key, and the dictionary throws for a key not in the list.
         /// </summary>
-        public static string IsForbiddenCategory(string categoryString)
+        public static string GetForbiddenCategoryName(string categoryString)
         {
             if (forbiddenCategories.Count == 0) { GetForbiddenCategories(CurrentDocument); }
             return forbiddenCategories[categoryString];
@@ -1217,15 +1217,15 @@ namespace BIM.CyteTra
             double z = point.Z;
 
 
-            XYZ b0 = transform.get_Basis(0);
-            XYZ b1 = transform.get_Basis(1);
-            XYZ b2 = transform.get_Basis(2);
+            XYZ basisX = transform.get_Basis(0);
+            XYZ basisY = transform.get_Basis(1);
+            XYZ basisZ = transform.get_Basis(2);
             XYZ origin = transform.Origin;
 
 
-            double xOut = x * b0.X + y * b1.X + z * b2.X + origin.X;
-            double yOut = x * b0.Y + y * b1.Y + z * b2.Y + origin.Y;
-            double zOut = x * b0.Z + y * b1.Z + z * b2.Z + origin.Z;
+            double xOut = x * basisX.X + y * basisY.X + z * basisZ.X + origin.X;
+            double yOut = x * basisX.Y + y * basisY.Y + z * basisZ.Y + origin.Y;
+            double zOut = x * basisX.Z + y * basisY.Z + z * basisZ.Z + origin.Z;
 
             return new XYZ(xOut, yOut, zOut);
         }
@@ -1237,10 +1237,10 @@ namespace BIM.CyteTra
         public static BoundingBoxXYZ GeoBox(Solid solid)
         {
             BoundingBoxXYZ bb = solid.GetBoundingBox();
-            XYZ min = bb.Transform.Origin;
+            XYZ origin = bb.Transform.Origin;
 
-            bb.Min = bb.Min.Add(min);
-            bb.Max = bb.Max.Add(min);
+            bb.Min = bb.Min.Add(origin);
+            bb.Max = bb.Max.Add(origin);
 
             return bb;
         }
@@ -1472,22 +1472,22 @@ namespace BIM.CyteTra
             {
                 if (CurrentDocument.GetElement(filterid) is ParameterFilterElement && DetectVGFiltersColor(filterid,SolidFillPatternId,count))
                 { // selection or parameter
-                    ParameterFilterElement GroupedParameters = CurrentDocument.GetElement(filterid) as ParameterFilterElement;
-                    colorFiltersElementFilters.Add(count, GroupedParameters.GetElementFilter());
+                    ParameterFilterElement parameterFilter = CurrentDocument.GetElement(filterid) as ParameterFilterElement;
+                    colorFiltersElementFilters.Add(count, parameterFilter.GetElementFilter());
                     colorFiltersSelectionElementIds.Add(count, null);
 
-                    colorFiltersNames.Add(count, GroupedParameters.Name);
-                    colorFiltersIds.Add(count, GroupedParameters.Id);
-                    colorFiltersCategories.Add(count, GroupedParameters.GetCategories());
+                    colorFiltersNames.Add(count, parameterFilter.Name);
+                    colorFiltersIds.Add(count, parameterFilter.Id);
+                    colorFiltersCategories.Add(count, parameterFilter.GetCategories());
                 }
                 else if (CurrentDocument.GetElement(filterid) is SelectionFilterElement && DetectVGFiltersColor(filterid, SolidFillPatternId, count))
                 { // selection or parameter
-                    SelectionFilterElement GroupedParameters = CurrentDocument.GetElement(filterid) as SelectionFilterElement;
+                    SelectionFilterElement selectionFilter = CurrentDocument.GetElement(filterid) as SelectionFilterElement;
                     colorFiltersElementFilters.Add(count, null); // selection mode -> no element filter but element selection
-                    colorFiltersSelectionElementIds.Add(count, GroupedParameters.GetElementIds()); // selection mode is stored here
+                    colorFiltersSelectionElementIds.Add(count, selectionFilter.GetElementIds()); // selection mode is stored here
 
-                    colorFiltersNames.Add(count, GroupedParameters.Name);
-                    colorFiltersIds.Add(count, GroupedParameters.Id);
+                    colorFiltersNames.Add(count, selectionFilter.Name);
+                    colorFiltersIds.Add(count, selectionFilter.Id);
                     colorFiltersCategories.Add(count, null); // selection mode doesn't specify the filter
                 }
                 count++;
@@ -1499,11 +1499,11 @@ namespace BIM.CyteTra
         /// In proxy mode, the sync writes into a fresh temp folder, which then gets groupinfo.json
         /// and is zipped to the chosen file. The temp folder is deleted afterwards.
         /// </summary>
-        public static bool D5AGroupExportFunction(int mode, bool isProxyCompatible, bool UseExportProxyGlobal)
+        public static bool D5AGroupExportFunction(int mode, bool isProxyCompatible, bool useExportProxy)
         {
             if (PluginStatus.DetectSelection(false, isProxyCompatible))
             {
-                if (UseExportProxyGlobal)
+                if (useExportProxy)
                 {
                     string selectedFile = DialogManager.SaveDialog();
                     if (string.IsNullOrEmpty(selectedFile))
@@ -1514,10 +1514,10 @@ namespace BIM.CyteTra
 
                     ManualTimerStart();
                     ClearD5AgroupData();
-                    string txt = "D5AGROUP" + RandomString(12);
-                    string lastfolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetFileNameWithoutExtension(txt));
-                    System.IO.Directory.CreateDirectory(lastfolder);
-                    D5AgroupFolder = lastfolder;
+                    string tempFolderName = "D5AGROUP" + RandomString(12);
+                    string tempFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetFileNameWithoutExtension(tempFolderName));
+                    System.IO.Directory.CreateDirectory(tempFolder);
+                    D5AgroupFolder = tempFolder;
                     SyncFormWpf.ShowExportForm();
 
                     // Set just before the sync that builds the package, so a value left from an
@@ -1526,7 +1526,7 @@ namespace BIM.CyteTra
 
                     SyncCommand.DoSync(false, mode, false, selectedFile);
                     
-                    string GroupJsonFile = System.IO.Path.Combine(lastfolder, "groupinfo.json");
+                    string GroupJsonFile = System.IO.Path.Combine(tempFolder, "groupinfo.json");
                     JArray jArrayModels = JsonHandler.PrepareJArrayModels();
                     JArray jArrayGroups = JsonHandler.PrepareJArrayGroups();
                     JsonHandler.WriteGroupD5AToFile(GroupJsonFile, jArrayModels, jArrayGroups);
@@ -1537,12 +1537,12 @@ namespace BIM.CyteTra
                     {
                         System.IO.File.Delete(selectedFile);
                     }
-                    System.IO.Compression.ZipFile.CreateFromDirectory(lastfolder, selectedFile);
-                    System.IO.DirectoryInfo folder = new System.IO.DirectoryInfo(lastfolder);
+                    System.IO.Compression.ZipFile.CreateFromDirectory(tempFolder, selectedFile);
+                    System.IO.DirectoryInfo folder = new System.IO.DirectoryInfo(tempFolder);
                     // Attributes are reset before Directory.Delete, which fails on read-only
                     // files.
                     AppRevit.SetAttributesNormal(folder);
-                    System.IO.Directory.Delete(lastfolder, true);
+                    System.IO.Directory.Delete(tempFolder, true);
 
                     SyncFormWpf.CloseSyncExportForm();
 

@@ -191,7 +191,7 @@ namespace BIM.CyteTra
             {
                 foreach (ElementId id in groupIds)
                 {
-                    ExportContextMain.ExecuteSync(PluginStatus.GetModelPtr(false), view3d, new List<ElementId> { id }, ActivateProxy: true, selectedFolder: selectedFile);
+                    ExportContextMain.ExecuteSync(PluginStatus.GetModelPtr(false), view3d, new List<ElementId> { id }, ActivateProxy: true, selectedFile: selectedFile);
                 }
                 return Result.Succeeded;
             }
