@@ -33,8 +33,8 @@ namespace BIM.CyteTra
 
         public static List<List<IntPoint>> ProjectDecalPolys(CylindricalFace face, Element decalElem)
         {
-            GeometryElement g = DecalHelper.GetDecalGeometry(decalElem);
-            Arc[] arcs = g.OfType<Arc>().ToArray();
+            GeometryElement decalGeometry = DecalHelper.GetDecalGeometry(decalElem);
+            Arc[] arcs = decalGeometry.OfType<Arc>().ToArray();
             XYZ[] topEdge = arcs[0].Tessellate().ToArray();
             // The bottom edge is reversed so that index i on both edges refers to the same angular
             // position.
@@ -72,9 +72,9 @@ namespace BIM.CyteTra
                     face.GetSurface().Project(v, out UV uv, out double d);
                     return uv;
                 });
-            IEnumerable<double> X = uvs.Select(uv => uv.U);
-            IEnumerable<double> Y = uvs.Select(uv => uv.V);
-            return new UV[] { new UV(X.Min(), Y.Min()), new UV(X.Max(), Y.Max()) };
+            IEnumerable<double> uValues = uvs.Select(uv => uv.U);
+            IEnumerable<double> vValues = uvs.Select(uv => uv.V);
+            return new UV[] { new UV(uValues.Min(), vValues.Min()), new UV(uValues.Max(), vValues.Max()) };
         }
     }
 }

@@ -49,10 +49,10 @@ namespace BIM.CyteTra
         public static List<T> ToList<T>( this IList<T> src )
         {
             if (null == src) { return null; }
-            IEnumerator<T> e = src.GetEnumerator();
+            IEnumerator<T> enumerator = src.GetEnumerator();
             // Capacity is preset to Count so the list never has to grow while it is filled.
             List<T> list = new List<T>(src.Count);
-            while (e.MoveNext()) { list.Add(e.Current); }
+            while (enumerator.MoveNext()) { list.Add(enumerator.Current); }
             return list;
         }
     }

@@ -309,16 +309,16 @@ namespace BIM.CyteTra
             k = 0;
             if (polymesh.NumberOfUVs > 0)
             {
-                Vector s = new Vector(1, 1);
-                Vector o = new Vector(0, 0);
-                float r = 0;
+                Vector scale = new Vector(1, 1);
+                Vector offset = new Vector(0, 0);
+                float rotationRadians = 0;
                 if (extractData != null)
                 {
-                    s = extractData.RealWorldScale;
-                    o = extractData.RealWorldOffset;
+                    scale = extractData.RealWorldScale;
+                    offset = extractData.RealWorldOffset;
                     // The material rotation is stored in degrees and converted to radians here, so
                     // 90 becomes about 1.5708.
-                    r = extractData.RealWorldRotation * (float)Math.PI / 180;
+                    rotationRadians = extractData.RealWorldRotation * (float)Math.PI / 180;
                 }
 
                 k = 0;
@@ -327,17 +327,17 @@ namespace BIM.CyteTra
                     var uv = polymesh.GetUV(i);
                     double u = UnitUtils.ConvertFromInternalUnits(uv.U, DisplayUnitType.DUT_CENTIMETERS);
                     double v = UnitUtils.ConvertFromInternalUnits(uv.V, DisplayUnitType.DUT_CENTIMETERS);
-                    u = (u - o.X) / s.X;
+                    u = (u - offset.X) / scale.X;
                     // UVs arrive in internal units and are converted to centimetres, shifted by
                     // the material offset and divided by its scale, and then V is flipped. For
                     // example, u = 50 cm, offset 10, scale 20 gives u = 2, and v = 50 with the
                     // same values gives v = 1 - 2 = -1.
-                    v = 1.0 - ((v - o.Y) / s.Y);
+                    v = 1.0 - ((v - offset.Y) / scale.Y);
                     // The pivot (0, 1) is the corner that lies at V = 1 after the flip, so the
                     // rotation turns the texture about that corner.
-                    var rp = RotateAround2DCW(u, v, 0, 1, r);
-                    uvs[k++] = (float)rp.X;
-                    uvs[k++] = (float)rp.Y;
+                    var rotatedUv = RotateAround2DCW(u, v, 0, 1, rotationRadians);
+                    uvs[k++] = (float)rotatedUv.X;
+                    uvs[k++] = (float)rotatedUv.Y;
                 }
             }
             else
@@ -711,13 +711,13 @@ namespace BIM.CyteTra
 
                         // The suffix is the list count plus one. With one entry already listed,
                         // the new name ends in _2.
-                        var nbName = string.Format("{0}_{1}{2}", name, count + 1, extension);
+                        var numberedName = string.Format("{0}_{1}{2}", name, count + 1, extension);
 
                         this.textureItems[fileName].Add(new TextureItem()
                         {
                             OriginalPath = texturePath,
-                            NumberedPath = directory + "\\" + nbName,
-                            NumberedName = nbName
+                            NumberedPath = directory + "\\" + numberedName,
+                            NumberedName = numberedName
                         });
 
                         return this.textureItems[fileName].Last().NumberedName;
@@ -822,7 +822,6 @@ namespace BIM.CyteTra
                 {
                     predefAssets = new Dictionary<string, Asset>();
                     var allAssets = this.revitApp.GetAssets(AssetType.Appearance);
-                    var assetCount = allAssets.Count;
                     foreach (var asset in allAssets)
                     {
                         predefAssets.Add(asset.Name, asset);
@@ -831,10 +830,10 @@ namespace BIM.CyteTra
                 //Check whether the predefined assets contain this asset name
                 if (predefAssets.ContainsKey(renderingAssetInstanceOrig.Name))
                 {
-                    var appearanceAssetElemOrig = predefAssets[renderingAssetInstanceOrig.Name];
-                    if (STLMaterialExtractor.Extract(appearanceAssetElemOrig.Name, appearanceAssetElemOrig))
+                    var libraryAsset = predefAssets[renderingAssetInstanceOrig.Name];
+                    if (STLMaterialExtractor.Extract(libraryAsset.Name, libraryAsset))
                     {
-                        this.matCache.Add(this.currentMaterialId, this.BuildMatData(material, appearanceAssetElemOrig));
+                        this.matCache.Add(this.currentMaterialId, this.BuildMatData(material, libraryAsset));
                     }
                 }
             }
@@ -896,14 +895,14 @@ namespace BIM.CyteTra
             //[ cos(θ) - sin(θ) tx ] [ x ]
             //[ sin(θ)   cos(θ) ty ] [ y ]
             //[   0       0     1] [ 1 ]
-            Vector rp = new Vector();
+            Vector rotated = new Vector();
             var sinTheta = Math.Sin(radians);
             var cosTheta = Math.Cos(radians);
 
-            rp.X = cx + cosTheta * (x - cx) + sinTheta * (y - cy);
-            rp.Y = cy - sinTheta * (x - cx) + cosTheta * (y - cy);
+            rotated.X = cx + cosTheta * (x - cx) + sinTheta * (y - cy);
+            rotated.Y = cy - sinTheta * (x - cx) + cosTheta * (y - cy);
 
-            return rp;
+            return rotated;
         }
 
         #region Decal
@@ -920,8 +919,8 @@ namespace BIM.CyteTra
             // without decals gives an empty array.
             while (decalAsset != null && decalAsset.Name == "Decal")
             {
-                var decalIdLink = GetAssetProperty(decalAsset, "decalelementId") as AssetPropertyInteger;
-                var decalElem = this.materialFinder.GetElement(decalIdLink.Value);
+                var decalIdProperty = GetAssetProperty(decalAsset, "decalelementId") as AssetPropertyInteger;
+                var decalElem = this.materialFinder.GetElement(decalIdProperty.Value);
                 result.Add(decalElem);
                 decalAsset = GetAssetProperty(decalAsset, "surface_material").GetConnectedProperty(0) as Asset;
             }
@@ -1079,7 +1078,7 @@ namespace BIM.CyteTra
                     .ToList();
 
                 var uvVertsAll = new List<Vector2>();
-                var uvIdxStarts = new List<int>();
+                var triangleIndices = new List<int>();
                 foreach (var decalPoly in faceDecalPolys)
                 {
                     var uvVerts = ClipperHelper.PolyToUVs(decalPoly);
@@ -1089,7 +1088,7 @@ namespace BIM.CyteTra
                     // Indices are shifted by the number of vertices already collected. For
                     // example, if the first polygon has 4 vertices, index 0 of the second polygon
                     // becomes 4.
-                    uvIdxStarts.AddRange(resultIdxs.Select(idx => idx + uvVertsAll.Count));
+                    triangleIndices.AddRange(resultIdxs.Select(idx => idx + uvVertsAll.Count));
                     uvVertsAll.AddRange(resultVerts);
                 }
 
@@ -1100,9 +1099,9 @@ namespace BIM.CyteTra
 
                 int k = 0;
                 int p = 0;
-                foreach (var vv in uvVertsAll)
+                foreach (var uvVertex in uvVertsAll)
                 {
-                    var v = new UV(vv.X, vv.Y);
+                    var v = new UV(uvVertex.X, uvVertex.Y);
                     // The offset here is 0.01 feet, about 0.3 cm, which is ten times the planar
                     // offset.
                     var wsV = face.Evaluate(v) + face.ComputeNormal(v).Normalize() * 0.01; //Raised slightly to avoid z-fighting
@@ -1112,14 +1111,14 @@ namespace BIM.CyteTra
 
                     // UVs are normalised to the decal's UV bound, so a point midway across the
                     // bound gets U = 0.5. V is flipped on the next line.
-                    uvs[p++] = (float)(vv.X - uvBound[0].U) / (float)(uvBound[1].U - uvBound[0].U);
-                    uvs[p++] = 1 - (float)(vv.Y - uvBound[0].V) / (float)(uvBound[1].V - uvBound[0].V);
+                    uvs[p++] = (float)(uvVertex.X - uvBound[0].U) / (float)(uvBound[1].U - uvBound[0].U);
+                    uvs[p++] = 1 - (float)(uvVertex.Y - uvBound[0].V) / (float)(uvBound[1].V - uvBound[0].V);
                 }
 
                 this.currentPolymeshIndex++;
 
                 #region add mesh
-                var indices = uvIdxStarts.ToArray();
+                var indices = triangleIndices.ToArray();
                 D5Plugin.AddMesh(model, this.currentPolymeshIndex.ToString(), oriVertexArray, oriVertexArray.Length, null, 0, uvs, uvs.Length, null, 0, indices, indices.Length);
                 #endregion
 

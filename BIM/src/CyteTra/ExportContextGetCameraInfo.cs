@@ -121,7 +121,7 @@ namespace BIM.CyteTra
             // The up vector is snapped to world +Z or -Z, so camera roll is not passed on.
             var UpVec = viewOrientation.UpDirection.Z > 0 ? new XYZ(0, 0, 1) : new XYZ(0, 0, -1);
             var eyePosition = AppRevit.CurrentDocBaseInvTrans.OfPoint(viewOrientation.EyePosition);
-            var forwardPosition = AppRevit.CurrentDocBaseInvTrans.OfVector(viewOrientation.ForwardDirection);
+            var forwardDirection = AppRevit.CurrentDocBaseInvTrans.OfVector(viewOrientation.ForwardDirection);
 
             // Layout: eye position, forward direction, up vector (three each, Y negated for the
             // renderer's axes), then FOV in slot 9.
@@ -129,9 +129,9 @@ namespace BIM.CyteTra
                 (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(eyePosition.X),
                 (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(-eyePosition.Y),
                 (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(eyePosition.Z),
-                (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(forwardPosition.X),
-                (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(-forwardPosition.Y),
-                (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(forwardPosition.Z),
+                (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(forwardDirection.X),
+                (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(-forwardDirection.Y),
+                (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(forwardDirection.Z),
                 (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(UpVec.X),
                 (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(UpVec.Y),
                 (float)UnitConvert.ConvertFromInteralUnitsToCentimeters(UpVec.Z),

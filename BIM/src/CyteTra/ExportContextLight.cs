@@ -83,7 +83,7 @@ namespace BIM.CyteTra
         /// axes as the camera is; colour, temperature (K) and intensity (cd) from the fixture's
         /// photometric parameters.
         /// </summary>
-        private static bool WriteLight(StringWriter xml, FamilyInstance fixture, Transform baseTransform)
+        private static bool WriteLight(StringWriter writer, FamilyInstance fixture, Transform baseTransform)
         {
             D5LightType? type = GetLightType(fixture.Symbol.LookupParameter(StringRes.LightDefParameterKey)?.AsString());
             if (type == null || !IsAllowed(type.Value))
@@ -97,28 +97,28 @@ namespace BIM.CyteTra
             double[] rotation = LightExtractor.RotationToEulerAnglesDegree(placement, EulerAngleOrder.ZYX);
             int color = GetParameter(fixture, BuiltInParameter.FBX_LIGHT_COLOR_FILTER)?.AsInteger() ?? 0xFFFFFF;
 
-            xml.Write("<Light>");
-            xml.Write("<Id>" + fixture.Id.ToString() + "</Id>");
-            xml.Write("<Name>" + SecurityElement.Escape(fixture.Symbol.FamilyName + ": " + fixture.Symbol.Name) + "</Name>");
-            xml.Write("<Type>" + type.Value + "</Type>");
-            xml.Write(string.Format(CultureInfo.InvariantCulture, "<Position><X>{0}</X><Y>{1}</Y><Z>{2}</Z></Position>",
+            writer.Write("<Light>");
+            writer.Write("<Id>" + fixture.Id.ToString() + "</Id>");
+            writer.Write("<Name>" + SecurityElement.Escape(fixture.Symbol.FamilyName + ": " + fixture.Symbol.Name) + "</Name>");
+            writer.Write("<Type>" + type.Value + "</Type>");
+            writer.Write(string.Format(CultureInfo.InvariantCulture, "<Position><X>{0}</X><Y>{1}</Y><Z>{2}</Z></Position>",
                 UnitConvert.ConvertFromInteralUnitsToCentimeters(position.X),
                 UnitConvert.ConvertFromInteralUnitsToCentimeters(-position.Y),
                 UnitConvert.ConvertFromInteralUnitsToCentimeters(position.Z)));
-            xml.Write(string.Format(CultureInfo.InvariantCulture, "<Rotation><X>{0}</X><Y>{1}</Y><Z>{2}</Z></Rotation>", -rotation[0], rotation[1], -rotation[2]));
+            writer.Write(string.Format(CultureInfo.InvariantCulture, "<Rotation><X>{0}</X><Y>{1}</Y><Z>{2}</Z></Rotation>", -rotation[0], rotation[1], -rotation[2]));
             // The host keeps a colour as red + green·256 + blue·65536.
-            xml.Write("<Color>#" + (color & 0xFF).ToString("X2") + ((color >> 8) & 0xFF).ToString("X2") + ((color >> 16) & 0xFF).ToString("X2") + "</Color>");
-            xml.Write(string.Format(CultureInfo.InvariantCulture, "<Temperature>{0}</Temperature>", GetParameter(fixture, BuiltInParameter.FBX_LIGHT_INITIAL_COLOR_TEMPERATURE)?.AsDouble() ?? 6500));
-            xml.Write(string.Format(CultureInfo.InvariantCulture, "<Intensity>{0}</Intensity>", GetParameter(fixture, BuiltInParameter.FBX_LIGHT_LIMUNOUS_INTENSITY)?.AsDouble() ?? 0));
+            writer.Write("<Color>#" + (color & 0xFF).ToString("X2") + ((color >> 8) & 0xFF).ToString("X2") + ((color >> 16) & 0xFF).ToString("X2") + "</Color>");
+            writer.Write(string.Format(CultureInfo.InvariantCulture, "<Temperature>{0}</Temperature>", GetParameter(fixture, BuiltInParameter.FBX_LIGHT_INITIAL_COLOR_TEMPERATURE)?.AsDouble() ?? 6500));
+            writer.Write(string.Format(CultureInfo.InvariantCulture, "<Intensity>{0}</Intensity>", GetParameter(fixture, BuiltInParameter.FBX_LIGHT_LIMUNOUS_INTENSITY)?.AsDouble() ?? 0));
             if (type == D5LightType.Spot)
             {
                 Parameter angle = fixture.LookupParameter(StringRes.SpotFieldAngle) ?? fixture.Symbol.LookupParameter(StringRes.SpotFieldAngle);
                 if (angle != null)
                 {
-                    xml.Write(string.Format(CultureInfo.InvariantCulture, "<SpotAngle>{0}</SpotAngle>", angle.AsDouble() * 180 / Math.PI));
+                    writer.Write(string.Format(CultureInfo.InvariantCulture, "<SpotAngle>{0}</SpotAngle>", angle.AsDouble() * 180 / Math.PI));
                 }
             }
-            xml.Write("</Light>");
+            writer.Write("</Light>");
             return true;
         }
 

@@ -29,18 +29,18 @@ namespace BIM.CyteTra
         public static List<IntPoint> ProjectDecalPoly(PlanarFace face, Element decalElem, Transform faceTransformSepInverse)
         {
             List<IntPoint> poly = new List<IntPoint>();
-            GeometryElement g = DecalHelper.GetDecalGeometry(decalElem);
+            GeometryElement decalGeometry = DecalHelper.GetDecalGeometry(decalElem);
 
             int validPoints = 0;
-            foreach (Line l in g)
+            foreach (Line line in decalGeometry)
             {
-                if (l == null)
+                if (line == null)
                 {
                     continue;
                 }
                 // Decal geometry is first moved back into the face's coordinate space, then
                 // projected onto the face surface.
-                face.GetSurface().Project(faceTransformSepInverse.OfPoint(l.Origin), out UV uv, out double d);
+                face.GetSurface().Project(faceTransformSepInverse.OfPoint(line.Origin), out UV uv, out double d);
                 poly.Add(ClipperHelper.PointFromUV(uv));
                 validPoints++;
             }

@@ -15,7 +15,7 @@ namespace BIM.CyteTra
     {
         static double CentimeterFactor; // centimeters per internal units      
 
-        static double InchesCentimeterFactor;
+        static double FeetCentimeterFactor;
 
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace BIM.CyteTra
         static UnitConvert()
         {
             CentimeterFactor = UnitUtils.ConvertFromInternalUnits(1.0, DisplayUnitType.DUT_CENTIMETERS);
-            InchesCentimeterFactor = UnitUtils.Convert(1.0, DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES, DisplayUnitType.DUT_CENTIMETERS);
+            FeetCentimeterFactor = UnitUtils.Convert(1.0, DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES, DisplayUnitType.DUT_CENTIMETERS);
         }
 
         // Centimeters
@@ -44,18 +44,18 @@ namespace BIM.CyteTra
         }
 
         // Distance
-        public static double ConvertFromDistanceToCentimeters(AssetPropertyDistance v)
+        public static double ConvertFromDistanceToCentimeters(AssetPropertyDistance distanceProperty)
         {
-            return UnitUtils.Convert(v.Value, v.DisplayUnitType, DisplayUnitType.DUT_CENTIMETERS);
+            return UnitUtils.Convert(distanceProperty.Value, distanceProperty.DisplayUnitType, DisplayUnitType.DUT_CENTIMETERS);
         }
 
         /// <summary>
         /// Takes the unit from the asset property but converts the separate value, for values
         /// derived from the property rather than its stored one.
         /// </summary>
-        public static double ConvertFromDistanceToCentimetersOfDirectValue(AssetPropertyDistance v,double val)
+        public static double ConvertFromDistanceToCentimetersOfDirectValue(AssetPropertyDistance distanceProperty,double value)
         {
-            return UnitUtils.Convert(val, v.DisplayUnitType, DisplayUnitType.DUT_CENTIMETERS);
+            return UnitUtils.Convert(value, distanceProperty.DisplayUnitType, DisplayUnitType.DUT_CENTIMETERS);
         }
     }
 

@@ -14,14 +14,14 @@ namespace BIM.CyteTra
       // CentimeterFactor is centimetres per internal unit. The internal length unit is feet, so it
       // is 30.48. Both factors are computed once, on first use of the class.
       CentimeterFactor = UnitUtils.ConvertFromInternalUnits(1.0, UnitTypeId.Centimeters);
-      InchesCentimeterFactor = UnitUtils.Convert(1.0, UnitTypeId.FeetFractionalInches, UnitTypeId.Centimeters);
+      FeetCentimeterFactor = UnitUtils.Convert(1.0, UnitTypeId.FeetFractionalInches, UnitTypeId.Centimeters);
     }
 
     // 1英尺为厘米的多少倍
     private static double CentimeterFactor;
 
     // 英尺与厘米的量纲倍数
-    private static double InchesCentimeterFactor;
+    private static double FeetCentimeterFactor;
 
     // convert internal unit to centimeters
     public static double ConvertFromInteralUnitsToCentimeters(double v)
@@ -37,17 +37,17 @@ namespace BIM.CyteTra
     }
 
     // convert distance property to centimeters
-    public static double ConvertFromDistanceToCentimeters(AssetPropertyDistance v)
+    public static double ConvertFromDistanceToCentimeters(AssetPropertyDistance distanceProperty)
     {
       // This converts from the property's own unit, so the stored value is not assumed to be in
       // internal units.
-      return UnitUtils.Convert(v.Value, v.GetUnitTypeId(), UnitTypeId.Centimeters);
+      return UnitUtils.Convert(distanceProperty.Value, distanceProperty.GetUnitTypeId(), UnitTypeId.Centimeters);
     }
 
     // convert a value in the distance property's unit to centimeters
-    public static double ConvertFromDistanceToCentimetersOfDirectValue(AssetPropertyDistance v, double val)
+    public static double ConvertFromDistanceToCentimetersOfDirectValue(AssetPropertyDistance distanceProperty, double value)
     {
-      return UnitUtils.Convert(val, v.GetUnitTypeId(), UnitTypeId.Centimeters);
+      return UnitUtils.Convert(value, distanceProperty.GetUnitTypeId(), UnitTypeId.Centimeters);
     }
 
   }// UnitConvert
