@@ -256,7 +256,7 @@ namespace BIM.CyteTra
             Setting.UseMaterialV2 = true;
         }
 
-        private void useMateriaLV2sLabel_Unchecked(object sender, System.Windows.RoutedEventArgs e)
+        private void useMateriaLV2sLabelToggle_Unchecked(object sender, System.Windows.RoutedEventArgs e)
         {
             Setting.UseMaterialV2 = false;
         }

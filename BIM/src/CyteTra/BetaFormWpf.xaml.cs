@@ -20,21 +20,21 @@ namespace BIM.CyteTra
       {
         // If the UI culture's English name contains "chinese", only the XAML load runs under
         // en-US. The old culture is restored before the StringRes texts below are assigned.
-        var allChinese = false;
+        var switchedToEn = false;
 
         var oldLanguage = System.Globalization.CultureInfo.CurrentUICulture;
 
         if (oldLanguage.EnglishName.ToLower().Contains("chinese"))
         {
           System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
-          allChinese = true;
+          switchedToEn = true;
         }
 
 
         this.InitializeComponent();
 
 
-        if (allChinese)
+        if (switchedToEn)
         {
           System.Threading.Thread.CurrentThread.CurrentUICulture = oldLanguage;
         }
@@ -248,7 +248,7 @@ namespace BIM.CyteTra
       Setting.UseMaterialV2 = true;
     }
 
-    private void useMateriaLV2sLabel_Unchecked(object sender, RoutedEventArgs e)
+    private void useMateriaLV2sLabelToggle_Unchecked(object sender, RoutedEventArgs e)
     {
       Setting.UseMaterialV2 = false;
     }

@@ -84,7 +84,7 @@ namespace BIM.CyteTra
 
                 meshSmoothnessLabel.Content = (string)StringRes.RefinedMeshLabelText;
                 meshSmoothnessText.Text = Setting.MeshSmoothness.ToString();
-                meshSmoothnessSlider.Value = (double)Setting.MeshSmoothness;
+                meshSmoothnessSlider.Value = Setting.MeshSmoothness;
                 groupByAssetLabel.Content = (string)StringRes.GroupByAssetToggleText;
                 groupByAssetToggle.IsChecked = Setting.GroupByAsset;
                 captureColorFiltersLabel.Content = (string)StringRes.CaptureColorFiltersToggleText;
@@ -178,14 +178,14 @@ namespace BIM.CyteTra
             {
                 // The snapped slider value is a whole number from 1 to 15, so the int cast loses
                 // nothing.
-                var x = meshSmoothnessSlider.Value;
+                var smoothness = meshSmoothnessSlider.Value;
                 if (AppRevit.LinkOn)
                 {
-                    Setting.MeshSmoothnessRecord = (int)x;
+                    Setting.MeshSmoothnessRecord = (int)smoothness;
                 }
                 else
                 {
-                    Setting.MeshSmoothness = (int)x;
+                    Setting.MeshSmoothness = (int)smoothness;
                 }
             }
             catch
@@ -243,7 +243,6 @@ namespace BIM.CyteTra
 
         private void filterText_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var query = filterText.Text;
             // The filter is replaced on every change and matches case-insensitively by substring.
             // An empty search matches every category.
             catItemsView.Filter = (item) =>

@@ -195,9 +195,9 @@ namespace BIM.CyteTra
             try
             {
                 // The slider snaps to whole ticks, so this cast does not drop a fraction.
-                int refinedMeshThreshold = (int)meshSmoothnessSlider.Value;
-                if (AppRevit.LinkOn)Setting.MeshSmoothnessRecord = refinedMeshThreshold;
-                else Setting.MeshSmoothness = refinedMeshThreshold;
+                int smoothness = (int)meshSmoothnessSlider.Value;
+                if (AppRevit.LinkOn)Setting.MeshSmoothnessRecord = smoothness;
+                else Setting.MeshSmoothness = smoothness;
             }
             catch 
             {
@@ -253,12 +253,10 @@ namespace BIM.CyteTra
 
         private void filterText_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string filterString = filterText.Text;
             // Case-insensitive substring match. An empty search text matches every category.
             catItemsView.Filter = item =>
             {
-                var itemText = (item as CategoryItem).Name;
-                return itemText.ToLower().Contains(filterText.Text.ToLower());
+                return (item as CategoryItem).Name.ToLower().Contains(filterText.Text.ToLower());
             };
             catList.Items.Refresh();
         }

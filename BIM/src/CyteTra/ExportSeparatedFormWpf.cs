@@ -83,7 +83,7 @@ namespace BIM.CyteTra
 
                 meshSmoothnessLabel.Content = (string)StringRes.RefinedMeshLabelText;
                 meshSmoothnessText.Text = Setting.MeshSmoothness.ToString();
-                meshSmoothnessSlider.Value = (double)Setting.MeshSmoothness;
+                meshSmoothnessSlider.Value = Setting.MeshSmoothness;
 
                 groupByAssetLabel.Content = (string)StringRes.GroupByAssetToggleText;
                 groupByAssetToggle.IsChecked = Setting.GroupByAsset;

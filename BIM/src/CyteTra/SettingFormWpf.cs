@@ -313,7 +313,7 @@ namespace BIM.CyteTra
         }
 
 
-        private void refinedMeshToggle_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        private void meshSmoothnessText_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
 var box = sender as TextBox;
             e.Handled = !allowedSmoothnessValue.Contains(box.Text.Remove(box.SelectionStart, box.SelectionLength).Insert(box.SelectionStart, e.Text));
@@ -324,11 +324,11 @@ var box = sender as TextBox;
         /// double-clicks in total reach the threshold. For example, one on the base-type label
         /// followed by one on the consistent-colours label runs the deactivate branch.
         /// </summary>
-        private static int sendLightTypeCounter = 0;
+        private static int betaToolsClickCounter = 0;
         private void baseTypeLabel_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            sendLightTypeCounter++;
-            if (sendLightTypeCounter >= 2)
+            betaToolsClickCounter++;
+            if (betaToolsClickCounter >= 2)
             {
                 // Enabling is done once. The setting is saved before the panel button is added.
                 if (!Setting.BetaTools)
@@ -341,14 +341,14 @@ var box = sender as TextBox;
                                                "BIM.CyteTra.ExportBetaCommand",
                                                StringRes.ExportBetaButtonImage);
                 }
-                sendLightTypeCounter = 0;
+                betaToolsClickCounter = 0;
             }
         }
 
         private void consistentColorsLabel_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            sendLightTypeCounter++;
-            if (sendLightTypeCounter >= 2)
+            betaToolsClickCounter++;
+            if (betaToolsClickCounter >= 2)
             {
                 if (Setting.BetaTools)
                 {
@@ -358,7 +358,7 @@ var box = sender as TextBox;
                     Setting.BetaTools = false;
                     Setting.SaveToFile();
                 }
-                sendLightTypeCounter = 0;
+                betaToolsClickCounter = 0;
             }
         }
     }

@@ -61,7 +61,7 @@ namespace BIM.CyteTra
                 // found by the scan are appended afterwards in sorted order.
                 List<string> allLinkCategoryNames = CategoryScanner.ScanLinked(revitApp, uidoc, uiDoc.Document);
 
-                var prevConfig = Setting.GetExcludedCategories(Setting.Config.Sync).ToHashSet();
+                var savedExcludedCats = Setting.GetExcludedCategories(Setting.Config.Sync).ToHashSet();
                 foreach (var catName in allLinkCategoryNames)
                 {
                     catItems.Add(new CategoryItem
@@ -71,16 +71,16 @@ namespace BIM.CyteTra
                     });
                     // Removing scanned names here keeps the second loop from adding a category
                     // twice.
-                    if (prevConfig.Contains(catName))
+                    if (savedExcludedCats.Contains(catName))
                     {
-                        prevConfig.Remove(catName);
+                        savedExcludedCats.Remove(catName);
                     }
                 }
                 // SortedSet orders the leftover saved names alphabetically and ordinally, ignoring
                 // case-insensitive duplicates only if the set's comparer allowed it (default
                 // comparer keeps them distinct).
                 var sortedList = new SortedSet<string>();
-                foreach (var catName in prevConfig)
+                foreach (var catName in savedExcludedCats)
                 {
                     sortedList.Add(catName);
                 }
@@ -312,7 +312,7 @@ namespace BIM.CyteTra
         {
         }
 
-        private void refinedMeshToggle_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
+        private void meshSmoothnessText_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
         {
             // The new input takes the place of the selection at the caret. For example, "1" then
             // "5" gives "15", which is accepted, but "16", or a leading "0", is rejected.
@@ -325,11 +325,11 @@ namespace BIM.CyteTra
         /// Shared by both label handlers and by every instance of the form. Double-clicks on either
         /// label add to the same count, so two in total toggle the beta tools.
         /// </summary>
-        static int sendLightTypeCounter = 0;
+        static int betaToolsClickCounter = 0;
         private void baseTypeLabel_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            sendLightTypeCounter++;
-            if (sendLightTypeCounter >= 2)
+            betaToolsClickCounter++;
+            if (betaToolsClickCounter >= 2)
             {
                 if (!Setting.BetaTools)
                 {
@@ -343,14 +343,14 @@ namespace BIM.CyteTra
                         StringRes.ExportBetaButtonImage);
                 }
                 // Reset after reaching two, even when beta tools were already on.
-                sendLightTypeCounter = 0;
+                betaToolsClickCounter = 0;
             }
         }
 
         private void consistentColorsLabel_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            sendLightTypeCounter++;
-            if (sendLightTypeCounter >= 2)
+            betaToolsClickCounter++;
+            if (betaToolsClickCounter >= 2)
             {
                 if (Setting.BetaTools)
                 {
@@ -359,7 +359,7 @@ namespace BIM.CyteTra
                     AppRevit.UIPanel.GetItems().Last().Visible = Setting.BetaTools = false;
                     Setting.SaveToFile();
                 }
-                sendLightTypeCounter = 0;
+                betaToolsClickCounter = 0;
             }
         }
     }

@@ -82,7 +82,7 @@ namespace BIM.CyteTra
             formShownHandle.Reset();
 
             // close on the form's own dispatcher thread
-            ((DispatcherObject)syncFormInst).Dispatcher.Invoke(new System.Action(() =>
+            syncFormInst.Dispatcher.Invoke(new System.Action(() =>
             {
                 syncFormInst.RealClose();
                 syncFormInst = null;
@@ -95,9 +95,9 @@ namespace BIM.CyteTra
             formShownHandle.WaitOne();
 
             // Skips the update if the window was closed or its thread has ended.
-            if (syncFormInst == null || !((DispatcherObject)syncFormInst).Dispatcher.Thread.IsAlive) return;
+            if (syncFormInst == null || !syncFormInst.Dispatcher.Thread.IsAlive) return;
 
-            ((DispatcherObject)syncFormInst).Dispatcher.Invoke(new System.Action(() =>
+            syncFormInst.Dispatcher.Invoke(new System.Action(() =>
             {
                 syncFormInst.progText.Text = (StringRes.SyncProgLabelText + "  " + msg);
             }));

@@ -49,18 +49,18 @@ namespace BIM.CyteTra
         }
         public static void ShowSyncForm()
         {
-            var t1 = new Thread(ProgressFuncSync);
-            t1.SetApartmentState(ApartmentState.STA);
+            var formThread = new Thread(ProgressFuncSync);
+            formThread.SetApartmentState(ApartmentState.STA);
             // As a background thread, it never keeps the process alive.
-            t1.IsBackground = true;
-            t1.Start();
+            formThread.IsBackground = true;
+            formThread.Start();
         }
         public static void ShowExportForm()
         {
-            var t1 = new Thread(ProgressFuncExport);
-            t1.SetApartmentState(ApartmentState.STA);
-            t1.IsBackground = true;
-            t1.Start();
+            var formThread = new Thread(ProgressFuncExport);
+            formThread.SetApartmentState(ApartmentState.STA);
+            formThread.IsBackground = true;
+            formThread.Start();
         }
         /// <summary>
         /// Does nothing if no form exists. Otherwise the close runs on the form's own thread

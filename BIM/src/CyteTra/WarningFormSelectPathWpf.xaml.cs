@@ -47,11 +47,11 @@ namespace BIM.CyteTra
             this.Icon = AppRevit.LoadPNGImageFromResource(StringRes.FormLogoImage);
             this.Title = StringRes.WarningFormTitle;
             this.warningLabel.Text = msg;
-            this.okBut.Content = StringRes.WarningFormCancelButtonText;
+            this.cancelBut.Content = StringRes.WarningFormCancelButtonText;
             this.selectBut.Content = StringRes.WarningFormSelectButtonText;
         }
 
-        private void okBut_Click(object sender, RoutedEventArgs e)
+        private void cancelBut_Click(object sender, RoutedEventArgs e)
         {
             this.DialogResult = false;
             this.Close();
