@@ -6,9 +6,9 @@ namespace BIM.CyteTra
         /// Code 1 maps to None, meaning no error. 0 and any unlisted code, negatives included, map
         /// to UnknownError.
         /// </summary>
-        public static CommonUtilsHandleResult Handle(int connectRet)
+        public static CommonUtilsHandleResult Handle(int resultCode)
         {
-            switch (connectRet)
+            switch (resultCode)
             {
                 case 1:
                     return CommonUtilsHandleResult.None;

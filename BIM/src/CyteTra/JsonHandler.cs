@@ -62,16 +62,16 @@ namespace BIM.CyteTra
         {
             var cameras = new JArray();
             var lights = new JArray();
-            var setting = new
+            var captureSettings = new
             {
                 rotation = new { x = 0, y = 0, z = 0, w = 1 },
                 position = new { x = 0, y = 0, z = 0 },
                 scale = new { x = 1, y = 1, z = 1 }
             };
 
-            var jObject = new { models, cameras, lights, groups, captureSettings = setting };
+            var scene = new { models, cameras, lights, groups, captureSettings };
 
-            var jsonText = JsonConvert.SerializeObject(jObject, Formatting.Indented);
+            var jsonText = JsonConvert.SerializeObject(scene, Formatting.Indented);
             File.WriteAllText(fileName, jsonText);
 
         }
@@ -99,10 +99,10 @@ namespace BIM.CyteTra
                 randScale = randGenerator.NextDouble() * (maxRand - minRand) + minRand;
             }
             var scale = new { x = randScale, y = randScale, z = randScale };
-            var jObject = new { parent, title, id,
+            var placement = new { parent, title, id,
                 modelPosition = new { rotation, position, scale } };
 
-            var jsonText = JsonConvert.SerializeObject(jObject, Formatting.Indented);
+            var jsonText = JsonConvert.SerializeObject(placement, Formatting.Indented);
             File.WriteAllText(fileName, jsonText);
         }
     }

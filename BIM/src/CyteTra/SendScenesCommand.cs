@@ -33,12 +33,11 @@ namespace BIM.CyteTra
                 System.Threading.Thread.Sleep(2000);
                 if (!ConnectionResultHandler.CheckD5Status(true)) { return Result.Cancelled; }
             }
-            Document _doc = PluginStatus.CurrentDocument;
-            var all3DViews = AppRevit.GetAll3DView(_doc);
+            Document doc = PluginStatus.CurrentDocument;
+            var all3DViews = AppRevit.GetAll3DView(doc);
 
-            View3D _saveView = ExportContextGetCameraInfo.ActiveView;
             PluginStatus.RequestLaterSyncEnd(GA4SyncType.scenes);
-            int i = 0;
+            int sceneCount = 0;
             foreach (var v in all3DViews)
             {
                 if (v.IsPerspective)
@@ -46,23 +45,23 @@ namespace BIM.CyteTra
                     // GetCameraStatus reads the static ActiveView, so it must be set to each view
                     // before the call.
                     ExportContextGetCameraInfo.ActiveView = v;
-                    float[] _cameraInfo = ExportContextGetCameraInfo.GetCameraStatus(true);
+                    float[] cameraInfo = ExportContextGetCameraInfo.GetCameraStatus(true);
                     // The last element of the camera array is also passed on its own; an empty
                     // array would make Last throw.
-                    D5Plugin.AddScene(PluginStatus.GetModelPtr(false), v.Name, v.Name, _cameraInfo, _cameraInfo.Last());
-                    i++;
+                    D5Plugin.AddScene(PluginStatus.GetModelPtr(false), v.Name, v.Name, cameraInfo, cameraInfo.Last());
+                    sceneCount++;
                 }
             }
             // The static ActiveView is set back after the loop so later camera reads use the
             // current view.
             ExportContextGetCameraInfo.ActiveView = PluginStatus.Current3DView;
             // Scenes are sent even when no perspective view was found.
-            D5Plugin.SendScenes(PluginStatus.GetModelPtr(false), _doc.PathName);
+            D5Plugin.SendScenes(PluginStatus.GetModelPtr(false), doc.PathName);
             // The scene count and the sync-end report are sent only if at least one scene was
             // added; the flag below is reset in either case.
-            if (i > 0)
+            if (sceneCount > 0)
             {
-                GoogleAnalysisReporter.P_revit_send_scenes(i);
+                GoogleAnalysisReporter.P_revit_send_scenes(sceneCount);
                 PluginStatus.ReportSyncEndIfRequire();
             }
             PluginStatus.RequiresSyncEndReport = false;

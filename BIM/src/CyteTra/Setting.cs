@@ -83,16 +83,16 @@ namespace BIM.CyteTra
 
                 // Both sets are cleared before reading, so a file that parses fully replaces any
                 // categories added in memory earlier.
-                CategoryFilter[0].Clear();
-                CategoryFilter[1].Clear();
+                CategoryFilter[(int)Config.Sync].Clear();
+                CategoryFilter[(int)Config.Export].Clear();
                 // Each child element's name is a category name, encoded by SaveToFile.
                 foreach (XmlNode node in doc.SelectSingleNode("/CyteTra/SyncCategories").ChildNodes)
                 {
-                    CategoryFilter[0].Add(XmlConvert.DecodeName(node.Name));
+                    CategoryFilter[(int)Config.Sync].Add(XmlConvert.DecodeName(node.Name));
                 }
                 foreach (XmlNode node in doc.SelectSingleNode("/CyteTra/ExportCategories").ChildNodes)
                 {
-                    CategoryFilter[1].Add(XmlConvert.DecodeName(node.Name));
+                    CategoryFilter[(int)Config.Export].Add(XmlConvert.DecodeName(node.Name));
                 }
 
                 // A missing element makes SelectSingleNode return null and throws here; the catch

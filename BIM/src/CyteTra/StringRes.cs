@@ -21,15 +21,15 @@ namespace BIM.CyteTra
             /// UILanguage afresh. Every language other than Chinese falls through to the English
             /// text.
             /// </summary>
-            public static implicit operator string(MLStr obj)
+            public static implicit operator string(MLStr text)
             {
                 if (StringRes.UILanguage == UILanguageType.Chinese)
                 {
-                    return obj.value_chs;
+                    return text.value_chs;
                 }
                 else
                 {
-                    return obj.value_eng;
+                    return text.value_eng;
                 }
             }
 

@@ -30,7 +30,7 @@ namespace BIM.CyteTra.Common
         return false;
       return true;
     }
-    public static int ElementCounter { get; private set; }
+    public static int CategoryCount { get; private set; }
 
     /// <summary>
     /// Merges categories from the current document and every linked document; a name shared by
@@ -39,7 +39,7 @@ namespace BIM.CyteTra.Common
     public static List<string> ScanLinked( Autodesk.Revit.ApplicationServices.Application revitApp, UIDocument uidocument, Document document )
     {
       HashSet<string> allResult = new HashSet<string>(); // count of categories
-      int ec = 0;
+      int categoryCount = 0;
       foreach (Document doc in PluginStatus.CurrentServiceApplication.Documents)
       {
         // Documents are matched by PathName, so an unsaved document with an empty path can match
@@ -48,24 +48,24 @@ namespace BIM.CyteTra.Common
         {
           // The current UI document is always passed, even when a linked document is being
           // scanned.
-          allResult.UnionWith( Scan( PluginStatus.CurrentUIDocument, doc, out int d ) );
-          ec += d;
+          allResult.UnionWith( Scan( PluginStatus.CurrentUIDocument, doc, out int docCategoryCount ) );
+          categoryCount += docCategoryCount;
         }
       }
       // Set only after all documents are scanned, so the property holds the total count for the
       // last call.
-      ElementCounter = ec;
+      CategoryCount = categoryCount;
       return allResult.ToList();
     }
 
-    private static HashSet<string> Scan( UIDocument uidoc, Document doc, out int nelem )
+    private static HashSet<string> Scan( UIDocument uidoc, Document doc, out int categoryCount )
     {
       // A linked document has no active view, so its own first 3D view is scanned. When the
       // view is not a 3D view, nothing is collected and the result is empty with a count of zero.
       View3D view3d = doc.IsLinked ? AppRevit.Get3DViewActiveFirst( doc ) : doc.ActiveView as View3D;
       HashSet<string> results = new HashSet<string>(); // common scan-result
       HashSet<ElementId> catIDs = new HashSet<ElementId>(); // mark that it added to result list already
-      SortedList<string, Category> objs = new SortedList<string, Category>();
+      SortedList<string, Category> categoriesByName = new SortedList<string, Category>();
 
       if (view3d != null)
       {
@@ -92,19 +92,19 @@ namespace BIM.CyteTra.Common
             {
               // SortedList.Add throws when two categories share a name; the catch below drops the
               // second one.
-              objs.Add( cat.Name, cat );
+              categoriesByName.Add( cat.Name, cat );
             }
           }
           catch { }
         }
       }
 
-      nelem = 0;
-      foreach (KeyValuePair<string, Category> pair in objs) // top_cat
+      categoryCount = 0;
+      foreach (KeyValuePair<string, Category> pair in categoriesByName) // top_cat
       {
         results.Add( pair.Value.Name );
         // The count is the number of distinct category names, not the number of elements.
-        ++nelem;
+        ++categoryCount;
       }
 
       return results;
