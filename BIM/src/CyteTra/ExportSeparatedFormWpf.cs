@@ -20,7 +20,7 @@ using System.Threading;
 namespace BIM.CyteTra
 {
     /// <summary>
-    /// Interaction logic for ExportsSeparatedFormWpf.xaml
+    /// Interaction logic for ExportSeparatedFormWpf.xaml
     /// </summary>
     public partial class ExportSeparatedFormWpf : Window
     {
