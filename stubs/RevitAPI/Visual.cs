@@ -303,14 +303,19 @@ namespace Autodesk.Revit.DB.Visual
     }
 
     // Enumerated values of the schema properties above.
+    public enum GlazingTransmittanceColorType { Clear = 0, Green = 1, Gray = 2, Blue = 3, Bluegreen = 4, Bronze = 5, Custom = 6 }
     public enum HardwoodFinishType { Gloss = 0, Semigloss = 1, Satin = 2, Unfinished = 3 }
     public enum HardwoodImperfectionsType { Custom = 2 }
     public enum HardwoodTintEnabledType { ColorChoice = 1 }
     public enum MasonryCMUPatternType { None = 0, Custom = 1 }
+    public enum MetalType { Aluminum = 0, GalvanizedAlu = 1, Chrome = 2, Copper = 3, Brass = 4, Bronze = 5, StainlessSteel = 6, Zinc = 7 }
     public enum MetalPatternType { Custom = 4 }
     public enum PlasticvinylBumpType { None = 0, Custom = 1 }
     public enum PlasticvinylPatternType { None = 0, Custom = 1 }
     public enum SolidglassBumpEnableType { Custom = 3 }
+    public enum SolidglassTransmittanceType { Clear = 0, Green = 1, Gray = 2, Blue = 3, Bluegreen = 4, Bronze = 5, CustomColor = 6 }
     public enum StoneBumpType { Custom = 4 }
     public enum StonePatternType { None = 0, Custom = 1 }
+    public enum WaterTintEnableType { Tropical = 0, Algae = 1, Murky = 2, ReflectingPool = 3, River = 4, Lake = 5, Ocean = 6, Custom = 7 }
+    public enum WaterType { SwimmingPool = 0, ReflectingPool = 1, River = 2, Lake = 3, Ocean = 4 }
 }

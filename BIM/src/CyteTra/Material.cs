@@ -1225,31 +1225,31 @@ namespace BIM.CyteTra
             }
 
             // The transmittance colour is read as an integer choice. The listed codes set fixed
-            // colours and 6 takes the custom map; any other code leaves the current colour.
+            // colours and Custom takes the custom map; any other code leaves the current colour.
             var transmittanceColor = GetAssetInteger(Glazing.GlazingTransmittanceColor);
             if (transmittanceColor != null)
             {
-                switch (transmittanceColor.Value)
+                switch ((GlazingTransmittanceColorType)transmittanceColor.Value)
                 {
-                    case 3:
+                    case GlazingTransmittanceColorType.Blue:
                         DiffuseColor = new byte[4] { 0, 0, 255, 255 };
                         break;
-                    case 4:
+                    case GlazingTransmittanceColorType.Bluegreen:
                         DiffuseColor = new byte[4] { 13, 152, 186, 255 };
                         break;
-                    case 5:
+                    case GlazingTransmittanceColorType.Bronze:
                         DiffuseColor = new byte[4] { 205, 127, 50, 255 };
                         break;
-                    case 0:
+                    case GlazingTransmittanceColorType.Clear:
                         DiffuseColor = new byte[4] { 255, 255, 255, 255 };
                         break;
-                    case 2:
+                    case GlazingTransmittanceColorType.Gray:
                         DiffuseColor = new byte[4] { 128, 128, 128, 255 };
                         break;
-                    case 1:
+                    case GlazingTransmittanceColorType.Green:
                         DiffuseColor = new byte[4] { 0, 255, 0, 255 };
                         break;
-                    case 6:
+                    case GlazingTransmittanceColorType.Custom:
                         DiffuseColorImagePropertyHandler(Glazing.GlazingTransmittanceMap);
                         break;
                 }
@@ -1345,26 +1345,26 @@ namespace BIM.CyteTra
             var usesOwnMetalColor = false;
             if (metalType != null)
             {
-                switch (metalType.Value)
+                switch ((MetalType)metalType.Value)
                 {
-                    case 4:
+                    case MetalType.Brass:
                         DiffuseColor = new byte[4] { 179, 160, 88, 255 };
                         break;
-                    case 5:
+                    case MetalType.Bronze:
                         DiffuseColor = new byte[4] { 100, 80, 64, 255 };
                         break;
-                    case 3:
+                    case MetalType.Copper:
                         DiffuseColor = new byte[4] { 177, 113, 76, 255 };
                         break;
-                    case 0:
-                    case 2:
-                    case 6:
-                    case 7:
+                    case MetalType.Aluminum:
+                    case MetalType.Chrome:
+                    case MetalType.StainlessSteel:
+                    case MetalType.Zinc:
                         DiffuseColor = new byte[4] { 255, 255, 255, 255 };
                         break;
-                    // Type 1 takes the metal's own colour and the tint toggle is then ignored. For
-                    // the other types, an enabled tint replaces the preset colour.
-                    case 1:
+                    // GalvanizedAlu takes the metal's own colour and the tint toggle is then ignored.
+                    // For the other types, an enabled tint replaces the preset colour.
+                    case MetalType.GalvanizedAlu:
                         AssetPropertyToDiffuse(Metal.MetalColor);
                         usesOwnMetalColor = true;
                         break;
@@ -1468,27 +1468,27 @@ namespace BIM.CyteTra
             var transmittance = GetAssetInteger(SolidGlass.SolidglassTransmittance);
             if (transmittance != null)
             {
-                switch (transmittance.Value)
+                switch ((SolidglassTransmittanceType)transmittance.Value)
                 {
-                    case 3:
+                    case SolidglassTransmittanceType.Blue:
                         DiffuseColor = new byte[4] { 0, 0, 255, 255 };
                         break;
-                    case 4:
+                    case SolidglassTransmittanceType.Bluegreen:
                         DiffuseColor = new byte[4] { 13, 152, 186, 255 };
                         break;
-                    case 5:
+                    case SolidglassTransmittanceType.Bronze:
                         DiffuseColor = new byte[4] { 205, 127, 50, 255 };
                         break;
-                    case 0:
+                    case SolidglassTransmittanceType.Clear:
                         DiffuseColor = new byte[4] { 255, 255, 255, 255 };
                         break;
-                    case 2:
+                    case SolidglassTransmittanceType.Gray:
                         DiffuseColor = new byte[4] { 128, 128, 128, 255 };
                         break;
-                    case 1:
+                    case SolidglassTransmittanceType.Green:
                         DiffuseColor = new byte[4] { 0, 255, 0, 255 };
                         break;
-                    case 6:
+                    case SolidglassTransmittanceType.CustomColor:
                         DiffuseColorImagePropertyHandler(SolidGlass.SolidglassTransmittanceCustomColor);
                         break;
                 }
@@ -1573,42 +1573,42 @@ namespace BIM.CyteTra
             var waterType = GetAssetInteger(Water.WaterType);
             if (waterType != null)
             {
-                switch (waterType.Value)
+                switch ((WaterType)waterType.Value)
                 {
-                    case 0:
-                    case 1:
+                    case WaterType.SwimmingPool:
+                    case WaterType.ReflectingPool:
                         DiffuseColor = new byte[4] { 13, 152, 186, 255 };
                         break;
-                    case 2:
-                    case 3:
-                    case 4:
+                    case WaterType.River:
+                    case WaterType.Lake:
+                    case WaterType.Ocean:
                         var tintType = GetAssetInteger(Water.WaterTintEnable);
                         if (tintType != null)
                         {
-                            switch (tintType.Value)
+                            switch ((WaterTintEnableType)tintType.Value)
                             {
-                                case 0:
+                                case WaterTintEnableType.Tropical:
                                     DiffuseColor = new byte[4] { 38, 217, 175, 255 };
                                     break;
-                                case 1:
+                                case WaterTintEnableType.Algae:
                                     DiffuseColor = new byte[4] { 123, 128, 110, 255 };
                                     break;
-                                case 2:
+                                case WaterTintEnableType.Murky:
                                     DiffuseColor = new byte[4] { 58, 58, 58, 255 };
                                     break;
-                                case 3:
+                                case WaterTintEnableType.ReflectingPool:
                                     DiffuseColor = new byte[4] { 58, 58, 58, 255 };
                                     break;
-                                case 4:
+                                case WaterTintEnableType.River:
                                     DiffuseColor = new byte[4] { 112, 112, 82, 255 };
                                     break;
-                                case 5:
+                                case WaterTintEnableType.Lake:
                                     DiffuseColor = new byte[4] { 112, 112, 82, 255 };
                                     break;
-                                case 6:
+                                case WaterTintEnableType.Ocean:
                                     DiffuseColor = new byte[4] { 112, 112, 82, 255 };
                                     break;
-                                case 7:
+                                case WaterTintEnableType.Custom:
                                     AssetPropertyToDiffuse(Water.WaterTintColor);
                                     break;
                             }
